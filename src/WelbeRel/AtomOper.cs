@@ -1,0 +1,12 @@
+namespace WelbeRel
+{
+    public class AtomOper
+    {
+        /// <summary>
+        /// Takes no arguments and keeps no state.
+        /// </summary>
+        public AtomOper()
+        {
+        }
+    }
+}
