@@ -101,5 +101,10 @@ namespace ElriRix
   [Activity(Label = "MatrixList", Theme = "@style/MyTheme.All")]
   public class MatrixList : Android.Support.V7.App.AppCompatActivity
   {
+    protected override void OnCreate(Bundle savedInstanceState)
+    {
+      base.OnCreate(savedInstanceState);
+      SetContentView(new ListView(this) { Adapter = new MatrixAdapter(this) });
+    }
   }
 }

@@ -44,6 +44,8 @@ namespace ElriRix
         /// </summary>
         public static string VARS_NAMES = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
 
+        public static string SYMBOL_MULTIPLY = "×";
+
         public App(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base (javaReference, transfer)
         {
             

@@ -11,7 +11,6 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Util;
 using System.Threading.Tasks;
-using MyControlAndroid;
 using Android.Support.V7.App;
 
 namespace ElriRix

@@ -312,7 +312,7 @@ namespace ElriRix
 		void SetUpControls()
 		{
 			ModesOfCalc = new List<HistType>();
-			if (App.Store.Settings.Theme == Themes.White)
+			if (App.Store.Settings.Theme == ThemeMode.Light)
 				this.FindViewById<LinearLayout>(Resource.Id.MainMainLayout).SetBackgroundColor(Android.Graphics.Color.White);
 			else
 				this.FindViewById<LinearLayout>(Resource.Id.MainMainLayout).SetBackgroundColor(Android.Graphics.Color.Black);
@@ -320,7 +320,7 @@ namespace ElriRix
 			KeyBoard = this.FindViewById<MyKeyboard>(Resource.Id.keyBoard);
 
 			ScrollViewerofTextBlock = this.FindViewById<ScrollView>(Resource.Id.scrollViewerFormulaInput);
-			if (App.Store.Settings.Theme == Themes.White)
+			if (App.Store.Settings.Theme == ThemeMode.Light)
 				MainTextBlock.SetBackgroundColor(Android.Graphics.Color.White);
 			else
 				MainTextBlock.SetBackgroundColor(Android.Graphics.Color.Black);
@@ -820,7 +820,7 @@ namespace ElriRix
 			layoutParams.SetMargins(10, 5, 10, 5);
 
 			t.LayoutParameters = layoutParams;
-			if (App.Store.Settings.Theme == Themes.White)
+			if (App.Store.Settings.Theme == ThemeMode.Light)
 				t.SetTextColor(Android.Graphics.Color.Black);
 			else
 				t.SetTextColor(Android.Graphics.Color.White);

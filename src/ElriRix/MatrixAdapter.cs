@@ -71,7 +71,7 @@ namespace ElriRix
 				MatDim.Text = App.loader.GetString(Resource.String.Empty);
 			};
 
-			MatrixName.TextSize = App.Store.Settings.GetSettingsFontSize();
+			MatrixName.TextSize = (float)App.Store.Settings.GetSettingsFontSize();
 
 			if (position != 0)
 			{
@@ -167,7 +167,7 @@ namespace ElriRix
 				};
 			}
 			MatrixName.SetTextColor(Color.Black);
-			MatDim.TextSize = App.Store.Settings.GetSettingsFontSize();
+			MatDim.TextSize = (float)App.Store.Settings.GetSettingsFontSize();
 			MatDim.SetTextColor(Color.Black);
 
 			if (position == 0)

@@ -15,7 +15,6 @@ using Android.Content.Res;
 using System.Collections.Generic;
 using Android.Preferences;
 using Android.Text;
-using WelbeRel.MatrixEditor;
 
 namespace ElriRix
 {	
@@ -609,7 +608,7 @@ namespace ElriRix
 				AdvancedTextBox.Run Pow = new AdvancedTextBox.Run();
 
 
-				if (App.Store.Settings.Theme == AppTheme.Light)
+				if (App.Store.Settings.Theme == ThemeMode.Light)
 				{
 					Pow.Foreground = Android.Graphics.Color.Black;
 				}
@@ -744,5 +743,12 @@ namespace ElriRix
 		public class History : AppCompatActivity
 	{
 		ElriRix.Controls.HistoryAdapter histAdapter;
+
+		protected override void OnCreate(Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+			histAdapter = new ElriRix.Controls.HistoryAdapter(this);
+			SetContentView(new ListView(this) { Adapter = histAdapter });
+		}
 	}
 }

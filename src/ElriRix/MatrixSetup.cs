@@ -76,8 +76,8 @@ namespace ElriRix
             // Keeps the localized text up to and including "YYY)", then fills in the app version
             // for "X.X" and the package version code for "YYY". IndexOf returns -1 if "YYY)" is
             // missing, which gives a length of 3.
-            TV1.Text = (App.loader.GetString("textBlockCopyright")).Substring(0,
-              (App.loader.GetString("textBlockCopyright")).IndexOf("YYY)") + 4).
+            TV1.Text = (App.loader.GetString(App.GetResourceId("textBlockCopyright"))).Substring(0,
+              (App.loader.GetString(App.GetResourceId("textBlockCopyright"))).IndexOf("YYY)") + 4).
               Replace("X.X", App.Version).Replace("YYY",
               m.PackageManager.GetPackageInfo(m.PackageName, 0).VersionCode.ToString());
 
@@ -85,7 +85,7 @@ namespace ElriRix
             TV2.Text = ("Copyright PELSARA © 2008-2017");
 
             var b = (view.FindViewById(Resource.Id.btnFeedback) as Button);
-            b.Text = (App.loader.GetString("titleGetInTouch"));
+            b.Text = (App.loader.GetString(App.GetResourceId("titleGetInTouch")));
             b.Click += delegate
             {
               var ft = new Intent(Intent.ActionSend);
@@ -193,11 +193,11 @@ namespace ElriRix
       // Titles: index VARS_NAMES.Length is the Ans matrix, other non-negative values name a
       // variable, and negative values are the list answer.
       if (curr_mat_index == App.VARS_NAMES.Length)
-        Title = (App.loader.GetString("textBlockMtrx").ToLower() + " Ans");
+        Title = (App.loader.GetString(App.GetResourceId("textBlockMtrx")).ToLower() + " Ans");
       else if (curr_mat_index >= 0)
-        Title = (App.loader.GetString("textBlockMtrx").ToLower() + " " + App.VARS_NAMES[curr_mat_index]);
+        Title = (App.loader.GetString(App.GetResourceId("textBlockMtrx")).ToLower() + " " + App.VARS_NAMES[curr_mat_index]);
       else
-        Title = (App.loader.GetString("labelAns") + " Ans");
+        Title = (App.loader.GetString(App.GetResourceId("labelAns")) + " Ans");
 
       var MainLayout = (FindViewById(Resource.Id.MainMatrList) as LinearLayout);
 
@@ -257,8 +257,8 @@ namespace ElriRix
       _Toolbar.InflateMenu(Resource.Menu.matrix_menu);
       // These two items are appended after the inflated ones, so Clean and Paste keep positions 0
       // and 1.
-      var ListItemSetting = _Toolbar.Menu.Add(App.loader.GetString("labelSettings"));
-      var ListItemAbout = _Toolbar.Menu.Add(App.loader.GetString("titleInfo"));
+      var ListItemSetting = _Toolbar.Menu.Add(App.loader.GetString(App.GetResourceId("labelSettings")));
+      var ListItemAbout = _Toolbar.Menu.Add(App.loader.GetString(App.GetResourceId("titleInfo")));
       var ListItemClean = _Toolbar.Menu.GetItem(0);
       var ListItemPaste = _Toolbar.Menu.GetItem(1);
 
@@ -267,7 +267,7 @@ namespace ElriRix
       ListItemClean.SetOnMenuItemClickListener(new MainMenuItemOnMenuItemClickListener(this, MenuItemOnMenuItemClickListenerType.Clean));
       ListItemPaste.SetOnMenuItemClickListener(new MainMenuItemOnMenuItemClickListener(this, MenuItemOnMenuItemClickListenerType.Paste));
 
-      KeyBoard = new MyKeyboard(this, MyKeyboardType.Matrix);
+      KeyBoard = new MyKeyboard(this, WelbeRel.MyKeyboardType.Matrix);
       // The keypad is resized on every layout pass: width is twice the display width and height is
       // 65% of it. For example, a 1080 px display gives 2160 x 702.
       MainLayout.LayoutChange += delegate

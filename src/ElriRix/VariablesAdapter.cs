@@ -57,8 +57,8 @@ namespace ElriRix
 			AdvancedTextBox Name = (AdvancedTextBox)ProgView.FindViewById(Resource.Id.VarName);
 			AdvancedTextBox Value = (AdvancedTextBox)ProgView.FindViewById(Resource.Id.VarValue);
 
-			Name.FontSize = App.Store.Settings.GetSettingsFontSize();
-			Value.FontSize = App.Store.Settings.GetSettingsFontSize();
+			Name.FontSize = (float)App.Store.Settings.GetSettingsFontSize();
+			Value.FontSize = (float)App.Store.Settings.GetSettingsFontSize();
 
 			Value.IsResult = true;
 

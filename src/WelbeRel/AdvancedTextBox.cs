@@ -18,7 +18,6 @@ using Android.Content.Res;
 
 namespace WelbeRel
 {
-    public enum CopySMS { Copy, SMS }
     public class AdvancedTextBox : LinearLayout
     {
         GridLayout AdvancedTextBoxGrid;
@@ -177,7 +176,7 @@ namespace WelbeRel
             {
                 MainTextBlock.Text = text;
                 MainTextBlock.Gravity = GravityFlags.Right;
-                if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                if (App.Store.Settings.Theme == ThemeMode.Dark)
                     MainTextBlock.SetTextColor(Color.White);
                 else
                     MainTextBlock.SetTextColor(Color.Black);
@@ -189,7 +188,7 @@ namespace WelbeRel
             for (int i = 0; i < text.Length; i++)
             {
                 AdvancedTextBox.Run r = new AdvancedTextBox.Run();
-                if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                if (App.Store.Settings.Theme == ThemeMode.Dark)
                     r.Foreground = Color.White;
                 else
                     r.Foreground = Color.Black;
@@ -214,7 +213,7 @@ namespace WelbeRel
                             r.Foreground = Color.Argb(255, 0, 150, 0);
                         else if (i > 0 && text[i - 1] == 'o')
                         {
-                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                 r.Foreground = Color.White;
                             else
                                 r.Foreground = Color.Black;
@@ -250,7 +249,7 @@ namespace WelbeRel
                         r.Foreground = Color.Argb(255, 222, 0, 0);
                     else
                     {
-                        if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                        if (App.Store.Settings.Theme == ThemeMode.Dark)
                             r.Foreground = Color.White;
                         else
                             r.Foreground = Color.Black;
@@ -664,7 +663,7 @@ namespace WelbeRel
                     {
                         if (App.Store.Settings.color)
                         {
-                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                 r1.Foreground = Color.DodgerBlue;
                             else
                                 r1.Foreground = Color.Blue;
@@ -702,7 +701,7 @@ namespace WelbeRel
                         }
                         else
                         {
-                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                 r1.Foreground = Color.White;
                             else
                                 r1.Foreground = Color.Black;
@@ -710,7 +709,7 @@ namespace WelbeRel
                     }
                     else
                     {
-                        if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                        if (App.Store.Settings.Theme == ThemeMode.Dark)
                             r1.Foreground = Color.White;
                         else
                             r1.Foreground = Color.Black;
@@ -743,11 +742,11 @@ namespace WelbeRel
                                     if (text[i] == '▋')
                                     {
                                         AdvancedTextBox.Run r2 = new AdvancedTextBox.Run();
-                                        if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                        if (App.Store.Settings.Theme == ThemeMode.Dark)
                                             r2.Foreground = Color.White;
                                         else
                                         {
-                                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                                 r2.Foreground = Color.White;
                                             else
                                                 r2.Foreground = Color.Black;
@@ -767,7 +766,7 @@ namespace WelbeRel
 
                                         if (App.Store.Settings.color == true && Mode == HistType.NORM)
                                         {
-                                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                                 r1.Foreground = Color.DodgerBlue;
                                             else
                                                 r1.Foreground = Color.Blue;
@@ -797,7 +796,7 @@ namespace WelbeRel
                                         }
                                         else
                                         {
-                                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                                 r1.Foreground = Color.White;
                                             else
                                                 r1.Foreground = Color.Black;
@@ -815,7 +814,7 @@ namespace WelbeRel
                                     {
                                         if (App.Store.Settings.color == true && Mode == HistType.NORM)
                                         {
-                                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                                 r1.Foreground = Color.DodgerBlue;
                                             else
                                                 r1.Foreground = Color.Blue;
@@ -848,7 +847,7 @@ namespace WelbeRel
                                         }
                                         else
                                         {
-                                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                                 r1.Foreground = Color.White;
                                             else
                                                 r1.Foreground = Color.Black;
@@ -878,7 +877,7 @@ namespace WelbeRel
                             {
                                 if (App.Store.Settings.color)
                                 {
-                                    if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                    if (App.Store.Settings.Theme == ThemeMode.Dark)
                                         r1.Foreground = Color.DodgerBlue;
                                     else
                                         r1.Foreground = Color.Blue;
@@ -912,7 +911,7 @@ namespace WelbeRel
                                 }
                                 else
                                 {
-                                    if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                    if (App.Store.Settings.Theme == ThemeMode.Dark)
                                         r1.Foreground = Color.White;
                                     else
                                         r1.Foreground = Color.Black;
@@ -920,7 +919,7 @@ namespace WelbeRel
                             }
                             else if (text[i] == 'ĩ')
                             {
-                                if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                if (App.Store.Settings.Theme == ThemeMode.Dark)
                                     r1.Foreground = Color.White;
                                 else
                                     r1.Foreground = Color.Black;
@@ -931,7 +930,7 @@ namespace WelbeRel
                                     r1.Foreground = Color.Green;
                                 else
                                 {
-                                    if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                    if (App.Store.Settings.Theme == ThemeMode.Dark)
                                         r1.Foreground = Color.White;
                                     else
                                         r1.Foreground = Color.Black;
@@ -949,7 +948,7 @@ namespace WelbeRel
                                         r1.Foreground = Color.Argb(255, 0, 150, 0);
                                     else
                                     {
-                                        if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                        if (App.Store.Settings.Theme == ThemeMode.Dark)
                                             r1.Foreground = Color.White;
                                         else
                                             r1.Foreground = Color.Black;
@@ -962,7 +961,7 @@ namespace WelbeRel
                             }
                             else if (text[i] == '▋')
                             {
-                                if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                if (App.Store.Settings.Theme == ThemeMode.Dark)
                                     r1.Foreground = Color.White;
                                 else
                                     r1.Foreground = Color.Black;
@@ -1034,7 +1033,7 @@ namespace WelbeRel
                                     r1.Foreground = Color.Argb(255, 0, 150, 0);
                                 else
                                 {
-                                    if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                    if (App.Store.Settings.Theme == ThemeMode.Dark)
                                         r1.Foreground = Color.White;
                                     else
                                         r1.Foreground = Color.Black;
@@ -1052,7 +1051,7 @@ namespace WelbeRel
                     {
                         if (text[i] == '▋')
                         {
-                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                 r1.Foreground = Color.White;
                             else
                                 r1.Foreground = Color.Black;
@@ -1063,7 +1062,7 @@ namespace WelbeRel
                                 r1.Foreground = Color.Argb(255, 0, 150, 0);
                             else
                             {
-                                if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                if (App.Store.Settings.Theme == ThemeMode.Dark)
                                     r1.Foreground = Color.White;
                                 else
                                     r1.Foreground = Color.Black;
@@ -1078,7 +1077,7 @@ namespace WelbeRel
                         r1.Foreground = Color.Argb(255, 0, 150, 0);
                     else
                     {
-                        if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                        if (App.Store.Settings.Theme == ThemeMode.Dark)
                             r1.Foreground = Color.White;
                         else
                             r1.Foreground = Color.Black;
@@ -1094,7 +1093,7 @@ namespace WelbeRel
                         // highlight colour. All other operators stay red.
                         if (i == l || i == r)
                         {
-                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                 r1.Foreground = Color.Argb(255, 0, 255, 0);
                             else
                                 r1.Foreground = Color.ForestGreen;
@@ -1102,7 +1101,7 @@ namespace WelbeRel
                     }
                     else
                     {
-                        if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                        if (App.Store.Settings.Theme == ThemeMode.Dark)
                             r1.Foreground = Color.White;
                         else
                             r1.Foreground = Color.Black;
@@ -1502,14 +1501,14 @@ namespace WelbeRel
                     {
                         if (App.Store.Settings.color)
                         {
-                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                 r1.Foreground = Color.DodgerBlue;
                             else
                                 r1.Foreground = Color.Blue;
                         }
                         else
                         {
-                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                 r1.Foreground = Color.White;
                             else
                                 r1.Foreground = Color.Black;
@@ -1517,7 +1516,7 @@ namespace WelbeRel
                     }
                     else
                     {
-                        if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                        if (App.Store.Settings.Theme == ThemeMode.Dark)
                             r1.Foreground = Color.White;
                         else
                             r1.Foreground = Color.Black;
@@ -1542,11 +1541,11 @@ namespace WelbeRel
                                     if (text[i] == '▋')
                                     {
                                         AdvancedTextBox.Run r2 = new AdvancedTextBox.Run();
-                                        if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                        if (App.Store.Settings.Theme == ThemeMode.Dark)
                                             r2.Foreground = Color.White;
                                         else
                                         {
-                                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                                 r2.Foreground = Color.White;
                                             else
                                                 r2.Foreground = Color.Black;
@@ -1556,14 +1555,14 @@ namespace WelbeRel
 
                                         if (App.Store.Settings.color == true && Mode == HistType.NORM)
                                         {
-                                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                                 r1.Foreground = Color.DodgerBlue;
                                             else
                                                 r1.Foreground = Color.Blue;
                                         }
                                         else
                                         {
-                                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                                 r1.Foreground = Color.White;
                                             else
                                                 r1.Foreground = Color.Black;
@@ -1579,14 +1578,14 @@ namespace WelbeRel
                                     {
                                         if (App.Store.Settings.color == true && Mode == HistType.NORM)
                                         {
-                                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                                 r1.Foreground = Color.DodgerBlue;
                                             else
                                                 r1.Foreground = Color.Blue;
                                         }
                                         else
                                         {
-                                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                                 r1.Foreground = Color.White;
                                             else
                                                 r1.Foreground = Color.Black;
@@ -1614,14 +1613,14 @@ namespace WelbeRel
                             {
                                 if (App.Store.Settings.color)
                                 {
-                                    if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                    if (App.Store.Settings.Theme == ThemeMode.Dark)
                                         r1.Foreground = Color.DodgerBlue;
                                     else
                                         r1.Foreground = Color.Blue;
                                 }
                                 else
                                 {
-                                    if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                    if (App.Store.Settings.Theme == ThemeMode.Dark)
                                         r1.Foreground = Color.White;
                                     else
                                         r1.Foreground = Color.Black;
@@ -1633,7 +1632,7 @@ namespace WelbeRel
                                     r1.Foreground = Color.Green;
                                 else
                                 {
-                                    if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                    if (App.Store.Settings.Theme == ThemeMode.Dark)
                                         r1.Foreground = Color.White;
                                     else
                                         r1.Foreground = Color.Black;
@@ -1641,7 +1640,7 @@ namespace WelbeRel
                             }
                             else if (text[i] == 'ĩ')
                             {
-                                if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                if (App.Store.Settings.Theme == ThemeMode.Dark)
                                     r1.Foreground = Color.White;
                                 else
                                     r1.Foreground = Color.Black;
@@ -1658,7 +1657,7 @@ namespace WelbeRel
                                             r1.Foreground = Color.Argb(255, 0, 150, 0);
                                         else
                                         {
-                                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                                 r1.Foreground = Color.White;
                                             else
                                                 r1.Foreground = Color.Black;
@@ -1672,7 +1671,7 @@ namespace WelbeRel
                             }
                             else if (text[i] == '▋')
                             {
-                                if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                if (App.Store.Settings.Theme == ThemeMode.Dark)
                                     r1.Foreground = Color.White;
                                 else
                                     r1.Foreground = Color.Black;
@@ -1683,7 +1682,7 @@ namespace WelbeRel
                                     r1.Foreground = Color.Argb(255, 0, 150, 0);
                                 else
                                 {
-                                    if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                    if (App.Store.Settings.Theme == ThemeMode.Dark)
                                         r1.Foreground = Color.White;
                                     else
                                         r1.Foreground = Color.Black;
@@ -1696,7 +1695,7 @@ namespace WelbeRel
                     {
                         if (text[i] == '▋')
                         {
-                            if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                            if (App.Store.Settings.Theme == ThemeMode.Dark)
                                 r1.Foreground = Color.White;
                             else
                                 r1.Foreground = Color.Black;
@@ -1707,7 +1706,7 @@ namespace WelbeRel
                                 r1.Foreground = Color.Argb(255, 0, 150, 0);
                             else
                             {
-                                if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                                if (App.Store.Settings.Theme == ThemeMode.Dark)
                                     r1.Foreground = Color.White;
                                 else
                                     r1.Foreground = Color.Black;
@@ -1722,7 +1721,7 @@ namespace WelbeRel
                         r1.Foreground = Color.Argb(255, 0, 150, 0);
                     else
                     {
-                        if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                        if (App.Store.Settings.Theme == ThemeMode.Dark)
                             r1.Foreground = Color.White;
                         else
                             r1.Foreground = Color.Black;
@@ -1735,7 +1734,7 @@ namespace WelbeRel
                         r1.Foreground = Color.Argb(255, 222, 0, 0);
                     else
                     {
-                        if (App.Store.Settings.Theme == ElriRix.Windows.UI.Xaml.ApplicationTheme.Dark)
+                        if (App.Store.Settings.Theme == ThemeMode.Dark)
                             r1.Foreground = Color.White;
                         else
                             r1.Foreground = Color.Black;

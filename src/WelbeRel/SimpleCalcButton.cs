@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 
 using Android.Content;
+using Android.Content.Res;
 using Android.Widget;
 using Android.Graphics;
 using Android.Graphics.Drawables;

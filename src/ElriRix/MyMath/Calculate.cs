@@ -464,7 +464,8 @@ namespace ElriRix.MyMath
                         continue;
                     }
                 }
-                return false;
+                if (!isVar)
+                    return false;
             }
             return true;
         }
@@ -1352,8 +1353,7 @@ namespace ElriRix.MyMath
                 // Validation runs on the rewritten text with flag 2, so 'x' is not an operand. If
                 // the rewrite reported its own error, that message is shown; otherwise a generic
                 // one is used.
-                boolWithError equr = ForMinus(MyKeyboardType.Calculator, main_str_without_end_string, out main_str);
-                string money = main_str;
+                boolWithError equr = ForMinus(MyKeyboardType.Calculator, main_str_without_end_string, out string money);
                 // error proccess
                 if (!Calculate.Test(money, 2, FunctionType.None, App.Store.Settings.ModeType))
                 {
