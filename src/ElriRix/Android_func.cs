@@ -96,6 +96,24 @@ namespace ElriRix
       }
       return false;
     }
+
+    /// <summary>
+    /// Hands a box's text to the phone's messaging app, as the About dialog hands its mail on.
+    /// </summary>
+    protected void SendSMS(string text)
+    {
+      Intent sms = new Intent(Intent.ActionSend);
+      sms.SetType("text/plain");
+      sms.PutExtra(Intent.ExtraText, text);
+      try
+      {
+        StartActivity(Intent.CreateChooser(sms, "Send SMS using..."));
+      }
+      catch (ActivityNotFoundException)
+      {
+        Toast.MakeText(this, "No messaging app installed.", ToastLength.Short).Show();
+      }
+    }
   }
 
   [Activity(Label = "MatrixList", Theme = "@style/MyTheme.All")]

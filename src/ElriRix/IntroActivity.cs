@@ -13,7 +13,7 @@ using Android.Runtime;
 
 namespace ElriRix
 {
-    [Activity(Label = "ElriRix", Icon = "@drawable/icon")]
+    [Activity(Label = "ElriRix", MainLauncher = true, Icon = "@drawable/icon")]
     public class IntroActivity : Activity
     {
         public ViewPager viewPager;

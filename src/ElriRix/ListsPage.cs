@@ -255,7 +255,7 @@ namespace ElriRix
 					color = Android.Graphics.Color.ParseColor("#212121");
 				}
 				_Toolbar.SetBackgroundColor(color);
-				this._Toolbar.InflateMenu (Resource.Menu.menu_main);
+				this._Toolbar.InflateMenu (Resource.Menu.lists_menu);
 				var settingsmenu = _Toolbar.Menu.Add(App.loader.GetString(Resource.String.SettingsString));
 				var aboutMenu = _Toolbar.Menu.Add(App.loader.GetString(Resource.String.AboutString));
 				// These indices assume menu_main declares sort, insert, delete, clear and paste in
@@ -780,6 +780,7 @@ namespace ElriRix
 			}
 			void ClicSendSMS (object sender, string t)
 			{
+				SendSMS (t);
 			}
 
 			/// <summary>

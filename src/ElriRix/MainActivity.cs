@@ -206,11 +206,11 @@ namespace ElriRix
 			var PasteItem = toolbar.Menu.GetItem(4);
 
 			VarItem.SetOnMenuItemClickListener(new MainMenuItemOnMenuItemClickListener(this, MenuItemOnMenuItemClickListenerType.Variables));
-			SettingItem.SetOnMenuItemClickListener(new MainMenuItemOnMenuItemClickListener(this, MenuItemOnMenuItemClickListenerType.History));
-            AboutItem.SetOnMenuItemClickListener(new MainMenuItemOnMenuItemClickListener(this, MenuItemOnMenuItemClickListenerType.Settings));
+			SettingItem.SetOnMenuItemClickListener(new MainMenuItemOnMenuItemClickListener(this, MenuItemOnMenuItemClickListenerType.Settings));
+            AboutItem.SetOnMenuItemClickListener(new MainMenuItemOnMenuItemClickListener(this, MenuItemOnMenuItemClickListenerType.About));
 			MatrixIitem.SetOnMenuItemClickListener(new MainMenuItemOnMenuItemClickListener(this, MenuItemOnMenuItemClickListenerType.Matrix));
             ListItem.SetOnMenuItemClickListener(new MainMenuItemOnMenuItemClickListener(this, MenuItemOnMenuItemClickListenerType.List));
-            HistoryIrem.SetOnMenuItemClickListener(new MainMenuItemOnMenuItemClickListener (this, MenuItemOnMenuItemClickListenerType.About));
+            HistoryIrem.SetOnMenuItemClickListener(new MainMenuItemOnMenuItemClickListener (this, MenuItemOnMenuItemClickListenerType.History));
 			PasteItem.SetOnMenuItemClickListener(new MainMenuItemOnMenuItemClickListener(this, MenuItemOnMenuItemClickListenerType.Paste));
 
 			SetUpControls();
@@ -834,7 +834,9 @@ namespace ElriRix
 			t.FontFamily = "/Fonts/InconsolataNew.ttf#Inconsolata";
 		}
 		void ClicSendSMS(object sender, string t)
-		{}
+		{
+			SendSMS(t);
+		}
 
 		/// <summary>
 		/// Copy from a box's context menu fills the shared buffer and updates the paste item at

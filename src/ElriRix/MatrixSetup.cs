@@ -146,7 +146,7 @@ namespace ElriRix
 
     void ClicSendSMS(object sender, string t)
     {
-      
+      SendSMS(t);
     }
 
     void OnContextMenuClicked(object sender, string t)

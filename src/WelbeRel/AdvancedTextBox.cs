@@ -426,7 +426,7 @@ namespace WelbeRel
             // Content is still null at this point in construction, so this draw never runs.
             if (Content != null)
             {
-                ((Context as MainActivity)).RunOnUiThread(delegate
+                ((Context as Android.App.Activity)).RunOnUiThread(delegate
                 {
                     UpdateTextBlock2(Content, Content);
                 });
@@ -1774,7 +1774,7 @@ namespace WelbeRel
         /// </summary>
         public void Delete(HistType t)
         {
-            ((Context as MainActivity)).RunOnUiThread(delegate
+            ((Context as Android.App.Activity)).RunOnUiThread(delegate
             {
                 if (!IsEditable)
                     return;
