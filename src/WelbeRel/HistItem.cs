@@ -52,7 +52,7 @@ namespace WelbeRel
             {
                 equ = (string)jsonItems[0].Value,
                 result = (string)jsonItems[1].Value,
-                RES = Mth.MthFromStr(jsonItems[2].Value.ToString()),
+                RES = jsonItems[2].Value.Type == Newtonsoft.Json.Linq.JTokenType.Null ? null : Mth.MthFromStr(jsonItems[2].Value.ToString()),
                 time =(string) jsonItems[3].Value,
                 mode = (HistType)Int32.Parse((string)jsonItems[4].Value)
             };

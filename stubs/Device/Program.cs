@@ -24,8 +24,11 @@ namespace Device
             }
         }
 
-        const string Usage = "actions: tap|long <text|#id>, swipe <text|#id> <up|down|left|right|up-left|up-right|down-left|down-right>, "
-            + "menu <title>, button <text>, type <#id> <text>, set <preference> <value>, back, screen, quit; a bare line taps that text";
+        const string Usage = "actions, one a line:\n"
+            + "  tap <text|#id>, long <text|#id>   (tap prefers a key with that label, long a view that is not a key)\n"
+            + "  swipe <text|#id> <up|down|left|right|up-left|up-right|down-left|down-right>\n"
+            + "  menu <title>, button <text>, type <#id> <text>, set <preference> <value>, back, screen, help, quit\n"
+            + "  a bare line taps the view showing that text, else presses that dialog button, else chooses that menu item";
 
         static readonly string[] Directions = { "up-left", "up-right", "down-left", "down-right", "up", "down", "left", "right" };
 
@@ -33,26 +36,44 @@ namespace Device
         {
             Console.OutputEncoding = Encoding.UTF8;
             string folder = Path.GetFullPath(args.Length > 0 ? args[0] : "phone");
-            Console.WriteLine("phone storage: " + folder);
+            Console.WriteLine("phone storage: " + folder + " (one action a line; help lists them)");
             if (!Do(() => Host.Start(typeof(ElriRix.App).Assembly, folder)) || !Do(Host.Launch))
             {
                 return 1;
             }
             Print();
             string line;
-            while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+            while ((line = Prompt()) != null && line.Trim() != "quit")
             {
                 line = line.TrimEnd('\r');
                 if (line.Trim().Length == 0)
                 {
                     continue;
                 }
-                Console.WriteLine("> " + line);
-                Do(() => Act(line));
+                if (Console.IsInputRedirected)
+                {
+                    Console.WriteLine("> " + line);
+                }
+                // The app's own timers (the cursor blink) post redraws: a moment later the screen has caught up.
+                Do(() =>
+                {
+                    Act(line);
+                    Host.WaitIdle();
+                    System.Threading.Thread.Sleep(120);
+                });
                 Print();
             }
             Do(Host.Stop);
             return 0;
+        }
+
+        static string Prompt()
+        {
+            if (!Console.IsInputRedirected)
+            {
+                Console.Write("> ");
+            }
+            return Console.ReadLine();
         }
 
         // Runs an action; a Fail is the person's mistake, anything else thrown is the app's crash.
@@ -61,9 +82,6 @@ namespace Device
             try
             {
                 a();
-                // The app's own timers (the cursor blink) post redraws: a moment later the screen has caught up.
-                Host.WaitIdle();
-                System.Threading.Thread.Sleep(120);
                 Host.WaitIdle();
                 return true;
             }
@@ -93,7 +111,7 @@ namespace Device
                     Host.Run(() => View.Tap(Find(rest)));
                     break;
                 case "long" when rest != "":
-                    Host.Run(() => View.LongPress(Find(rest)));
+                    Host.Run(() => View.LongPress(Find(rest, false)));
                     break;
                 case "swipe" when rest.Contains(' '):
                     string dir = rest.Substring(rest.LastIndexOf(' ') + 1), what = rest.Substring(0, rest.LastIndexOf(' '));
@@ -112,14 +130,7 @@ namespace Device
                     Host.Run(() => Menu(rest));
                     break;
                 case "button" when rest != "":
-                    Host.Run(() =>
-                    {
-                        if (Host.Dialog == null || !Host.Dialog.Buttons.Values.Any(b => b.Text == rest))
-                        {
-                            throw new Fail("no dialog button " + rest);
-                        }
-                        Host.Dialog.Press(rest);
-                    });
+                    Host.Run(() => Button(rest));
                     break;
                 case "type" when rest.StartsWith("#"):
                     string id = rest.Split(' ')[0], text = rest.Substring(Math.Min(rest.Length, id.Length + 1));
@@ -137,7 +148,30 @@ namespace Device
                     Console.WriteLine(Usage);
                     break;
                 default:
-                    Host.Run(() => View.Tap(Find(line)));
+                    // A view's text, else a dialog button, else a menu item.
+                    Host.Run(() =>
+                    {
+                        View v = null;
+                        try
+                        {
+                            v = Find(line);
+                        }
+                        catch (Fail) when (Host.Dialog?.Buttons.Values.Any(b => b.Text == line) == true || MenuItems().Any(i => i.Title == line))
+                        {
+                        }
+                        if (v != null)
+                        {
+                            View.Tap(v);
+                        }
+                        else if (Host.Dialog?.Buttons.Values.Any(b => b.Text == line) == true)
+                        {
+                            Button(line);
+                        }
+                        else
+                        {
+                            Menu(line);
+                        }
+                    });
                     break;
             }
         }
@@ -164,12 +198,19 @@ namespace Device
 
         static string IdName(View v) => v.Id != 0 && ResourceTable.Type(v.Id) == "id" ? ResourceTable.Name(v.Id) : null;
 
-        static View Find(string what)
+        static View Find(string what, bool key = true)
         {
             string name = what.StartsWith("#") && what.Length > 1 ? what.Substring(1) : null;
             var tests = name != null ? new Func<View, bool>[] { v => IdName(v) == name }
                 : new Func<View, bool>[] { v => v is TextView t && t.Text == what, v => v is TextView t && t.Text.Trim() == what.Trim() };
-            View found = tests.SelectMany(test => Roots().Select(r => Tree(r).FirstOrDefault(test))).FirstOrDefault(v => v != null);
+            // In the dialog first, then the activity; per test, first a match a finger can reach (on screen, not under a later
+            // sibling such as a dimming layer) on a key (or for a long press, not on a key: a result box), then one that takes
+            // touches, then one it can reach, then any (scrolled to).
+            Func<View, bool> reach = v => v.Shown() && !Covered(v), onKey = v => Target(v) is View t && IsKey(t);
+            View found = Roots().Select(r => Tree(r).ToList()).SelectMany(all => tests.SelectMany(test => new Func<View, bool>[]
+            {
+                v => test(v) && reach(v) && Target(v) != null && onKey(v) == key, v => test(v) && reach(v) && Target(v) != null, v => test(v) && reach(v), test
+            }).Select(test => all.FirstOrDefault(test))).FirstOrDefault(v => v != null);
             if (found == null)
             {
                 throw new Fail("nothing on screen shows " + what);
@@ -179,15 +220,38 @@ namespace Device
             {
                 throw new Fail(what + " is off screen");
             }
-            // The finger lands on the label; gestures are sized by the clickable view that takes them (a key, a button).
-            for (View v = found; v != null; v = v.Parent as View)
+            return Target(found) ?? found;
+        }
+
+        // The view that takes a touch on v: v or the nearest parent that is clickable (a key for its label, a button).
+        static View Target(View v)
+        {
+            for (; v != null; v = v.Parent as View)
             {
                 if (v.Clickable || v.LongClickable || v.ContextMenuRegistered)
                 {
                     return v;
                 }
             }
-            return found;
+            return null;
+        }
+
+        static bool Covered(View v)
+        {
+            int[] c = Pos(v);
+            int x = c[0] + v.Width / 2, y = c[1] + v.Height / 2;
+            for (View child = v; child.Parent is ViewGroup g; child = g)
+            {
+                foreach (View s in g.Children.Skip(g.Children.IndexOf(child) + 1).Where(s => s.Visibility == ViewStates.Visible))
+                {
+                    int[] a = Pos(s);
+                    if (x >= a[0] && x < a[0] + s.Width && y >= a[1] && y < a[1] + s.Height)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
         }
 
         // A view off screen inside a scroll view is scrolled to first, as a person would.
@@ -205,31 +269,46 @@ namespace Device
                 if (p is ScrollView || p is HorizontalScrollView)
                 {
                     p.ScrollTo(x - (p.Width - v.Width) / 2, y - (p.Height - v.Height) / 2);
-                    Host.WaitIdle();
+                    x -= p.ScrollX;
+                    y -= p.ScrollY;
                 }
             }
         }
 
+        // The items of the popup or context menu on screen, else of the toolbar.
+        static List<MenuItemImpl> MenuItems() => Host.Popup is MenuBuilder popup ? popup.Items
+            : Roots().SelectMany(Tree).OfType<Toolbar>().SelectMany(t => ((MenuBuilder)t.Menu).Items).ToList();
+
         static void Menu(string title)
         {
-            if (Host.Popup is MenuBuilder popup)
-            {
-                MenuItemImpl item = popup.Items.FirstOrDefault(i => i.Title == title) ?? popup.Items.FirstOrDefault(i => i.Title?.Trim() == title.Trim())
-                    ?? throw new Fail("the menu has no item " + title);
-                var click = Host.PopupClick;
-                Host.Popup = null;
-                Host.PopupClick = null;
-                click?.Invoke(item);
-                return;
-            }
-            var items = Roots().SelectMany(Tree).OfType<Toolbar>().SelectMany(t => ((MenuBuilder)t.Menu).Items).ToList();
+            var items = MenuItems();
             MenuItemImpl m = items.FirstOrDefault(i => i.Title == title) ?? items.FirstOrDefault(i => i.Title?.Trim() == title.Trim())
                 ?? throw new Fail("no menu item " + title);
             if (!m.Enabled)
             {
                 throw new Fail(title + " is disabled");
             }
-            m.Invoke();
+            if (Host.Popup != null)
+            {
+                // Choosing an item closes the popup, then its listener runs.
+                var click = Host.PopupClick;
+                Host.Popup = null;
+                Host.PopupClick = null;
+                click?.Invoke(m);
+            }
+            else
+            {
+                m.Invoke();
+            }
+        }
+
+        static void Button(string text)
+        {
+            if (Host.Dialog == null || !Host.Dialog.Buttons.Values.Any(b => b.Text == text))
+            {
+                throw new Fail("no dialog button " + text);
+            }
+            Host.Dialog.Press(text);
         }
 
         static void Set(string rest)
@@ -241,7 +320,7 @@ namespace Device
             string value = rest.Substring((rest.StartsWith(p.Title + " ") ? p.Title.Length : p.Key.Length) + 1);
             try
             {
-                screen.SetPreference(p.Key, value);
+                screen.SetPreference(p.Title ?? p.Key, value);
             }
             catch (ArgumentException e) when (e.TargetSite?.DeclaringType == typeof(PreferenceActivity))
             {
@@ -254,7 +333,17 @@ namespace Device
         static void Print()
         {
             var sb = new StringBuilder();
-            Do(() => Host.Run(() => Screen(sb)));
+            Do(() => Host.Run(() =>
+            {
+                try
+                {
+                    Screen(sb);
+                }
+                catch (Exception e)
+                {
+                    sb.AppendLine("! the device could not read the screen: " + e);
+                }
+            }));
             Console.Write(sb.ToString());
             Console.Out.Flush();
         }
@@ -265,7 +354,7 @@ namespace Device
             sb.AppendLine("== " + (top == null ? "(no activity: home screen)" : top.GetType().Name + ": " + top.Title));
             if (top != null)
             {
-                Views(top.Window.DecorView, 0, sb);
+                Views(new[] { top.Window.DecorView }, 0, sb);
                 foreach (var t in Tree(top.Window.DecorView).OfType<Toolbar>())
                 {
                     sb.AppendLine("[menu] " + string.Join(" | ", ((MenuBuilder)t.Menu).Items.Select(i => i.Title + (i.Enabled ? "" : " (disabled)"))));
@@ -288,9 +377,16 @@ namespace Device
                 }
                 if (d.View != null)
                 {
-                    Views(d.View, 1, sb);
+                    if (d.View.Width == 0)
+                    {
+                        View.LayoutPass(d.View, Host.ScreenWidth, Host.ScreenHeight);
+                    }
+                    Views(new[] { d.View }, 1, sb);
                 }
-                sb.AppendLine("[buttons] " + string.Join(" | ", d.Buttons.Values.Select(b => b.Text)));
+                if (d.Buttons.Count > 0)
+                {
+                    sb.AppendLine("[buttons] " + string.Join(" | ", d.Buttons.Values.Select(b => b.Text)));
+                }
             }
             if (Host.Popup is MenuBuilder popup)
             {
@@ -311,36 +407,51 @@ namespace Device
         // A key of an on-screen keyboard: a clickable group of labels (CalcButton, SimpleCalcButton).
         static bool IsKey(View v) => v is ViewGroup g && v.Clickable && g.Children.All(c => !(c is ViewGroup)) && g.Children.OfType<TextView>().Any(t => t.Text != "");
 
-        // The text of each view on screen in tree order, with its id; the keys of one keyboard as rows, one line each.
-        static void Views(View v, int depth, StringBuilder sb)
+        static bool On(View v) => v.Visibility == ViewStates.Visible && v.Shown();
+
+        static float Mid(View v) => Pos(v)[1] + v.Height / 2f;
+
+        // What a view shows on one line: a key, a text (a text box in quotes), a group whose texts sit on one line; else null.
+        static string Line(View v)
         {
-            if (v.Visibility != ViewStates.Visible || !v.Shown() && !(v is ViewGroup))
+            if (IsKey(v) || v is TextView)
             {
-                return;
+                return IsKey(v) ? Key(v) : v is EditText e ? "\"" + e.Text + "\"" : ((TextView)v).Text.Trim().Replace("\n", " ⏎ ");
             }
-            string id = IdName(v), text = (v as TextView)?.Text;
-            if (IsKey(v))
+            var texts = Tree(v).OfType<TextView>().Where(t => On(t) && (t is EditText || t.Text.Trim() != "")).ToList();
+            bool one = texts.Count > 0 && !(v is ScrollView) && !Tree(v).Any(IsKey) && texts.All(t => Math.Abs(Mid(t) - Mid(texts[0])) < texts[0].Height / 2f);
+            return one ? string.Join("  ", texts.Select(Line)) : null;
+        }
+
+        static string Ids(IEnumerable<View> views) => string.Join(" ", views.SelectMany(Tree).Select(IdName).Where(n => n != null).Select(n => "#" + n));
+
+        // The screen in tree order (siblings top to bottom): a view with one line of text (a key, a label, a list row) with
+        // the ids in it, side by side with its siblings on the same screen row (a keyboard row, a matrix row); a larger
+        // group as its id, then its children, with a note where a scroll view holds more than it shows.
+        static void Views(IList<View> views, int depth, StringBuilder sb)
+        {
+            var done = new HashSet<View>();
+            foreach (View c in views.Where(c => c.Visibility == ViewStates.Visible).OrderBy(c => Pos(c)[1]).ToList())
             {
-                var g = (ViewGroup)v.Parent;
-                if (g.Children.FirstOrDefault(k => k.Visibility == ViewStates.Visible && k.Shown() && IsKey(k)) == v)
+                string line = Line(c), id = IdName(c);
+                var row = line == null || done.Contains(c) ? new List<View>()
+                    : views.Where(x => On(x) && !done.Contains(x) && Pos(x)[1] == Pos(c)[1] && Line(x) is string l && l != "").OrderBy(x => Pos(x)[0]).ToList();
+                done.UnionWith(row);
+                if (row.Count > 0)
                 {
-                    foreach (var row in g.Children.Where(k => k.Visibility == ViewStates.Visible && k.Shown() && IsKey(k)).GroupBy(k => Pos(k)[1]).OrderBy(r => r.Key))
-                    {
-                        sb.Append(' ', depth * 2).AppendLine(string.Join(" ", row.OrderBy(k => Pos(k)[0]).Select(Key)));
-                    }
+                    string text = string.Join(row.All(IsKey) ? " " : "  ", row.Select(Line)), ids = Ids(row);
+                    sb.Append(' ', depth * 2).AppendLine(ids == "" ? text : text + "  " + ids);
                 }
-                return;
-            }
-            if (!string.IsNullOrEmpty(text) || id != null && v.Shown())
-            {
-                depth++;
-                sb.Append(' ', depth * 2 - 2).Append(text?.Replace("\n", " ⏎ ")).AppendLine(id == null ? "" : (string.IsNullOrEmpty(text) ? "#" : "  #") + id);
-            }
-            if (v is ViewGroup vg)
-            {
-                foreach (View c in vg.Children.ToArray())
+                else if (!done.Contains(c) && id != null && c.Shown())
                 {
-                    Views(c, depth, sb);
+                    sb.Append(' ', depth * 2).AppendLine("#" + id);
+                }
+                if (line == null && c is ViewGroup g)
+                {
+                    int inner = id != null && c.Shown() ? depth + 1 : depth, below = g.Children.Select(x => x.Top + x.Height).DefaultIfEmpty(0).Max() - c.Height - c.ScrollY;
+                    sb.Append(c is ScrollView && c.ScrollY > 0 ? new string(' ', inner * 2) + "(more above)\n" : "");
+                    Views(g.Children, inner, sb);
+                    sb.Append(c is ScrollView && below > 0 ? new string(' ', inner * 2) + "(more below)\n" : "");
                 }
             }
         }

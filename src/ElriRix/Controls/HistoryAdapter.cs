@@ -56,8 +56,9 @@ namespace ElriRix.Controls
 
             math.Content = App.Store.History[position].equ;
             // Results are printed in the short form with the configured number length, so long
-            // results may not show all digits.
-            res.Content = App.Store.History[position].RES.ToString (App.Store.Settings.NumLenght, ElriRix.PrintType.Short);
+            // results may not show all digits; one kept without its value (a matrix or list read
+            // back from the file, an error) shows its result text.
+            res.Content = App.Store.History[position].RES?.ToString (App.Store.Settings.NumLenght, ElriRix.PrintType.Short) ?? App.Store.History[position].result;
             date.Text = App.Store.History[position].time;
             date.SetTextColor (Android.Graphics.Color.Black);
             return item;
