@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Android.App;
 using Android.Preferences;
 using Android.Support.V7.Widget;
@@ -45,7 +46,8 @@ namespace Device
             string line;
             while ((line = Prompt()) != null && line.Trim() != "quit")
             {
-                line = line.TrimEnd('\r');
+                // Keys drawn with the app's icon fonts show private-use characters, written \uE802 on screen and in actions.
+                line = Regex.Replace(line.TrimEnd('\r'), @"\\u([0-9A-Fa-f]{4})", m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString());
                 if (line.Trim().Length == 0)
                 {
                     continue;
@@ -344,7 +346,7 @@ namespace Device
                     sb.AppendLine("! the device could not read the screen: " + e);
                 }
             }));
-            Console.Write(sb.ToString());
+            Console.Write(Regex.Replace(sb.ToString(), "[\uE000-\uF8FF]", m => "\\u" + ((int)m.Value[0]).ToString("X4")));
             Console.Out.Flush();
         }
 
