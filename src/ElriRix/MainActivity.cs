@@ -675,7 +675,7 @@ namespace ElriRix
 						alert.SetTitle(App.loader.GetString(Resource.String.math_error));
 						alert.SetMessage("Too big!");
 						alert.SetPositiveButton(App.loader.GetString(Resource.String.OK), delegate (object senderAlert, DialogClickEventArgs args) { });
-						alert.Create();
+						alert.Create().Show();
 					}
 				}
 				MainTextBlock.AddView(newblock);

@@ -16,9 +16,9 @@ namespace ElriRix.Tests
 
         public static T Id<T>(string name) where T : View => Screen.OfType<T>().First(v => v.Id == ResourceTable.Id("id", name));
 
-        // A key of the calculator's keyboard by its label, else the first view showing that text.
+        // A key of the screen's keyboard by its label, else the first view showing that text.
         public static View Find(string text) =>
-            Tree(Host.Top.FindViewById(ElriRix.Resource.Id.keyBoard)).OfType<TextView>().FirstOrDefault(t => t.Text == text && t.Shown())
+            Tree(Screen.FirstOrDefault(v => v.GetType().Name == "MyKeyboard")).OfType<TextView>().FirstOrDefault(t => t.Text == text && t.Shown())
             ?? Screen.OfType<TextView>().First(t => t.Text == text);
 
         public static void Tap(params string[] texts)
@@ -32,6 +32,8 @@ namespace ElriRix.Tests
         public static void Swipe(string key, int x, int y) => Host.Run(() =>
         {
             View v = Find(key);
+            while (!v.Clickable)
+                v = (View)v.Parent; // the key, not its label
             View.Swipe(v, 1.5f * x * v.Width, 1.5f * y * v.Height);
         });
 
@@ -39,8 +41,10 @@ namespace ElriRix.Tests
         {
             var items = Host.Popup is MenuBuilder popup ? popup.Items : Screen.OfType<Android.Support.V7.Widget.Toolbar>().SelectMany(t => ((MenuBuilder)t.Menu).Items);
             var item = items.First(i => i.Title == title);
-            if (Host.Popup != null)
-                Host.PopupClick(item);
+            var click = Host.Popup != null ? Host.PopupClick : null; // choosing an item closes the popup, as on the device
+            Host.Popup = null;
+            if (click != null)
+                click(item);
             else
                 item.Invoke();
         });
