@@ -122,10 +122,16 @@ namespace StandIn
             }
         });
 
+        // Choosing an item closes the popup, then its listener runs.
         public static void ShowMenu(IMenu menu, Func<IMenuItem, bool> click)
         {
             Popup = menu;
-            PopupClick = click;
+            PopupClick = item =>
+            {
+                Popup = null;
+                PopupClick = null;
+                return click(item);
+            };
         }
 
         public static bool IsUiThread => ui != null && Thread.CurrentThread == ui.Thread;

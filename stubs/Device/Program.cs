@@ -292,11 +292,7 @@ namespace Device
             }
             if (Host.Popup != null)
             {
-                // Choosing an item closes the popup, then its listener runs.
-                var click = Host.PopupClick;
-                Host.Popup = null;
-                Host.PopupClick = null;
-                click?.Invoke(m);
+                Host.PopupClick(m);
             }
             else
             {

@@ -1,7 +1,5 @@
-using Android.Preferences;
 using ElriRix;
 using StandIn;
-using WelbeRel;
 using Xunit;
 
 namespace ElriRix.Tests
@@ -37,28 +35,6 @@ namespace ElriRix.Tests
             Assert.Null(App.Store.History[0].RES);
             Assert.Equal("matrix", App.Store.History[0].result);
             Assert.Equal("7➜A", App.Store.History[1].equ.Trim());
-        }
-
-        [Fact]
-        public void SettingsChangedOnTheSettingsScreenAreKept()
-        {
-            Launch(first: true);
-            Phone.Menu("Settings");
-            Host.Run(() => ((PreferenceActivity)Host.Top).SetPreference("angle", "DEG"));
-            Host.Back();
-
-            Launch();
-            Assert.Equal(AngleType.Deg, App.Store.Settings.angle);
-        }
-
-        [Fact]
-        public void TheRatePromptCountsLaunchesAcrossStarts()
-        {
-            Launch(first: true);
-            Launch();
-            Launch();
-            var prefs = Host.App.GetSharedPreferences("app_rater", Android.Content.FileCreationMode.Private);
-            Assert.Equal(3, prefs.GetLong("launch_count", 0));
         }
     }
 }

@@ -41,10 +41,8 @@ namespace ElriRix.Tests
         {
             var items = Host.Popup is MenuBuilder popup ? popup.Items : Screen.OfType<Android.Support.V7.Widget.Toolbar>().SelectMany(t => ((MenuBuilder)t.Menu).Items);
             var item = items.First(i => i.Title == title);
-            var click = Host.Popup != null ? Host.PopupClick : null; // choosing an item closes the popup, as on the device
-            Host.Popup = null;
-            if (click != null)
-                click(item);
+            if (Host.Popup != null)
+                Host.PopupClick(item);
             else
                 item.Invoke();
         });
