@@ -241,7 +241,7 @@ namespace Android.App
             }
 
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) =>
-                Button(-1, text, (d, which) => handler?.Invoke(d, new DialogClickEventArgs(which)));
+                Button(-1, text, (d, which) => handler?.Invoke(d, new DialogClickEventArgs()));
 
             public virtual Builder SetPositiveButton(string text, IDialogInterfaceOnClickListener listener) => Button(-1, text, (d, which) => listener?.OnClick(d, which));
 

@@ -132,12 +132,6 @@ namespace Android.Content
 
     public class DialogClickEventArgs : EventArgs
     {
-        public DialogClickEventArgs(int which)
-        {
-            Which = which;
-        }
-
-        public int Which { get; }
     }
 
     public class ActivityNotFoundException : Java.Lang.RuntimeException
@@ -187,7 +181,6 @@ namespace Android.Content
                 {
                     "boolean" => bool.Parse(v),
                     "long" => long.Parse(v),
-                    "int" => int.Parse(v),
                     _ => e.Value
                 };
             }
@@ -264,7 +257,7 @@ namespace Android.Content
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.WriteAllText(path, "<?xml version='1.0' encoding='utf-8' standalone='yes' ?>\n" + new XElement("map", values.Select(kv => kv.Value is string s
                     ? new XElement("string", new XAttribute("name", kv.Key), s)
-                    : new XElement(kv.Value is bool ? "boolean" : kv.Value is int ? "int" : "long", new XAttribute("name", kv.Key), new XAttribute("value", kv.Value)))));
+                    : new XElement(kv.Value is bool ? "boolean" : "long", new XAttribute("name", kv.Key), new XAttribute("value", kv.Value)))));
             }
             ISharedPreferencesOnSharedPreferenceChangeListener[] all;
             lock (listeners)
@@ -389,12 +382,10 @@ namespace Android.Content.Res
 
     public class ColorStateList : Java.Lang.Object
     {
-        internal readonly int[][] States;
         internal readonly int[] Colors;
 
         public ColorStateList(int[][] states, int[] colors)
         {
-            States = states;
             Colors = colors;
         }
     }
@@ -431,7 +422,6 @@ namespace Android.Content.PM
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string VersionName;
         public int VersionCode;
     }
 
@@ -446,7 +436,7 @@ namespace Android.Content.PM
         }
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => packageName == ResourceTable.Package
-            ? new PackageInfo { VersionName = ResourceTable.ManifestValue("versionName"), VersionCode = int.Parse(ResourceTable.ManifestValue("versionCode")) }
+            ? new PackageInfo { VersionCode = int.Parse(ResourceTable.ManifestValue("versionCode")) }
             : throw new NameNotFoundException(packageName);
 
         // The app's own activities, and the phone's handlers for intents it shows (choosers, links, mail).

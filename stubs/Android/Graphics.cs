@@ -1,5 +1,4 @@
-// Stand-in for Mono.Android's Android.Graphics and Android.Graphics.Drawables: colours, fonts and drawables that hold their values; nothing is drawn.
-using System.Collections.Generic;
+// Stand-in for Mono.Android's Android.Graphics and Android.Graphics.Drawables: colours, fonts and drawables; nothing is drawn.
 using System.Globalization;
 using Android.Content.Res;
 
@@ -110,42 +109,28 @@ namespace Android.Graphics.Drawables
 
     public class Drawable : Java.Lang.Object
     {
-        internal int[] State = new int[0];
-
         public virtual int Alpha { get; set; } = 255;
 
-        public virtual bool SetState(int[] stateSet)
-        {
-            State = stateSet;
-            return true;
-        }
+        public virtual bool SetState(int[] stateSet) => true;
 
         public void SetBounds(int left, int top, int right, int bottom)
         {
         }
     }
 
-    public class ColorDrawable : Drawable
-    {
-        public ColorDrawable(Color color)
-        {
-            Color = color;
-        }
-
-        public Color Color { get; }
-    }
-
     public class GradientDrawable : Drawable
     {
-        internal int Color, StrokeColor;
-
-        public void SetColor(int argb) => Color = argb;
+        public void SetColor(int argb)
+        {
+        }
 
         public void SetCornerRadius(float radius)
         {
         }
 
-        public void SetStroke(int width, int color) => StrokeColor = color;
+        public void SetStroke(int width, int color)
+        {
+        }
 
         public void SetGradientType(GradientType gradient)
         {
@@ -154,11 +139,8 @@ namespace Android.Graphics.Drawables
 
     public class LayerDrawable : Drawable
     {
-        internal readonly Drawable[] Layers;
-
         public LayerDrawable(Drawable[] layers)
         {
-            Layers = layers;
         }
 
         public void SetLayerInset(int index, int l, int t, int r, int b)
@@ -168,9 +150,9 @@ namespace Android.Graphics.Drawables
 
     public class StateListDrawable : Drawable
     {
-        internal readonly List<(int[] States, Drawable Drawable)> States = new List<(int[], Drawable)>();
-
-        public void AddState(int[] stateSet, Drawable drawable) => States.Add((stateSet, drawable));
+        public void AddState(int[] stateSet, Drawable drawable)
+        {
+        }
     }
 }
 

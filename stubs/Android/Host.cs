@@ -8,7 +8,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
@@ -326,7 +325,6 @@ namespace StandIn
         static readonly Dictionary<int, (string Type, string Name)> names = new Dictionary<int, (string, string)>();
         static readonly Dictionary<string, string> values = new Dictionary<string, string>();
         static readonly Dictionary<string, string[]> arrays = new Dictionary<string, string[]>();
-        static readonly Dictionary<string, (string Parent, Dictionary<string, string> Items)> styles = new Dictionary<string, (string, Dictionary<string, string>)>();
         static XElement manifest;
         static int nextId = 0x7e000000;
 
@@ -339,12 +337,11 @@ namespace StandIn
             names.Clear();
             values.Clear();
             arrays.Clear();
-            styles.Clear();
             manifest = null;
             var designer = app.GetCustomAttribute<ResourceDesignerAttribute>();
             foreach (Type nested in designer == null ? System.Type.EmptyTypes : app.GetType(designer.FullName, true).GetNestedTypes())
             {
-                string type = nested.Name switch { "Attribute" => "attr", "Dimension" => "dimen", "Boolean" => "bool", _ => nested.Name.ToLowerInvariant() };
+                string type = nested.Name.ToLowerInvariant();
                 foreach (FieldInfo f in nested.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))
                 {
                     int id = (int)f.GetValue(null);
@@ -358,17 +355,13 @@ namespace StandIn
                 foreach (XElement e in XElement.Load(file).Elements())
                 {
                     string name = (string)e.Attribute("name"), kind = e.Name.LocalName;
-                    if (kind == "style")
+                    if (kind.EndsWith("array"))
                     {
-                        styles[name] = ((string)e.Attribute("parent"), e.Elements("item").ToDictionary(i => (string)i.Attribute("name"), i => i.Value.Trim()));
-                    }
-                    else if (kind.EndsWith("array"))
-                    {
-                        arrays[name] = e.Elements("item").Select(Text).ToArray();
+                        arrays[name] = e.Elements("item").Select(i => i.Value).ToArray();
                     }
                     else
                     {
-                        values[(kind == "item" ? (string)e.Attribute("type") : kind) + "/" + name] = Text(e);
+                        values[kind + "/" + name] = e.Value;
                     }
                 }
             }
@@ -432,7 +425,7 @@ namespace StandIn
         // The value of a reference such as "@string/name" or "@color/name"; other text is returned as it is.
         internal static string Resolve(string value)
         {
-            if (value == null || !value.StartsWith("@") || value.StartsWith("@android:"))
+            if (value == null || !value.StartsWith("@"))
             {
                 return value;
             }
@@ -463,18 +456,10 @@ namespace StandIn
             return value == "true" ? 1 : value == "false" ? 0 : int.Parse(value, CultureInfo.InvariantCulture);
         }
 
-        // An attribute of a theme: the app's styles/parents first, then the platform theme it derives from.
+        // An attribute of a theme (the app defines no styles): the platform theme's value, light or dark by the theme's name.
         internal static string ThemeItem(string theme, string attr)
         {
-            string style = (theme ?? "Theme.Material").Replace("@android:style/", "").Replace("@style/", "");
-            while (styles.TryGetValue(style, out var s))
-            {
-                if (s.Items.TryGetValue(attr, out string v) || s.Items.TryGetValue("android:" + attr, out v))
-                {
-                    return Resolve(v);
-                }
-                style = s.Parent?.Replace("@android:style/", "").Replace("@style/", "") ?? (style.Contains('.') ? style.Substring(0, style.LastIndexOf('.')) : "Theme.Material");
-            }
+            string style = theme ?? "Theme.Material";
             bool light = style.Contains(".Light"), darkBar = !light || style.Contains("DarkActionBar");
             return attr switch
             {
@@ -488,42 +473,8 @@ namespace StandIn
 
         internal static string Package => ManifestValue("package");
 
-        // An attribute of the manifest's root: "package", or "versionCode"/"versionName" of the android namespace.
+        // An attribute of the manifest's root: "package", or "versionCode" of the android namespace.
         internal static string ManifestValue(string attr) =>
             (string)(manifest ??= XElement.Load(Path.Combine(AppDir, "AndroidManifest.xml"))).Attribute(attr == "package" ? attr : A + attr);
-
-        // Text of a string resource as aapt compiles it: escapes, quotes, runs of white space made one.
-        static string Text(XElement e)
-        {
-            var sb = new StringBuilder();
-            bool quoted = false, space = false;
-            string s = e.Value;
-            for (int i = 0; i < s.Length; i++)
-            {
-                char c = s[i];
-                if (c == '"')
-                {
-                    quoted = !quoted;
-                    continue;
-                }
-                if (!quoted && char.IsWhiteSpace(c))
-                {
-                    space = sb.Length > 0;
-                    continue;
-                }
-                if (space)
-                {
-                    sb.Append(' ');
-                    space = false;
-                }
-                if (c == '\\' && i + 1 < s.Length)
-                {
-                    c = s[++i];
-                    c = c == 'n' ? '\n' : c == 't' ? '\t' : c;
-                }
-                sb.Append(c);
-            }
-            return sb.ToString();
-        }
     }
 }

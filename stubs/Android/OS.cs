@@ -161,7 +161,7 @@ namespace Android.Preferences
 
         static void Put(ISharedPreferencesEditor edit, PreferenceItem p, string value)
         {
-            if (p.Kind == "CheckBoxPreference" || p.Kind == "SwitchPreference")
+            if (p.Kind == "CheckBoxPreference")
             {
                 edit.PutBoolean(p.Key, bool.Parse(value));
             }
@@ -187,8 +187,6 @@ namespace Android.Util
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density = Host.Density;
-        public int WidthPixels = Host.ScreenWidth;
-        public int HeightPixels = Host.ScreenHeight;
     }
 
     public class TypedValue : Java.Lang.Object
@@ -249,20 +247,6 @@ namespace Android.Database.Sqlite
 }
 
 namespace Android.Support.V4.Widget
-{
-    public class Placeholder
-    {
-    }
-}
-
-namespace MyControlAndroid
-{
-    public class Placeholder
-    {
-    }
-}
-
-namespace WelbeRel.MatrixEditor
 {
     public class Placeholder
     {

@@ -109,7 +109,5 @@ namespace Android.Support.V7.Widget
         public void SetTitleTextColor(int color)
         {
         }
-
-        internal override ViewGroup.LayoutParams DefaultParams() => new ViewGroup.MarginLayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
     }
 }

@@ -62,20 +62,14 @@ namespace Android.Views
     {
         internal readonly List<MenuItemImpl> Items = new List<MenuItemImpl>();
 
-        public IMenuItem Add(string title) => Insert(title, 0);
+        public IMenuItem Add(string title) => Insert(title);
 
         public IMenuItem GetItem(int index) => Items[index];
 
-        // As Android: after every item whose order is not greater.
-        internal MenuItemImpl Insert(string title, int order)
+        internal MenuItemImpl Insert(string title)
         {
-            var item = new MenuItemImpl { Title = title, Order = order };
-            int i = Items.Count;
-            while (i > 0 && Items[i - 1].Order > order)
-            {
-                i--;
-            }
-            Items.Insert(i, item);
+            var item = new MenuItemImpl { Title = title };
+            Items.Add(item);
             return item;
         }
     }
@@ -83,7 +77,6 @@ namespace Android.Views
     internal class MenuItemImpl : Java.Lang.Object, IMenuItem
     {
         internal string Title;
-        internal int Order;
         internal bool Enabled = true;
         IMenuItemOnMenuItemClickListener listener;
 
@@ -189,14 +182,13 @@ namespace Android.Views
 
         public class LongClickEventArgs : EventArgs
         {
-            public bool Handled { get; set; } = true;
         }
 
         public class LayoutChangeEventArgs : EventArgs
         {
         }
 
-        public virtual void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
+        public virtual void SetBackgroundColor(Color color) => Background = new Drawable();
 
         public virtual void SetBackgroundDrawable(Drawable background) => Background = background;
 
@@ -253,8 +245,6 @@ namespace Android.Views
             outRect.Bottom = Top + height;
         }
 
-        public virtual bool PerformClick() => CallOnClick();
-
         public virtual bool CallOnClick()
         {
             if (Click == null)
@@ -268,13 +258,8 @@ namespace Android.Views
         // As Android: the LongClick handlers, else the context menu of a view registered for one.
         public virtual bool PerformLongClick()
         {
-            bool handled = false;
-            if (LongClick != null)
-            {
-                var e = new LongClickEventArgs();
-                LongClick(this, e);
-                handled = e.Handled;
-            }
+            bool handled = LongClick != null;
+            LongClick?.Invoke(this, new LongClickEventArgs());
             if (!handled && ContextMenuRegistered)
             {
                 var menu = new MenuBuilder();
@@ -333,7 +318,7 @@ namespace Android.Views
                 case MotionEventActions.Up:
                     if (pressed && inside && !longDone)
                     {
-                        PerformClick();
+                        CallOnClick();
                     }
                     pressed = false;
                     break;
@@ -735,7 +720,7 @@ namespace Android.Views
 
         public virtual View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
-        public virtual View Inflate(int resource, ViewGroup root, bool attachToRoot) => StandIn.Inflater.Layout(context, resource, root, attachToRoot);
+        public virtual View Inflate(int resource, ViewGroup root, bool attachToRoot) => StandIn.Inflater.Layout(context, resource, root);
     }
 }
 

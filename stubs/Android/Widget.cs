@@ -14,8 +14,7 @@ namespace Android.Widget
 
     public enum LayoutRules
     {
-        LeftOf = 0, RightOf = 1, Above = 2, Below = 3, AlignParentLeft = 9, AlignParentTop = 10, AlignParentRight = 11,
-        AlignParentBottom = 12, CenterInParent = 13, CenterHorizontal = 14, CenterVertical = 15
+        AlignParentLeft = 9, AlignParentTop = 10, AlignParentRight = 11, AlignParentBottom = 12, CenterInParent = 13
     }
 
     public enum ToastLength { Short = 0 }
@@ -58,7 +57,7 @@ namespace Android.Widget
             set => size = value * StandIn.Host.Density;
         }
 
-        public virtual void SetTextSize(ComplexUnitType unit, float size) => this.size = unit == ComplexUnitType.Px ? size : size * StandIn.Host.Density;
+        public virtual void SetTextSize(ComplexUnitType unit, float size) => this.size = size;
 
         public virtual GravityFlags Gravity { get; set; }
 
@@ -215,7 +214,7 @@ namespace Android.Widget
         {
         }
 
-        // Children placed by their rules: parent edges, centre, or next to a sibling.
+        // Children placed by their rules: parent edges or centre.
         internal override bool Arrange()
         {
             bool changed = false;
@@ -228,38 +227,21 @@ namespace Android.Widget
                 int x = PadL + c.MarginL, y = PadT + c.MarginT;
                 if (c.LayoutParameters is LayoutParams p)
                 {
-                    View a;
                     if (p.Has(LayoutRules.AlignParentRight))
                     {
                         x = Width - PadR - p.RightMargin - c.MeasuredW;
                     }
-                    else if (p.Has(LayoutRules.CenterInParent) || p.Has(LayoutRules.CenterHorizontal))
+                    else if (p.Has(LayoutRules.CenterInParent))
                     {
                         x = (Width - c.MeasuredW) / 2;
-                    }
-                    else if ((a = Anchor(p, LayoutRules.RightOf)) != null)
-                    {
-                        x = a.Left + a.Width + (a.Margins?.RightMargin ?? 0) + p.LeftMargin;
-                    }
-                    else if ((a = Anchor(p, LayoutRules.LeftOf)) != null)
-                    {
-                        x = a.Left - a.MarginL - p.RightMargin - c.MeasuredW;
                     }
                     if (p.Has(LayoutRules.AlignParentBottom))
                     {
                         y = Height - PadB - p.BottomMargin - c.MeasuredH;
                     }
-                    else if (p.Has(LayoutRules.CenterInParent) || p.Has(LayoutRules.CenterVertical))
+                    else if (p.Has(LayoutRules.CenterInParent))
                     {
                         y = (Height - c.MeasuredH) / 2;
-                    }
-                    else if ((a = Anchor(p, LayoutRules.Below)) != null)
-                    {
-                        y = a.Top + a.Height + (a.Margins?.BottomMargin ?? 0) + p.TopMargin;
-                    }
-                    else if ((a = Anchor(p, LayoutRules.Above)) != null)
-                    {
-                        y = a.Top - a.MarginT - p.BottomMargin - c.MeasuredH;
                     }
                 }
                 changed |= c.Layout(x, y);
@@ -267,20 +249,17 @@ namespace Android.Widget
             return changed;
         }
 
-        View Anchor(LayoutParams p, LayoutRules rule) => p.Rules.TryGetValue(rule, out int id) && id > 0 ? Children.Find(c => c.Id == id) : null;
-
         public new class LayoutParams : MarginLayoutParams
         {
-            // Rule -> -1 (true) or the id of the sibling it refers to.
-            internal readonly Dictionary<LayoutRules, int> Rules = new Dictionary<LayoutRules, int>();
+            internal readonly HashSet<LayoutRules> Rules = new HashSet<LayoutRules>();
 
             public LayoutParams(int w, int h) : base(w, h)
             {
             }
 
-            public virtual void AddRule(LayoutRules verb) => Rules[verb] = -1;
+            public virtual void AddRule(LayoutRules verb) => Rules.Add(verb);
 
-            internal bool Has(LayoutRules rule) => Rules.ContainsKey(rule);
+            internal bool Has(LayoutRules rule) => Rules.Contains(rule);
         }
     }
 
@@ -537,14 +516,9 @@ namespace Android.Widget
 
         public void Inflate(int menuRes) => StandIn.Inflater.Menu(menuRes, menu);
 
-        // On screen until an item is chosen: its own listener first, else MenuItemClick.
+        // On screen until an item is chosen, which MenuItemClick hears of.
         public void Show() => StandIn.Host.ShowMenu(menu, item =>
         {
-            var m = (MenuItemImpl)item;
-            if (!m.Enabled || m.Invoke())
-            {
-                return m.Enabled;
-            }
             MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(item));
             return MenuItemClick != null;
         });

@@ -158,14 +158,14 @@ namespace Device
                         {
                             v = Find(line);
                         }
-                        catch (Fail) when (Host.Dialog?.Buttons.Values.Any(b => b.Text == line) == true || MenuItems().Any(i => i.Title == line))
+                        catch (Fail) when (HasButton(line) || MenuItems().Any(i => i.Title == line))
                         {
                         }
                         if (v != null)
                         {
                             View.Tap(v);
                         }
-                        else if (Host.Dialog?.Buttons.Values.Any(b => b.Text == line) == true)
+                        else if (HasButton(line))
                         {
                             Button(line);
                         }
@@ -300,9 +300,11 @@ namespace Device
             }
         }
 
+        static bool HasButton(string text) => Host.Dialog?.Buttons.Values.Any(b => b.Text == text) == true;
+
         static void Button(string text)
         {
-            if (Host.Dialog == null || !Host.Dialog.Buttons.Values.Any(b => b.Text == text))
+            if (!HasButton(text))
             {
                 throw new Fail("no dialog button " + text);
             }
@@ -355,7 +357,7 @@ namespace Device
                 Views(new[] { top.Window.DecorView }, 0, sb);
                 foreach (var t in Tree(top.Window.DecorView).OfType<Toolbar>())
                 {
-                    sb.AppendLine("[menu] " + string.Join(" | ", ((MenuBuilder)t.Menu).Items.Select(i => i.Title + (i.Enabled ? "" : " (disabled)"))));
+                    sb.AppendLine("[menu] " + Titles(((MenuBuilder)t.Menu).Items));
                 }
                 if (top is PreferenceActivity pa)
                 {
@@ -388,7 +390,7 @@ namespace Device
             }
             if (Host.Popup is MenuBuilder popup)
             {
-                sb.AppendLine("-- menu: " + string.Join(" | ", popup.Items.Select(i => i.Title + (i.Enabled ? "" : " (disabled)"))));
+                sb.AppendLine("-- menu: " + Titles(popup.Items));
             }
             foreach (string t in Host.Toasts)
             {
@@ -402,10 +404,10 @@ namespace Device
             Host.OutsideIntents.Clear();
         }
 
+        static string Titles(List<MenuItemImpl> items) => string.Join(" | ", items.Select(i => i.Title + (i.Enabled ? "" : " (disabled)")));
+
         // A key of an on-screen keyboard: a clickable group of labels (CalcButton, SimpleCalcButton).
         static bool IsKey(View v) => v is ViewGroup g && v.Clickable && g.Children.All(c => !(c is ViewGroup)) && g.Children.OfType<TextView>().Any(t => t.Text != "");
-
-        static bool On(View v) => v.Visibility == ViewStates.Visible && v.Shown();
 
         static float Mid(View v) => Pos(v)[1] + v.Height / 2f;
 
@@ -416,7 +418,7 @@ namespace Device
             {
                 return IsKey(v) ? Key(v) : v is EditText e ? "\"" + e.Text + "\"" : ((TextView)v).Text.Trim().Replace("\n", " ⏎ ");
             }
-            var texts = Tree(v).OfType<TextView>().Where(t => On(t) && (t is EditText || t.Text.Trim() != "")).ToList();
+            var texts = Tree(v).OfType<TextView>().Where(t => t.Shown() && (t is EditText || t.Text.Trim() != "")).ToList();
             bool one = texts.Count > 0 && !(v is ScrollView) && !Tree(v).Any(IsKey) && texts.All(t => Math.Abs(Mid(t) - Mid(texts[0])) < texts[0].Height / 2f);
             return one ? string.Join("  ", texts.Select(Line)) : null;
         }
@@ -433,7 +435,7 @@ namespace Device
             {
                 string line = Line(c), id = IdName(c);
                 var row = line == null || done.Contains(c) ? new List<View>()
-                    : views.Where(x => On(x) && !done.Contains(x) && Pos(x)[1] == Pos(c)[1] && Line(x) is string l && l != "").OrderBy(x => Pos(x)[0]).ToList();
+                    : views.Where(x => x.Shown() && !done.Contains(x) && Pos(x)[1] == Pos(c)[1] && Line(x) is string l && l != "").OrderBy(x => Pos(x)[0]).ToList();
                 done.UnionWith(row);
                 if (row.Count > 0)
                 {
