@@ -6,8 +6,8 @@ using WelbeRel;
 namespace ElriRix
 {
 	/// <summary>
-	/// The settings screen: each changed preference is written into App.Store.Settings, which App
-	/// saves when this screen pauses.
+	/// The settings screen: each changed preference is written into App.Store.Settings (the number
+	/// length when the screen pauses), which App saves when this screen pauses.
 	/// </summary>
 	public partial class GeneralOptions
 	{
@@ -29,7 +29,6 @@ namespace ElriRix
 			var settings = App.Store.Settings;
 			switch (key)
 			{
-				case "NumLenght": settings.NumLenght = int.TryParse(sharedPreferences.GetString(key, ""), out int length) ? length : settings.NumLenght; break;
 				case "TextSize": settings.TextSize = int.TryParse(sharedPreferences.GetString(key, ""), out int size) ? size : settings.TextSize; break;
 				case "ModeType": settings.ModeType = (HistType)int.Parse(sharedPreferences.GetString(key, "1")); break;
 				case "angle": settings.angle = (AngleType)int.Parse(sharedPreferences.GetString(key, "0")); break;

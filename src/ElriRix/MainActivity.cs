@@ -708,25 +708,22 @@ namespace ElriRix
 			// mode.
 			if ((curr_index == -1) && CalcHistoryItems(App.Store.Settings.ModeType) == 0)
 				return;
-			if (curr_index < App.Store.History.Count)
+			if (curr_index > 0)
 			{
 				if (App.Store.History.Count == 0)
 					return;
 
 				var prev_index = curr_index;
-				// Moves forward past entries from other modes. If the walk runs off the end, the
-				// previous index is restored, so the last match stays selected.
-				if (curr_index != App.Store.History.Count - 1)
+				// Moves back towards newer entries, past entries from other modes. If the walk runs
+				// past the newest, the previous index is restored, so the newest match stays selected.
+				curr_index--;
+				while (App.Store.History[curr_index].mode != App.Store.Settings.ModeType)
 				{
-					curr_index++;
-					while (App.Store.History[curr_index].mode != App.Store.Settings.ModeType)
-					{
-						curr_index++;
-						if (curr_index == App.Store.History.Count)
-							break;
-					}
+					curr_index--;
+					if (curr_index == -1)
+						break;
 				}
-				if (curr_index == App.Store.History.Count)
+				if (curr_index == -1)
 					curr_index = prev_index;
 
 				main_str = App.Store.History[curr_index].equ;

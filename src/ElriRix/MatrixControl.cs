@@ -732,6 +732,7 @@ namespace ElriRix
 			{
 				NumLenght = 10;
 			}
+			App.Store.Settings.NumLenght = NumLenght;
 
 			PreferenceManager.GetDefaultSharedPreferences(this).UnregisterOnSharedPreferenceChangeListener(this);
 			base.OnPause();

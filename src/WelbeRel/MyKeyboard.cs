@@ -1476,7 +1476,9 @@ namespace WelbeRel
 		{
 			// Names in funk2 get two argument slots and names in funk3 get three. Single-argument
 			// functions from the matrix or list panel get a Mat() or List() placeholder. Example:
-			// "det" from MATDET gives "det(Mat())".
+			// "det" from MATDET gives "det(Mat())". A corner with no text gives null.
+			if (str == null)
+				return null;
 			if (Calculate.funk2.Any(str.Equals))
 				return str + "(,)";
 			else
@@ -1521,9 +1523,9 @@ namespace WelbeRel
 				}
 			}
 
-			// The inserted text (_TextMain) takes priority. The visible label is used only when no
-			// inserted text is set.
-			string AddedStr = AddBrackets((sender as CalcButton)._TextMain ?? (sender as CalcButton).MainText, sender as CalcButton);
+			// The inserted text (_TextMain) takes priority, except in letter mode on a key whose
+			// label was swapped to a letter. The visible label is used otherwise.
+			string AddedStr = AddBrackets((this.IsMat && (sender as CalcButton).LetterText != null ? null : (sender as CalcButton)._TextMain) ?? (sender as CalcButton).MainText, sender as CalcButton);
 			this.Input?.Invoke(sender, new MyEventArgs(AddedStr, InputType.Click, sender));
 
 			// Letter mode starts after entering a Mat or List placeholder, so the variable name
@@ -1555,6 +1557,8 @@ namespace WelbeRel
 				this.SwitchKeyboard(KeyboardMargin.Numbers);
 			}
 			string AddedStr = AddBrackets((sender as CalcButton)._TextFuncUp ?? (sender as CalcButton).TextFuncUp, sender as CalcButton);
+			if (AddedStr == null)
+				return;
 			this.Input?.Invoke(sender, new MyEventArgs(AddedStr, InputType.FuncUp, sender));
 		}
 
@@ -1569,6 +1573,8 @@ namespace WelbeRel
 				this.SwitchKeyboard(KeyboardMargin.Numbers);
 			}
 			string AddedStr = AddBrackets((sender as CalcButton)._TextFuncDown ?? (sender as CalcButton).TextFuncDown, sender as CalcButton);
+			if (AddedStr == null)
+				return;
 			this.Input?.Invoke(sender, new MyEventArgs(AddedStr, InputType.FuncDown, sender));
 		}
 
@@ -1583,6 +1589,8 @@ namespace WelbeRel
 				this.SwitchKeyboard(KeyboardMargin.Numbers);
 			}
 			string AddedStr = AddBrackets((sender as CalcButton)._TextLetter ?? (sender as CalcButton).LetterText, sender as CalcButton);
+			if (AddedStr == null)
+				return;
 			this.Input?.Invoke(sender, new MyEventArgs(AddedStr, InputType.Letter, sender));
 		}
 
@@ -1599,6 +1607,8 @@ namespace WelbeRel
 			// Unlike the other swipes, this sends the visible EngText as is, with no separate
 			// insert text.
 			string AddedStr = AddBrackets((sender as CalcButton).EngText, sender as CalcButton);
+			if (AddedStr == null)
+				return;
 			this.Input?.Invoke(sender, new MyEventArgs(AddedStr, InputType.Pico, sender));
 		}
 

@@ -56,6 +56,9 @@ namespace ElriRix.Tests
             Assert.Equal(new[] { "-2/1", "1/1", "3/2", "-1/2" }, inverse.CmplxMass.SelectMany(row => row.Select(c => c.re)));
             var transposed = Assert.IsType<Mtrx>(Calc("trn(Mat(A))"));
             Assert.Equal(new[] { "1/1", "3/1", "2/1", "4/1" }, transposed.CmplxMass.SelectMany(row => row.Select(c => c.re)));
+            Calc("[[1,2,3],[4,5,6]]➜Mat(B)");
+            Calc("7➜Mat(B)[1,3]");
+            Assert.Equal(new[] { "1/1", "2/1", "7/1" }, App.Store.Data.matrixs[1].CmplxMass[0].Select(c => c.re));
         }
 
         [Fact]

@@ -76,13 +76,14 @@ namespace ElriRix.Tests
             Phone.Swipe("7", 0, 1); // left edge: prefix ᴘ
             Phone.Swipe("=", 0, -1); // right edge: ':'
             Phone.Swipe(".", -1, 1); // prefix f
-            Assert.Equal("BᴛAᴘ:f", Phone.Boxes()[0]);
+            Phone.Swipe("0", 0, 1); // bottom edge, no down-left text: π alone
+            Assert.Equal("BᴛAᴘ:fπ", Phone.Boxes()[0]);
             Phone.Swipe("ກ", 0, 1); // right edge: AC
             Assert.Equal(new[] { "" }, Phone.Boxes());
         }
 
         [Fact]
-        public void LeftRightAndDelEditAtTheCursorAndUpBringsBackEarlierFormulas()
+        public void LeftRightAndDelEditAtTheCursorAndUpAndDownStepThroughEarlierFormulas()
         {
             OpenCalculator();
             Phone.Tap("1", "+", "2", "=", "3", "=", "1", "2");
@@ -92,6 +93,8 @@ namespace ElriRix.Tests
             Assert.Equal("3", Phone.Boxes()[4]);
             Phone.Tap("↑");
             Assert.Equal("1+2", Phone.Boxes()[4]);
+            Phone.Tap("↓");
+            Assert.Equal("3", Phone.Boxes()[4]);
         }
 
         [Fact]

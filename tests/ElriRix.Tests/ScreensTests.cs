@@ -102,6 +102,14 @@ namespace ElriRix.Tests
         }
 
         [Fact]
+        public void InLetterModeAMatricesPageKeyTypesTheLetterItShows()
+        {
+            OpenCalculator();
+            Phone.Tap("MORE", "\ue802", "det", "MORE", "\ue802", "M");
+            Assert.Equal("det(Mat(M))", Phone.Boxes()[0]);
+        }
+
+        [Fact]
         public void ArrowsMoveTheEditorsSelectedCell()
         {
             OpenCalculator();
@@ -268,6 +276,18 @@ namespace ElriRix.Tests
             AppHost.Start(phone);
             var s = App.Store.Settings;
             Assert.Equal((7, HistType.HEX, AngleType.Grad, ThemeMode.Dark, false, 20), (s.NumLenght, s.ModeType, s.angle, s.Theme, s.color, s.TextSize));
+        }
+
+        [Fact]
+        public void ANumberLengthThatIsNotANumberFallsBackTo10()
+        {
+            OpenCalculator();
+            Phone.Menu("Settings");
+            var screen = (PreferenceActivity)Host.Top;
+            Host.Run(() => screen.SetPreference("Number length", "4"));
+            Host.Run(() => screen.SetPreference("Number length", "abc"));
+            Host.Back();
+            Assert.Equal(10, App.Store.Settings.NumLenght);
         }
 
         [Fact]

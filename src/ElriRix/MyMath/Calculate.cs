@@ -1520,7 +1520,7 @@ namespace ElriRix.MyMath
                                 if (int.TryParse(main_str.Substring(fstind, main_str.Substring(fstind).IndexOf(',')), out rows) && int.TryParse(main_str.Substring(fstind).Substring(main_str.Substring(fstind).IndexOf(',') + 1, main_str.Substring(fstind).IndexOf("]") - main_str.Substring(fstind).IndexOf(',') - 1), out cols))
                                 {
                                     int fsttind = main_str.IndexOf("➜Mat(") + 5;
-                                    if (App.Store.Data.matrixs[App.VARS_NAMES.IndexOf(main_str[fsttind])].columns < rows || App.Store.Data.matrixs[App.VARS_NAMES.IndexOf(main_str[fsttind])].rows < cols || rows <= 0 || cols <= 0)
+                                    if (App.Store.Data.matrixs[App.VARS_NAMES.IndexOf(main_str[fsttind])].rows < rows || App.Store.Data.matrixs[App.VARS_NAMES.IndexOf(main_str[fsttind])].columns < cols || rows <= 0 || cols <= 0)
                                     {
                                         main_str = need_rem;
                                         return new Tuple<Mth, AtomOper[]>(new Err(App.loader.GetString(Resource.String.error), App.loader.GetString(Resource.String.curr_empty_matr)), null);
