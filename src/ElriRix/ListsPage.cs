@@ -163,7 +163,8 @@ namespace ElriRix
 
 				RowLinearLayout = new LinearLayout (this);
 				RowLinearLayout.Orientation = Orientation.Vertical;
-				for(int i = 0; i < 20;i++)
+				// One label for each row of the grid below: the longest list plus one, at least 20.
+				for(int i = 0; i < Math.Max(App.Store.Data.lists.Max(list => list.length) + 1, 20);i++)
 				{
 					var linearRow = new LinearLayout (this);
 					var rowText = new TextView (this){

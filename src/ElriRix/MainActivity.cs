@@ -564,6 +564,7 @@ namespace ElriRix
 			{
 				if (main_str == " ")
 					return;
+				GetLastAdvancedTextBox().IsEditable = false;
 				var calc_res = await Calculate();
 				AtomOper[] z = calc_res.Item2;
 				Mth res = calc_res.Item1;
@@ -581,8 +582,8 @@ namespace ElriRix
 					return;
 				}
 				// The real part is held as a fraction string. It is whole only when the
-				// denominator is 1, e.g. "255/1".
-				if (!((Cmplx)res).re.EndsWith("/1"))
+				// denominator is 1, e.g. "255/1". No result, a matrix or a list is not whole.
+				if (!(res is Cmplx) || !((Cmplx)res).re.EndsWith("/1"))
 				{
 					AlertDialog.Builder alert = new AlertDialog.Builder(this);
 					alert.SetTitle(App.loader.GetString(Resource.String.error));
@@ -606,6 +607,7 @@ namespace ElriRix
 				}
 				ModesOfCalc.Add(App.Store.Settings.ModeType);
 				curr_index = -1;
+				GetLastAdvancedTextBox().IsEditable = true;
 				GetLastAdvancedTextBox().Content = main_str;
 				GetLastAdvancedTextBox().IsTimerWork = false;
 				GetLastAdvancedTextBox().Update(App.Store.Settings.ModeType);
@@ -684,6 +686,7 @@ namespace ElriRix
 				TextBlockSetUp(r);
 				r.Content = " ";
 				main_str = " ";
+				r.IsTimerWork = true;
 				MainTextBlock.AddView(r);
 				ScrollViewerofTextBlock.FullScroll(FocusSearchDirection.Down);
 				timer = 0;

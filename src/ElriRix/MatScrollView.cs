@@ -44,7 +44,7 @@ namespace ElriRix
         {
             // The offsets passed are the new left and top positions; the old ones are not
             // reported.
-            Scrolling(this, new ScrollEventArgs(l, t));
+            Scrolling?.Invoke(this, new ScrollEventArgs(l, t));
             base.OnScrollChanged(l, t, oldl, oldt);
         }
 

@@ -42,12 +42,12 @@ namespace ElriRix
 			return 0;
 		}
 		/// <summary>
-		/// Recycled cells keep their old delete-icon state, so every branch below sets the icon,
-		/// the name and the size text again.
+		/// Each call adds click handlers for its own position, so a recycled cell is not reused: its
+		/// handlers and delete icon would still belong to the row it showed before.
 		/// </summary>
 		public override View GetView(int position, View convertView, ViewGroup parent)
 		{
-			View view = convertView;
+			View view = null;
 				if (view == null)
 				{	
 					view = LayoutInflater.From(ctx).Inflate(Resource.Layout.mat_list_cell, null);

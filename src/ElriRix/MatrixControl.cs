@@ -62,7 +62,7 @@ namespace ElriRix
 					// 180 to 240 px.
 					if(MainScrollView.ScrollY > (int)pxFromDp(30) * value || (MainScrollView.ScrollY + MainScrollView.Height) < (int)pxFromDp(30) * (value + 1))
 					{
-						MainScrollView.ScrollTo(MainScrollView.ScrollY, (int)pxFromDp(30) * value);
+						MainScrollView.ScrollTo(MainScrollView.ScrollX, (int)pxFromDp(30) * value);
 					}	
 				}
 
@@ -92,7 +92,7 @@ namespace ElriRix
 					// density 2, column 2 spans 280 to 420 px.
 					if (MainHorizontalScrollView.ScrollX > ((int)pxFromDp(70) * value) || (MainHorizontalScrollView.ScrollX + MainHorizontalScrollView.Width) < (int)pxFromDp(70) * (value + 1))
 					{
-						MainHorizontalScrollView.ScrollTo((int)pxFromDp(70) * value, MainHorizontalScrollView.ScrollX);
+						MainHorizontalScrollView.ScrollTo((int)pxFromDp(70) * value, MainHorizontalScrollView.ScrollY);
 					}
 				}
 				
@@ -113,11 +113,17 @@ namespace ElriRix
 			set
 			{
 				this._Type = value;
+				// The labels are made for the type in Initialize, so the control is built again. The
+				// old row labels go first: Initialize highlights row 0 through them.
+				RemoveAllViews();
+				Rows_Labels2 = null;
+				Initialize();
 			}
 		}
 
 		public MatrixControl(Context context) : base(context)
 		{
+			this.MainMatrix = new Mtrx();
 			Initialize();
 		}
 
@@ -243,7 +249,7 @@ namespace ElriRix
 
 
 			// MainMatrix must be set before Initialize runs; the single-argument constructor
-			// leaves it null and this line then throws.
+			// gives it an empty matrix.
 			MainGrid = new GridLayout(Context)
 			{
 				LayoutParameters = new ViewGroup.LayoutParams((int)pxFromDp(70) * MainMatrix.columns,  (int)pxFromDp(30) * MainMatrix.rows),

@@ -69,6 +69,20 @@ namespace ElriRix.Tests
         }
 
         [Fact]
+        public void ARecycledMatrixCellActsOnItsNewRowAlone()
+        {
+            OpenCalculator();
+            App.Store.Data.matrixs[0] = new Mtrx(1, 1);
+            App.Store.Data.matrixs[1] = new Mtrx(2, 3);
+            Phone.Menu("Matrices");
+            var adapter = Phone.Screen.OfType<ListView>().Single().Adapter;
+            // A scrolled list hands the cell of one row to another.
+            Host.Run(() => View.Tap(adapter.GetView(2, adapter.GetView(1, null, null), null).FindViewById(Resource.Id.DeleteIcon)));
+            Assert.Equal((1, 0), (App.Store.Data.matrixs[0].rows, App.Store.Data.matrixs[1].rows));
+            Host.Run(() => Assert.Equal(ViewStates.Invisible, adapter.GetView(0, adapter.GetView(1, null, null), null).FindViewById(Resource.Id.DeleteIcon).Visibility));
+        }
+
+        [Fact]
         public void AnEmptyMatrixRefusesASizeOutside1To30()
         {
             OpenCalculator();
@@ -149,6 +163,21 @@ namespace ElriRix.Tests
         }
 
         [Fact]
+        public void AListResultOpensTheEditorWithoutRowOrColumnNumbers()
+        {
+            OpenCalculator();
+            Phone.Tap("MORE", "\ue809");
+            Phone.Swipe("{.,.}", 1, -1); // {
+            Phone.Tap("1", "2");
+            Phone.Tap("MORE", "\ue809");
+            Phone.Swipe("{.,.}", 1, 1); // }
+            Phone.Tap("=");
+            Assert.Equal("Answer Ans", Host.Top.Title);
+            var labels = Phone.Tree(Phone.Screen.OfType<MatrixControl>().Single()).OfType<TextView>().Select(t => t.Text).Where(t => t != "");
+            Assert.Equal(new[] { "12" }, labels);
+        }
+
+        [Fact]
         public void EditorBoxCopiesIntoPasteAndSendsBySms()
         {
             OpenCalculator();
@@ -209,6 +238,15 @@ namespace ElriRix.Tests
             Assert.Equal(new[] { "1", "3" }, Items(App.Store.Data.lists[0]));
             Phone.Menu("Clear");
             Assert.Empty(App.Store.Data.lists[0].list);
+        }
+
+        [Fact]
+        public void ALongListGetsARowNumberForEachRow()
+        {
+            OpenCalculator();
+            App.Store.Data.lists[1] = new Lst(Enumerable.Range(1, 25).Select(v => new Cmplx(v, 0)).ToList());
+            Phone.Menu("Lists");
+            Assert.Contains("26 ", Phone.Screen.OfType<TextView>().Select(t => t.Text));
         }
 
         [Fact]

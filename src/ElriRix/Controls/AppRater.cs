@@ -328,12 +328,12 @@ namespace ElriRix.Controls
             context.StartActivity (mTargetIntent);
         }
         /// <summary>
-        /// Moves the stored start forward by one day from the value passed in, so the prompt
-        /// returns one day later than it would have, provided the launch count is still reached.
+        /// Moves the stored start so that the day window ends one day from now, so the prompt
+        /// returns a day later, provided the launch count is still reached.
         /// </summary>
         private void buttonLaterClick (ISharedPreferencesEditor editor, IDialogInterface dialog, long firstLaunchTime)
         {
-            setFirstLaunchTime (editor, firstLaunchTime + (long)86400000);
+            setFirstLaunchTime (editor, CurrentTimeMillis () + (long)86400000 - (mDaysBeforePrompt * (long)86400000));
 
             closeDialog (dialog);
         }
