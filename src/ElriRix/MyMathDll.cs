@@ -217,16 +217,15 @@ namespace ElriRix
         public void SortAscendingOrder()
         {
             if (list == null || list.Count <= 0) return;
-            // Orders by real part, then by imaginary part. Elements that are equal in both never
-            // return 0, so their relative order after sorting is not defined.
-            list.Sort((x, y) => { if (x.real() > y.real()) return 1; else if (x.real() < y.real()) return -1; else { if (x.imag() > y.imag()) return 1; else return -1; } });
+            // Orders by real part, then by imaginary part; elements equal in both compare as 0.
+            list.Sort((x, y) => { if (x.real() > y.real()) return 1; else if (x.real() < y.real()) return -1; else { if (x.imag() > y.imag()) return 1; else if (x.imag() < y.imag()) return -1; else return 0; } });
         }
         public void SortDescendingOrder()
         {
             if (list == null || list.Count <= 0) return;
             // Mirror of the ascending comparer: larger real parts first, ties broken by the larger
             // imaginary part.
-            list.Sort((x, y) => { if (x.real() < y.real()) return 1; else if (x.real() > y.real()) return -1; else { if (x.imag() < y.imag()) return 1; else return -1; } });
+            list.Sort((x, y) => { if (x.real() < y.real()) return 1; else if (x.real() > y.real()) return -1; else { if (x.imag() < y.imag()) return 1; else if (x.imag() > y.imag()) return -1; else return 0; } });
         }
 
     }
@@ -244,10 +243,10 @@ namespace ElriRix
         // Конструктор с аргументами – действительной и мнимой частями
         public Cmplx(double _re, double _im)
         {
-            // The decimal comma of some cultures is turned into a point so that the
-            // invariant-culture parsing in real() and imag() can read the text back.
-            re = _re.ToString().Replace(",", ".");
-            im = _im.ToString().Replace(",", ".");
+            // Written in the invariant culture so that the invariant-culture parsing in real()
+            // and imag() can read the text back.
+            re = _re.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            im = _im.ToString(System.Globalization.CultureInfo.InvariantCulture);
             type = NUM_TYPE.IRRATIONAL;
         }
         public Cmplx(string _re, string _im, NUM_TYPE t)
@@ -317,16 +316,18 @@ namespace ElriRix
         public string ToString(string str)
         {
             double re_, im_;
-            // Non-decimal values must be "numerator/denominator" text in both parts. The parts are
-            // parsed with the current culture, unlike the invariant parsing used for decimals.
+            // Parts are read and written in the invariant culture, as the engine and the
+            // calculator's own input use them.
+            System.Globalization.CultureInfo invariant = System.Globalization.CultureInfo.InvariantCulture;
+            // Non-decimal values must be "numerator/denominator" text in both parts.
             if (type != NUM_TYPE.IRRATIONAL)
             {
                 try
                 {
-                    double numerator = double.Parse(re.Substring(0, re.IndexOf("/")));
-                    double denominator = double.Parse(re.Substring(re.IndexOf("/") + 1, re.Length - re.IndexOf("/") - 1));
-                    double numerator2 = double.Parse(im.Substring(0, im.IndexOf("/")));
-                    double denominator2 = double.Parse(im.Substring(im.IndexOf("/") + 1, im.Length - im.IndexOf("/") - 1));
+                    double numerator = double.Parse(re.Substring(0, re.IndexOf("/")), invariant);
+                    double denominator = double.Parse(re.Substring(re.IndexOf("/") + 1, re.Length - re.IndexOf("/") - 1), invariant);
+                    double numerator2 = double.Parse(im.Substring(0, im.IndexOf("/")), invariant);
+                    double denominator2 = double.Parse(im.Substring(im.IndexOf("/") + 1, im.Length - im.IndexOf("/") - 1), invariant);
                     re_ = numerator / denominator;
                     im_ = numerator2 / denominator2;
                     if(type == NUM_TYPE.PI)
@@ -352,22 +353,22 @@ namespace ElriRix
                 if (im_ > 0)
                 {
                     if (im_ == 1)
-                        return re_.ToString(str) + "+ĩ";
+                        return re_.ToString(str, invariant) + "+ĩ";
                     else
-                        return re_.ToString(str) + "+" + im_.ToString(str) + "ĩ";
+                        return re_.ToString(str, invariant) + "+" + im_.ToString(str, invariant) + "ĩ";
                 }
                 else
                 {
                     if (im_ == -1)
-                        return re_.ToString(str) + "-ĩ";
+                        return re_.ToString(str, invariant) + "-ĩ";
                     else
-                        return re_.ToString(str) + im_.ToString(str) + "ĩ";
+                        return re_.ToString(str, invariant) + im_.ToString(str, invariant) + "ĩ";
                 }
             }
             else
             {
                 if (re_ != 0)
-                    return re_.ToString(str);
+                    return re_.ToString(str, invariant);
                 else
                 {
                     // When the real part is zero only the imaginary term is printed, and "0" is
@@ -381,7 +382,7 @@ namespace ElriRix
                     if (im_ == -1)
                         return "-ĩ";
                     else
-                        return im_.ToString(str) + "ĩ";
+                        return im_.ToString(str, invariant) + "ĩ";
                 }
             }
         }

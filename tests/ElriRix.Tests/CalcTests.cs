@@ -1,3 +1,4 @@
+using System.Globalization;
 using ElriRix.MyMath;
 using WelbeRel;
 using Xunit;
@@ -59,6 +60,9 @@ namespace ElriRix.Tests
             Calc("[[1,2,3],[4,5,6]]➜Mat(B)");
             Calc("7➜Mat(B)[1,3]");
             Assert.Equal(new[] { "1/1", "2/1", "7/1" }, App.Store.Data.matrixs[1].CmplxMass[0].Select(c => c.re));
+            Calc("trn(Mat(B))");
+            Calc("8➜Mat(ans)[3,2]");
+            Assert.Equal("8/1", App.Store.Data.matrixs[26].CmplxMass[2][1].re);
         }
 
         [Fact]
@@ -67,6 +71,28 @@ namespace ElriRix.Tests
             Assert.Equal("5/2", Exact("mean({1,2,3,4})"));
             var sorted = Assert.IsType<Lst>(Calc("sortD({3,1,2})"));
             Assert.Equal(new[] { "3/1", "2/1", "1/1" }, sorted.list.Select(c => c.re));
+            Calc("5➜List(ans)[2]");
+            Assert.Equal(new[] { "3/1", "5/1", "1/1" }, App.Store.Data.lists[26].list.Select(c => c.re));
+        }
+
+        [Theory]
+        [InlineData("sv-SE")]
+        [InlineData("fa-IR")]
+        public void NumbersReadBackUnderThePhonesCulture(string culture)
+        {
+            var before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
+            try
+            {
+                Assert.Equal("0/1", Exact("mean({-sin(1),sin(1)})"));
+                Assert.Equal("-0.5", Assert.IsType<Cmplx>(Calc("-1/2")).ToString(10));
+                Calc("[[-1/2,1],[1,1]]➜Mat(C)");
+                Assert.Equal("1/2", Exact("Mat(C)[1,1]+1"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = before;
+            }
         }
 
         [Theory]

@@ -223,6 +223,13 @@ namespace ElriRix.Tests
             Phone.Menu("Sort");
             Phone.Menu("Descending");
             Assert.Equal(new[] { "3", "2", "1" }, Items(App.Store.Data.lists[0]));
+            Phone.Tap(Enumerable.Repeat(new[] { "2", "=" }, 17).SelectMany(keys => keys).ToArray());
+            Phone.Menu("Sort");
+            Phone.Menu("Ascending");
+            Assert.Equal(Enumerable.Repeat("2", 18).Prepend("1").Append("3"), Items(App.Store.Data.lists[0]));
+            Phone.Menu("Sort");
+            Phone.Menu("Descending");
+            Assert.Equal(Enumerable.Repeat("2", 18).Prepend("3").Append("1"), Items(App.Store.Data.lists[0]));
         }
 
         [Fact]

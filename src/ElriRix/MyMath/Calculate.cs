@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using Android.App;
 using WelbeRel;
 
@@ -542,12 +543,12 @@ namespace ElriRix.MyMath
 
 
         /// <summary>
-        /// Counts non-overlapping matches. For example, countOccurences("ab", "abxab") is (5 - 1) /
-        /// 2 = 2.
+        /// Counts non-overlapping matches that do not follow a lowercase letter, so a name inside a
+        /// longer one ("hi" in "chi") is not counted. For example, countOccurences("ab", "abxab") is 2.
         /// </summary>
         private static int countOccurences(string needle, string haystack)
         {
-            return (haystack.Length - haystack.Replace(needle, "").Length) / needle.Length;
+            return Regex.Matches(haystack, "(?<![a-z])" + Regex.Escape(needle)).Count;
         }
 
         /// <summary>
@@ -704,6 +705,10 @@ namespace ElriRix.MyMath
                             // 'm', 'n' and 'f' can appear inside function names, so only the one
                             // at i is rewritten, not every occurrence.
                             case 'm':
+                                // The 'm' that starts "min", "max", "mean", "med" or "mod" is left
+                                // alone.
+                                if (Regex.IsMatch(equsys.Substring(i), "^m(in|ax|ean|ed|od)"))
+                                    break;
                                 if (i < equsys.Length - 1 && Char.IsNumber(equsys[i + 1]))
                                     equsys = equsys.Insert(i + 1, "×");
                                 equsys = equsys.Remove(i, 1);
@@ -711,9 +716,9 @@ namespace ElriRix.MyMath
                                 i = 0;
                                 break;
                             case 'n':
-                                // The 'n' in "2nCr" or "2nPr" is part of the function name, not a
-                                // nano prefix.
-                                if (i < equsys.Length - 1 && (equsys[i + 1] == 'C' || equsys[i + 1] == 'P'))
+                                // The 'n' in "2nCr", "2nPr" or "2norm" is part of the function
+                                // name, not a nano prefix.
+                                if (i < equsys.Length - 1 && (equsys[i + 1] == 'C' || equsys[i + 1] == 'P') || equsys.Substring(i).StartsWith("norm"))
                                     break;
                                 if (i < equsys.Length - 1 && Char.IsNumber(equsys[i + 1]))
                                     equsys = equsys.Insert(i + 1, "×");
@@ -728,8 +733,9 @@ namespace ElriRix.MyMath
                                 i = 0;
                                 break;
                             case 'f':
-                                // An 'f' followed by 'r' starts "frac" and is left alone.
-                                if (i >= equsys.Length - 1 || equsys[i + 1] != 'r')
+                                // An 'f' followed by 'r' starts "frac" and is left alone, as is the
+                                // 'f' of "factor".
+                                if ((i >= equsys.Length - 1 || equsys[i + 1] != 'r') && !equsys.Substring(i).StartsWith("factor"))
                                 {
                                     if (i < equsys.Length - 1 && Char.IsNumber(equsys[i + 1]))
                                         equsys = equsys.Insert(i + 1, "×");
@@ -1143,8 +1149,8 @@ namespace ElriRix.MyMath
                                     int extra_points = 0;
                                     for (int q = 0; q < funk3.Length; q++)
                                     {
-                                        // Name counts are substring counts, so a name found inside
-                                        // a longer identifier also adds to the count.
+                                        // A name inside a longer name (such as "hi" in "chi") is
+                                        // not counted.
                                         if ((fld_str.Contains(funk3[q])))
                                             countt3 += countOccurences(funk3[q], fld_str);
                                     }
@@ -1384,7 +1390,9 @@ namespace ElriRix.MyMath
                                         fld_Cmplx[col * matr_in_matr[i][0].Count + q] = new Cmplx(Double.Parse(matr_in_matr[i][col][q].re, CultureInfo.InvariantCulture), Double.Parse(matr_in_matr[i][col][q].im, CultureInfo.InvariantCulture));
                                 }
                             }
-                            matres[i] = new Mtrx(matr_in_matr[i]);
+                            matres[i] = new Mtrx(matr_in_matr[i].Count, matr_in_matr[i][0].Count);
+                            for (int col = 0; col < fld_Cmplx.Length; col++)
+                                matres[i].SetItemValue(col / matres[i].columns, col % matres[i].columns, fld_Cmplx[col]);
                         }
                     }
                     else
@@ -1444,7 +1452,7 @@ namespace ElriRix.MyMath
                     kay += " 8";
                     if (mathresult.GetType() == typeof(Err) || !mathresult.IsFinite())
                     {
-                        if ((mathresult as Err).error != null && (mathresult as Err).error != "")
+                        if ((mathresult as Err)?.error != null && (mathresult as Err).error != "")
                         {
                             main_str = need_rem;
                             string error = (mathresult as Err).error;
@@ -1519,14 +1527,15 @@ namespace ElriRix.MyMath
                                 int cols = 0;
                                 if (int.TryParse(main_str.Substring(fstind, main_str.Substring(fstind).IndexOf(',')), out rows) && int.TryParse(main_str.Substring(fstind).Substring(main_str.Substring(fstind).IndexOf(',') + 1, main_str.Substring(fstind).IndexOf("]") - main_str.Substring(fstind).IndexOf(',') - 1), out cols))
                                 {
-                                    int fsttind = main_str.IndexOf("➜Mat(") + 5;
-                                    if (App.Store.Data.matrixs[App.VARS_NAMES.IndexOf(main_str[fsttind])].rows < rows || App.Store.Data.matrixs[App.VARS_NAMES.IndexOf(main_str[fsttind])].columns < cols || rows <= 0 || cols <= 0)
+                                    // The matrix's place in the store: Mat(ans) comes after the lettered ones.
+                                    int fsttind = main_str.Contains("➜Mat(ans)[") ? App.VARS_NAMES.Length : App.VARS_NAMES.IndexOf(main_str[main_str.IndexOf("➜Mat(") + 5]);
+                                    if (App.Store.Data.matrixs[fsttind].rows < rows || App.Store.Data.matrixs[fsttind].columns < cols || rows <= 0 || cols <= 0)
                                     {
                                         main_str = need_rem;
                                         return new Tuple<Mth, AtomOper[]>(new Err(App.loader.GetString(Resource.String.error), App.loader.GetString(Resource.String.curr_empty_matr)), null);
                                     }
                                     // Element stores are 1-based, like element reads.
-                                    App.Store.Data.matrixs[App.VARS_NAMES.IndexOf(main_str[fsttind])].SetItemValue(rows - 1, cols - 1, mathresult as Cmplx);
+                                    App.Store.Data.matrixs[fsttind].SetItemValue(rows - 1, cols - 1, mathresult as Cmplx);
                                 }
                             }
                         }
@@ -1542,13 +1551,14 @@ namespace ElriRix.MyMath
                                 int len = 0;
                                 if (int.TryParse(main_str.Substring(fstind, main_str.Substring(fstind).IndexOf(']')), out len))
                                 {
-                                    int fstt = main_str.IndexOf("➜List(") + 6;
-                                    if (App.Store.Data.lists[App.VARS_NAMES.IndexOf(main_str[fstt])].length < len)
+                                    // The list's place in the store: List(ans) comes after the lettered ones.
+                                    int fstt = main_str.Contains("➜List(ans)[") ? App.VARS_NAMES.Length : App.VARS_NAMES.IndexOf(main_str[main_str.IndexOf("➜List(") + 6]);
+                                    if (App.Store.Data.lists[fstt].length < len || len <= 0)
                                     {
                                         main_str = need_rem;
                                         return new Tuple<Mth, AtomOper[]>(new Err(App.loader.GetString(Resource.String.error), App.loader.GetString(Resource.String.curr_empty_matr)), null);
                                     }
-                                    App.Store.Data.lists[App.VARS_NAMES.IndexOf(main_str[fstt])].list[len - 1] = mathresult as Cmplx;
+                                    App.Store.Data.lists[fstt].list[len - 1] = mathresult as Cmplx;
                                 }
                             }
                         }
