@@ -425,7 +425,7 @@ namespace WelbeRel {
                 return fontStyleFuncUp;
             }
             set {
-                RT.SetTypeface(LB.Typeface, value);
+                RT.SetTypeface(RT.Typeface, value);
                 fontStyleFuncUp = value;
             }
         }
@@ -435,7 +435,7 @@ namespace WelbeRel {
                 return fontStyleFuncDown;
             }
             set {
-                RT.SetTypeface(LB.Typeface, value);
+                RB.SetTypeface(RB.Typeface, value);
                 fontStyleFuncDown = value;
             }
         }
@@ -445,7 +445,7 @@ namespace WelbeRel {
                 return fontStyleMain;
             }
             set {
-                RT.SetTypeface(LB.Typeface, value);
+                M.SetTypeface(M.Typeface, value);
                 this.fontStyleMain = value;
             }
         }
@@ -490,12 +490,15 @@ namespace WelbeRel {
             // click while the key is still held, and that long click starts the timer again. This
             // gives the repeat for keys marked LongRepeateble.
             this.LongTimer = new Timer(300);
-            // Elapsed fires on a thread-pool thread, not on the UI thread.
+            // Elapsed fires on a thread-pool thread, so the check and the long click are posted to
+            // the UI thread.
             this.LongTimer.Elapsed += (a, b) => {
                 LongTimer.Stop();
-                if(Holded) {
-                    this.PerformLongClick();
-                }
+                this.Post(new Java.Lang.Runnable(delegate () {
+                    if(Holded) {
+                        this.PerformLongClick();
+                    }
+                }));
             };
 
             // Corner Values
@@ -805,12 +808,12 @@ namespace WelbeRel {
                                     PlaySoundEffect(SoundEffects.Click);
                                     DragRightUp?.Invoke(this, null);
                                 }
-                                // Down and to the left is about 15 to 75 degrees. The `Grad < 15`
-                                // term is not tied to any position, so a nearly straight-down
-                                // swipe triggers this action on every key.
+                                // Down and to the left is about 15 to 75 degrees. On left-edge
+                                // keys it becomes 345 to 15 degrees, roughly straight down, and
+                                // on bottom keys it also covers 75 to 105, roughly straight left.
                                 if((Grad > 15 && Grad < 75 && !(IsLeft(Pos)) ||
-                                    (Grad < 15 || (Grad > 345 && IsLeft(Pos) ||
-                                    (Grad < 105 && Grad > 75 && IsBottom(Pos)))))) {
+                                    ((Grad < 15 || Grad > 345) && IsLeft(Pos) ||
+                                    (Grad < 105 && Grad > 75 && IsBottom(Pos))))) {
                                     PlaySoundEffect(SoundEffects.Click);
                                     DragLeftDown?.Invoke(this, null);
                                 }

@@ -77,7 +77,9 @@ namespace ElriRix.Tests
             Phone.Swipe("=", 0, -1); // right edge: ':'
             Phone.Swipe(".", -1, 1); // prefix f
             Phone.Swipe("0", 0, 1); // bottom edge, no down-left text: π alone
-            Assert.Equal("BᴛAᴘ:fπ", Phone.Boxes()[0]);
+            Phone.Swipe(".", 0, 1); // bottom edge: ',' alone
+            Phone.Swipe("8", 0, 1); // straight down off a middle key: nothing
+            Assert.Equal("BᴛAᴘ:fπ,", Phone.Boxes()[0]);
             Phone.Swipe("ກ", 0, 1); // right edge: AC
             Assert.Equal(new[] { "" }, Phone.Boxes());
         }
@@ -95,6 +97,23 @@ namespace ElriRix.Tests
             Assert.Equal("1+2", Phone.Boxes()[4]);
             Phone.Tap("↓");
             Assert.Equal("3", Phone.Boxes()[4]);
+        }
+
+        [Fact]
+        public void HoldingDelRepeatsItsLongClickOnTheUiThread()
+        {
+            OpenCalculator();
+            Phone.Tap("1", "2", "3");
+            View del = Phone.Find("ກ");
+            while (!del.Clickable)
+                del = (View)del.Parent;
+            var onUiThread = new System.Collections.Concurrent.ConcurrentQueue<bool>();
+            del.LongClick += (s, e) => onUiThread.Enqueue(Host.IsUiThread);
+            Host.Run(() => { del.OnTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 1, 1, 0)); del.PerformLongClick(); });
+            Assert.True(SpinWait.SpinUntil(() => onUiThread.Count > 1, 5000)); // the timer's repeat
+            Host.Run(() => del.OnTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 1, 1, 0)));
+            Assert.All(onUiThread, Assert.True);
+            Assert.Contains(Phone.Boxes()[0], new[] { "1", "" }); // 3 by the press, 2 (and maybe 1) by the repeat
         }
 
         [Fact]
