@@ -317,20 +317,20 @@ namespace WelbeRel
                 }
             }
             // Rewrites old function names in loaded history. This reads History, so History.Load
-            // must have run first to have any effect; "tg" is replaced first, so "atg" and "ctg"
-            // become "atan" and "ctan" at that step.
+            // must have run first to have any effect; "tg" is replaced last, so "atg", "actg" and
+            // "ctg" become "atan", "acot" and "cot" first.
             for (int i = 0; i < History.Count; i++)
             {
+                if (History[i].equ.Contains("atg"))
+                    History[i].equ = History[i].equ.Replace("atg", "atan");
+                if (History[i].equ.Contains("actg"))
+                    History[i].equ = History[i].equ.Replace("actg", "acot");
+                if (History[i].equ.Contains("ctg"))
+                    History[i].equ = History[i].equ.Replace("ctg", "cot");
                 if (History[i].equ.Contains("tg"))
                 {
                     History[i].equ = History[i].equ.Replace("tg", "tan");
                 }
-                if (History[i].equ.Contains("atg"))
-                    History[i].equ = History[i].equ.Replace("atg", "atan");
-                if (History[i].equ.Contains("ctg"))
-                    History[i].equ = History[i].equ.Replace("ctg", "cot");
-                if (History[i].equ.Contains("acot"))
-                    History[i].equ = History[i].equ.Replace("actg", "acot");
             }
             if (Data.variables != null)
             {

@@ -89,6 +89,7 @@ namespace WelbeRel
                         history.Add(JsonConvert.DeserializeObject<history_item>(next));
                     }
                 }
+                buf.Close();
                 if (history.Count > 0)
                 {
                     history.Reverse();

@@ -155,6 +155,10 @@ namespace Java.IO
     public abstract class Reader : Java.Lang.Object
     {
         internal abstract string ReadLineCore();
+
+        public virtual void Close()
+        {
+        }
     }
 
     public class FileReader : Reader
@@ -167,6 +171,8 @@ namespace Java.IO
         }
 
         internal override string ReadLineCore() => IOException.Wrap(() => reader.ReadLine());
+
+        public override void Close() => IOException.Wrap(reader.Dispose);
     }
 
     public class BufferedReader : Reader
@@ -181,6 +187,8 @@ namespace Java.IO
         internal override string ReadLineCore() => @in.ReadLineCore();
 
         public string ReadLine() => ReadLineCore();
+
+        public override void Close() => @in.Close();
     }
 }
 

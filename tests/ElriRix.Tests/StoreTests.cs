@@ -47,5 +47,16 @@ namespace ElriRix.Tests
             Assert.Equal("5/1", ((Cmplx)App.Store.History[0].RES).re);
             Assert.Equal("1+1", App.Store.History[1].equ);
         }
+
+        [Fact]
+        public async Task DataLoadedOverLoadedHistoryRenamesItsOldTangentFunctions()
+        {
+            string phone = AppHost.Start();
+            App.Store.History.AddItem(new history_item("ctg(1)+actg(1)+atg(1)+tg(1)", "1", null, "t1", HistType.NORM));
+
+            AppHost.Start(phone);
+            await App.Store.LoadData();
+            Assert.Equal("cot(1)+acot(1)+atan(1)+tan(1)", App.Store.History[0].equ);
+        }
     }
 }
