@@ -30,11 +30,11 @@ namespace WelbeRel
         private string prev_main_str = "";
         System.Timers.Timer myDispatcherTimer;
         /// <summary>
-        /// Shared by all instances through SetUpWidths. GetTextWidth multiplies character counts by
+        /// Set for this box's FontSize by SetUpWidths. GetTextWidth multiplies character counts by
         /// these two values.
         /// </summary>
-        static double OneLetterWidth;
-        static double OneArrowWidth;
+        double OneLetterWidth;
+        double OneArrowWidth;
 
         private bool _IsTimerWork;
 
@@ -365,8 +365,7 @@ namespace WelbeRel
                     UpdateTextBlock2(text, main_str);
                 });
             }
-            // These are stored on the timer thread after the redraw is queued. The next tick
-            // compares against them, not against what has actually been drawn.
+            // These are stored after the redraw. The next tick compares against them.
             prev_main_str = main_str;
             PrevCursorPos = CursorPos;
             prev_type = type;
@@ -419,7 +418,9 @@ namespace WelbeRel
             myDispatcherTimer = new System.Timers.Timer();
             // This 50 ms period sets the blink timing in myDispatcherTimer_Tick.
             myDispatcherTimer.Interval = 50;
-            myDispatcherTimer.Elapsed += myDispatcherTimer_Tick;
+            // Elapsed fires on a thread-pool thread; the tick runs on the UI thread, where Content
+            // and CursorPos are changed.
+            myDispatcherTimer.Elapsed += (a, b) => (Context as Android.App.Activity).RunOnUiThread(() => myDispatcherTimer_Tick(a, b));
             if (IsTimerWork)
                 myDispatcherTimer.Start();
 
@@ -443,7 +444,7 @@ namespace WelbeRel
                 return;
             if (Taped != null)
                 Taped(this, null);
-            // The widths are refreshed in case another instance changed the shared static values.
+            // The widths are refreshed for the current FontSize before the tap is measured.
             SetUpWidths(FontSize, FontFamily);
             if (IsTimerWork && !IsResult)
             {
@@ -1120,7 +1121,7 @@ namespace WelbeRel
                 // Wraps when the width since the last break, total minus end, would exceed the
                 // grid width. end is then moved to the width before this character, so the next
                 // line is measured from here.
-                if((GetTextWidth(text.Substring(0, (i + 1)), FontSize, FontFamily) - end)>AdvancedTextBoxGrid.Width)
+                if((GetTextWidth(text.Substring(0, (i + 1)), FontSize, FontFamily) - end)>AdvancedTextBoxGrid.Width && AdvancedTextBoxGrid.Width != 0)
                 {
                     end = GetTextWidth(text.Substring(0, (i)), FontSize, FontFamily);
                     control_inlines.Add(new LineBreak());
@@ -1151,7 +1152,7 @@ namespace WelbeRel
         }
 
         /// <summary>
-        /// fontSize and fontFamily are not read. The result depends only on the static widths last
+        /// fontSize and fontFamily are not read. The result depends only on this box's widths last
         /// set by SetUpWidths.
         /// </summary>
         private double GetTextWidth(string text, float fontSize, string fontFamily)
@@ -2135,8 +2136,8 @@ namespace WelbeRel
         }
 
         /// <summary>
-        /// The widths are static, so every AdvancedTextBox shares the values from the most recent
-        /// call. Call this again whenever FontSize changes, before measuring text.
+        /// The widths belong to this box, measured at the text size given. Call this again
+        /// whenever FontSize changes, before measuring text.
         /// </summary>
         private void SetUpWidths(float textSize, string fontFamily)
         {
