@@ -659,7 +659,7 @@ namespace ElriRix
     /// </summary>
     static protected double rational_to_double(string str)
     {
-      return double.Parse(str.Substring(0, str.IndexOf("/"))) / double.Parse(str.Substring(str.IndexOf("/") + 1));
+      return double.Parse(str.Substring(0, str.IndexOf("/")), System.Globalization.CultureInfo.InvariantCulture) / double.Parse(str.Substring(str.IndexOf("/") + 1), System.Globalization.CultureInfo.InvariantCulture);
     }
 
     public abstract string ToString(int t, PrintType printType);

@@ -86,6 +86,7 @@ namespace ElriRix.Tests
             {
                 Assert.Equal("0/1", Exact("mean({-sin(1),sin(1)})"));
                 Assert.Equal("-0.5", Assert.IsType<Cmplx>(Calc("-1/2")).ToString(10));
+                Assert.Equal(-0.5, Assert.IsType<Cmplx>(Calc("-1/2")).real());
                 Calc("[[-1/2,1],[1,1]]➜Mat(C)");
                 Assert.Equal("1/2", Exact("Mat(C)[1,1]+1"));
             }
