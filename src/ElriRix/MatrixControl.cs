@@ -112,9 +112,11 @@ namespace ElriRix
 			}
 			set
 			{
+				// The labels are made for the type in Initialize, so a new type builds the control
+				// again. The old row labels go first: Initialize highlights row 0 through them.
+				if (this._Type == value)
+					return;
 				this._Type = value;
-				// The labels are made for the type in Initialize, so the control is built again. The
-				// old row labels go first: Initialize highlights row 0 through them.
 				RemoveAllViews();
 				Rows_Labels2 = null;
 				Initialize();
