@@ -577,16 +577,16 @@ namespace WelbeRel
             return ret;
         }
         /// <summary>
-        /// text is the string to draw and may hold the cursor glyph '▋'. text2 is the raw Content
+        /// text is the string to draw and may hold the cursor glyph '▋'. rawText is the raw Content
         /// at the same indices. Lookups that must see the character hidden by the cursor read
-        /// text2.
+        /// rawText.
         /// </summary>
-        void UpdateTextBlock2(string text, string text2)
+        void UpdateTextBlock2(string text, string rawText)
         {
             // The list is replaced before the null check. LineCount and GetTextBlockLine read it
             // for tap handling, so after a null input they see no lines.
             control_inlines = new List<Inlines>();
-            if (text == null || text2 == null)
+            if (text == null || rawText == null)
                 return;
             MainTextBlock.TextSize = FontSize;
             double end = 0;
@@ -594,22 +594,22 @@ namespace WelbeRel
             int r = -1;
             // When the cursor sits on a bracket, find its partner so both can be highlighted. l
             // and r stay -1 when there is no partner.
-            if (text2.Length > CursorPos)
+            if (rawText.Length > CursorPos)
             {
-                if (text2[CursorPos] == '(' || text2[CursorPos] == ')')
+                if (rawText[CursorPos] == '(' || rawText[CursorPos] == ')')
                 {
-                    if (text2[CursorPos] == '(')
+                    if (rawText[CursorPos] == '(')
                     {
                         l = CursorPos;
                         // skip counts nested pairs opened after the cursor. The first ')' met
                         // while skip is 0 closes the bracket under the cursor. In "(a(b))" with
                         // the cursor at 0, r becomes 5.
                         int skip = 0;
-                        for (int i = CursorPos + 1; i < text2.Length; i++)
+                        for (int i = CursorPos + 1; i < rawText.Length; i++)
                         {
-                            if (text2[i] == '(')
+                            if (rawText[i] == '(')
                                 skip++;
-                            if (text2[i] == ')')
+                            if (rawText[i] == ')')
                             {
                                 if (skip == 0)
                                 {
@@ -629,9 +629,9 @@ namespace WelbeRel
                         int skip = 0;
                         for (int i = CursorPos - 1; i >= 0; i--)
                         {
-                            if (text2[i] == ')')
+                            if (rawText[i] == ')')
                                 skip++;
-                            if (text2[i] == '(')
+                            if (rawText[i] == '(')
                             {
                                 if (skip == 0)
                                 {
@@ -656,11 +656,11 @@ namespace WelbeRel
                     // Walks back over the digits to the character before the digit run. A digit
                     // run that follows 'Ф' is an index of a user function and takes the function
                     // colour.
-                    while (i - (count) > 0 && char.IsDigit(text2[i - (count)]))
+                    while (i - (count) > 0 && char.IsDigit(rawText[i - (count)]))
                     {
                         count++;
                     }
-                    if (text2[i - count] == 'Ф')
+                    if (rawText[i - count] == 'Ф')
                     {
                         if (App.Store.Settings.color)
                         {
@@ -720,7 +720,7 @@ namespace WelbeRel
                 else if (char.IsLetter(text[i]) || text[i] == '▋' || text[i] == '√' || text[i] == 'Ф')
                 {
                     // Skips name matching when the cursor glyph stands on the 'a' of "ans".
-                    // Otherwise "▋ns" could match a function name through text2 and be drawn as
+                    // Otherwise "▋ns" could match a function name through rawText and be drawn as
                     // one.
                     if (text.Length < i + 3 || (text.Length >= i + 3 && text.Substring(i, 3) != "▋ns"))
                     {
@@ -733,7 +733,7 @@ namespace WelbeRel
                             // name starts another.
                             if (text.Length - i >= ElriRix.MyMath.Calculate.funk_sort[iterator].Length)
                                 if (text.Substring(i, ElriRix.MyMath.Calculate.funk_sort[iterator].Length) == ElriRix.MyMath.Calculate.funk_sort[iterator] ||
-                                    ((text2.Substring(i, ElriRix.MyMath.Calculate.funk_sort[iterator].Length) == ElriRix.MyMath.Calculate.funk_sort[
+                                    ((rawText.Substring(i, ElriRix.MyMath.Calculate.funk_sort[iterator].Length) == ElriRix.MyMath.Calculate.funk_sort[
                                         iterator]) && ElriRix.MyMath.Calculate.funk_sort[
                                         iterator].Length > 1))
                                 {
@@ -756,7 +756,7 @@ namespace WelbeRel
                                         // up to here becomes the new origin for the wrap measure.
                                         if (i > 0)
                                         {
-                                            if (text[i - 1] == '↲' || text2[i - 1] == '↲')
+                                            if (text[i - 1] == '↲' || rawText[i - 1] == '↲')
                                             {
                                                 end = GetTextWidth(text.Substring(0, (i)), FontSize, FontFamily);
                                                 control_inlines.Add(new LineBreak());
@@ -855,7 +855,7 @@ namespace WelbeRel
                                         }
                                         if (i > 0)
                                         {
-                                            if (text[i - 1] == '↲' || text2[i - 1] == '↲')
+                                            if (text[i - 1] == '↲' || rawText[i - 1] == '↲')
                                             {
                                                 end = GetTextWidth(text.Substring(0, (i)), FontSize, FontFamily);
                                                 control_inlines.Add(new LineBreak());
@@ -943,7 +943,7 @@ namespace WelbeRel
                             {
                                 // 'n' directly after 'a' is taken as part of "ans", not as a unit
                                 // prefix.
-                                if (text2[i] == 'n' && i > 0 && text2[i - 1] == 'a')
+                                if (rawText[i] == 'n' && i > 0 && rawText[i - 1] == 'a')
                                 {
                                     if (App.Store.Settings.color == true && Mode == HistType.NORM)
                                         r1.Foreground = Color.Argb(255, 0, 150, 0);
@@ -966,7 +966,7 @@ namespace WelbeRel
                                     r1.Foreground = Color.White;
                                 else
                                     r1.Foreground = Color.Black;
-                                if (CursorPos == i && text2[i] == 'Ф')
+                                if (CursorPos == i && rawText[i] == 'Ф')
                                 {
                                     int skip = -1;
                                     for (int j = i + 1; j < text.Length; j++)
@@ -991,17 +991,17 @@ namespace WelbeRel
                                         }
                                     }
                                 }
-                                // The cursor hides a digit. Look back through text2 to see whether
+                                // The cursor hides a digit. Look back through rawText to see whether
                                 // that digit belongs to a user-function index after 'Ф', and if so
                                 // highlight the brackets that follow.
-                                if (char.IsDigit(text2[i]))
+                                if (char.IsDigit(rawText[i]))
                                 {
                                     int count1 = 0;
-                                    while (i - (count1) > 0 && char.IsDigit(text2[i - (count1)]))
+                                    while (i - (count1) > 0 && char.IsDigit(rawText[i - (count1)]))
                                     {
                                         count1++;
                                     }
-                                    if (text2[i - count1] == 'Ф')
+                                    if (rawText[i - count1] == 'Ф')
                                     {
                                         int skip = -1;
                                         for (int j = i + 1; j < text.Length; j++)
@@ -1112,7 +1112,7 @@ namespace WelbeRel
 
                 if (i > 0)
                 {
-                    if (text2[i - 1] == '↲' || text[i - 1] == '↲')
+                    if (rawText[i - 1] == '↲' || text[i - 1] == '↲')
                     {
                         end = GetTextWidth(text.Substring(0, (i)), FontSize, FontFamily);
                         control_inlines.Add(new LineBreak());
