@@ -25,8 +25,8 @@ namespace WelbeRel
         public int CursorPos;
         private int PrevCursorPos;
         private int timer;
-        bool type = true;
-        bool prev_type = false;
+        bool cursorHidden = true;
+        bool prev_cursorHidden = false;
         private string prev_main_str = "";
         System.Timers.Timer myDispatcherTimer;
         /// <summary>
@@ -341,7 +341,7 @@ namespace WelbeRel
             // resets at 16, giving one blink every 800 ms.
             if ((timer < 8) && IsTimerWork)
             {
-                type = false;
+                cursorHidden = false;
                 // Insert and then Remove the following character, so the cursor glyph takes the
                 // place of the character instead of shifting it. text and main_str keep the same
                 // length, so index i means the same position in both.
@@ -349,7 +349,7 @@ namespace WelbeRel
                 text = text.Remove(CursorPos + 1, 1);
             }
             else
-                type = true;
+                cursorHidden = true;
             // This is true at 0 and at 16, so the counter stays in 0..16. Movement methods set
             // timer = 0 so the cursor shows at once after a key press.
             if (timer % 16 == 0)
@@ -358,7 +358,7 @@ namespace WelbeRel
             }
             // Redraws only when the content, cursor position or blink phase changed since the last
             // tick. This avoids rebuilding the HTML twenty times a second.
-            if ((prev_main_str != main_str || PrevCursorPos != CursorPos || prev_type != type))
+            if ((prev_main_str != main_str || PrevCursorPos != CursorPos || prev_cursorHidden != cursorHidden))
             {
                 (Context as Android.App.Activity).RunOnUiThread(delegate
                 {
@@ -368,7 +368,7 @@ namespace WelbeRel
             // These are stored after the redraw. The next tick compares against them.
             prev_main_str = main_str;
             PrevCursorPos = CursorPos;
-            prev_type = type;
+            prev_cursorHidden = cursorHidden;
             timer++;
         }
         public AdvancedTextBox(Context context, IAttributeSet attrs) :
