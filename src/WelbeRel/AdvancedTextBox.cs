@@ -24,7 +24,7 @@ namespace WelbeRel
         MyATextView MainTextBlock;
         public int CursorPos;
         private int PrevCursorPos;
-        private int timer;
+        private int blinkTick;
         bool cursorHidden = true;
         bool prev_cursorHidden = false;
         private string prev_main_str = "";
@@ -59,7 +59,7 @@ namespace WelbeRel
                     MainTextBlock.TextAlignment = TextAlignment.TextStart;
                     // The counter restarts at 0 so the cursor appears at once, on the visible half
                     // of the blink.
-                    timer = 0;
+                    blinkTick = 0;
                     if (myDispatcherTimer == null)
                     {
                         myDispatcherTimer = new System.Timers.Timer();
@@ -339,7 +339,7 @@ namespace WelbeRel
             // The tick runs every 50 ms. For ticks 0 to 7 (about 400 ms) the block glyph replaces
             // the character under the cursor. For ticks 8 to 15 the plain text shows. The counter
             // resets at 16, giving one blink every 800 ms.
-            if ((timer < 8) && IsTimerWork)
+            if ((blinkTick < 8) && IsTimerWork)
             {
                 cursorHidden = false;
                 // Insert and then Remove the following character, so the cursor glyph takes the
@@ -351,10 +351,10 @@ namespace WelbeRel
             else
                 cursorHidden = true;
             // This is true at 0 and at 16, so the counter stays in 0..16. Movement methods set
-            // timer = 0 so the cursor shows at once after a key press.
-            if (timer % 16 == 0)
+            // blinkTick = 0 so the cursor shows at once after a key press.
+            if (blinkTick % 16 == 0)
             {
-                timer = 0;
+                blinkTick = 0;
             }
             // Redraws only when the content, cursor position or blink phase changed since the last
             // tick. This avoids rebuilding the HTML twenty times a second.
@@ -369,7 +369,7 @@ namespace WelbeRel
             prev_main_str = main_str;
             PrevCursorPos = CursorPos;
             prev_cursorHidden = cursorHidden;
-            timer++;
+            blinkTick++;
         }
         public AdvancedTextBox(Context context, IAttributeSet attrs) :
             base(context, attrs)
@@ -494,7 +494,7 @@ namespace WelbeRel
                                 }
                             }
                         }
-                        timer = 0;
+                        blinkTick = 0;
                         return;
                     }
                     else if (x > GetTextWidth(GetTextBlockLine((int)need_line), FontSize, FontFamily))
@@ -1217,7 +1217,7 @@ namespace WelbeRel
                 if (CursorPos == 1)
                     CursorPos = 0;
             }
-            timer = 0;
+            blinkTick = 0;
         }
         /// <summary>
         /// Moves one step right. The last index, Content.Length - 1, is the end slot, and the
@@ -1382,14 +1382,14 @@ namespace WelbeRel
                     CursorPos++;
                 }
             }
-            timer = 0;
+            blinkTick = 0;
         }
         public void MoveToFirst()
         {
             if (!IsEditable)
                 return;
             CursorPos = 0;
-            timer = 0;
+            blinkTick = 0;
         }
         public void MoveToLast()
         {
@@ -1400,7 +1400,7 @@ namespace WelbeRel
             if (CursorPos == Content.Length - 1)
                 return;
             CursorPos = Content.Length - 1;
-            timer = 0;
+            blinkTick = 0;
         }
 
         /// <summary>
@@ -1448,7 +1448,7 @@ namespace WelbeRel
             if (str.Contains("QR") ||
                 str.Contains("LU"))
                 CursorPos -= 2;
-            timer = 0;
+            blinkTick = 0;
         }
 
         private static int CommaCount(string t)
@@ -1779,7 +1779,7 @@ namespace WelbeRel
             {
                 if (!IsEditable)
                     return;
-                timer = 0;
+                blinkTick = 0;
                 string text = Content;
                 // The cursor is not on the end slot. The end-slot case below only looks backwards,
                 // since nothing follows.
@@ -1837,7 +1837,7 @@ namespace WelbeRel
                                     Content = text;
                                     CursorPos--;
                                     UpdateTextBlock(text, Convert.ToInt32(FontSize), t);
-                                    timer = 0;
+                                    blinkTick = 0;
                                     return;
                                 }
                             }
@@ -1849,7 +1849,7 @@ namespace WelbeRel
                                     Content = text;
                                     CursorPos -= 3;
                                     UpdateTextBlock(text, Convert.ToInt32(FontSize), t);
-                                    timer = 0;
+                                    blinkTick = 0;
                                     return;
                                 }
                             }
@@ -1887,7 +1887,7 @@ namespace WelbeRel
                                             text = text.Remove(CursorPos - 1, 4);
                                             Content = text;
                                             UpdateTextBlock(text, Convert.ToInt32(FontSize), t);
-                                            timer = 0;
+                                            blinkTick = 0;
                                             return;
                                         }
                                     }
@@ -1898,7 +1898,7 @@ namespace WelbeRel
                                             text = text.Remove(CursorPos - 1, 4);
                                             Content = text;
                                             UpdateTextBlock(text, Convert.ToInt32(FontSize), t);
-                                            timer = 0;
+                                            blinkTick = 0;
                                             return;
                                         }
                                     }
@@ -1995,7 +1995,7 @@ namespace WelbeRel
                                     text = text.Remove(CursorPos, 1);
                                     Content = text;
                                     UpdateTextBlock(text, Convert.ToInt32(FontSize), t);
-                                    timer = 0;
+                                    blinkTick = 0;
                                     return;
                                 }
                             }
@@ -2006,7 +2006,7 @@ namespace WelbeRel
                                     text = text.Remove(CursorPos, 3);
                                     Content = text;
                                     UpdateTextBlock(text, Convert.ToInt32(FontSize), t);
-                                    timer = 0;
+                                    blinkTick = 0;
                                     return;
                                 }
                             }
@@ -2041,7 +2041,7 @@ namespace WelbeRel
                                             text = text.Remove(CursorPos, 4);
                                             Content = text;
                                             UpdateTextBlock(text, Convert.ToInt32(FontSize), t);
-                                            timer = 0;
+                                            blinkTick = 0;
                                             return;
                                         }
                                     }
@@ -2052,7 +2052,7 @@ namespace WelbeRel
                                             text = text.Remove(CursorPos, 4);
                                             Content = text;
                                             UpdateTextBlock(text, Convert.ToInt32(FontSize), t);
-                                            timer = 0;
+                                            blinkTick = 0;
                                             return;
                                         }
                                     }
@@ -2107,7 +2107,7 @@ namespace WelbeRel
                                 Content = text;
                                 CursorPos -= 3;
                                 UpdateTextBlock(text, Convert.ToInt32(FontSize), t);
-                                timer = 0;
+                                blinkTick = 0;
                                 return;
                             }
                             text = text.Remove(CursorPos - 1, 1);
@@ -2119,7 +2119,7 @@ namespace WelbeRel
                         }
                     }
                 }
-                timer = 0;
+                blinkTick = 0;
             });
         }
         /// <summary>
@@ -2131,7 +2131,7 @@ namespace WelbeRel
         }
         public void Update(HistType t)
         {
-            timer = 0;
+            blinkTick = 0;
             UpdateTextBlock(Content, Convert.ToInt32(FontSize), t);
         }
 
