@@ -133,27 +133,27 @@ namespace WelbeRel
         /// Picks the renderer by state. While the cursor timer runs, the string is drawn as it is
         /// with bracket matching; otherwise full highlighting is drawn without a cursor.
         /// </summary>
-        private void UpdateForNotResult(string p)
+        private void UpdateForNotResult(string text)
         {
             ShowNumberInfo(false);
             if (MainTextBlock != null)
             {
                 if (IsTimerWork)
-                    UpdateTextBlock2(p, p);
+                    UpdateTextBlock2(text, text);
                 else
-                    UpdateTextBlock(p, Convert.ToInt32(FontSize), Mode);
+                    UpdateTextBlock(text, Convert.ToInt32(FontSize), Mode);
             }
 
         }
         /// <summary>
         /// The result view is drawn without a cursor, so the blink timer is stopped here.
         /// </summary>
-        public void UpdateForResult(string t)
+        public void UpdateForResult(string text)
         {
             ShowNumberInfo(true);
             if (MainTextBlock != null)
             {
-                UpdateResultTextBlock(t, Convert.ToInt32(FontSize));
+                UpdateResultTextBlock(text, Convert.ToInt32(FontSize));
                 if (myDispatcherTimer != null)
                     myDispatcherTimer.Stop();
             }
