@@ -1160,9 +1160,9 @@ namespace WelbeRel
             // Width assumes a monospaced font. Every character costs OneLetterWidth except '➜',
             // which is measured apart. For "2➜3" the result is 1 * OneArrowWidth + 2 *
             // OneLetterWidth.
-            double number = text.Length - text.Replace("➜", "").Length;
-            double number2 = ((text.Length - number));
-            return (number * OneArrowWidth + number2 * OneLetterWidth);
+            double arrowCount = text.Length - text.Replace("➜", "").Length;
+            double letterCount = ((text.Length - arrowCount));
+            return (arrowCount * OneArrowWidth + letterCount * OneLetterWidth);
         }
 
         /// <summary>
