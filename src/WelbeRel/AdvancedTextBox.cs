@@ -2151,15 +2151,15 @@ namespace WelbeRel
         /// </summary>
         private double GetTextWidth2(string text, float fontSize)
         {
-            Paint paint2 = new Paint();
-            paint2.TextSize = fontSize;
+            Paint paint = new Paint();
+            paint.TextSize = fontSize;
             Typeface tf = Typeface.CreateFromAsset(Context.Assets, "Fonts/InconsolataNew.ttf");
-            paint2.SetTypeface(tf);
-            paint2.Color = Color.Black;
-            paint2.SetStyle(Paint.Style.Fill);
+            paint.SetTypeface(tf);
+            paint.Color = Color.Black;
+            paint.SetStyle(Paint.Style.Fill);
 
-            float s = Context.Resources.DisplayMetrics.Density;
-            return (paint2.MeasureText(text) * s);
+            float density = Context.Resources.DisplayMetrics.Density;
+            return (paint.MeasureText(text) * density);
         }
         /// <summary>
         /// Each menu item gets a listener that carries the chosen action. RiseContextMenuCopy then
