@@ -546,15 +546,15 @@ namespace WelbeRel
                     }
                 }
             }
-            string ret2 = "";
+            string line = "";
             for (int i = start; i <= end; i++)
             {
                 if (i < control_inlines.Count)
-                    ret2 += (control_inlines[i] as AdvancedTextBox.Run).Text;
+                    line += (control_inlines[i] as AdvancedTextBox.Run).Text;
                 else
                     return "-azys";
             }
-            return ret2;
+            return line;
         }
         /// <summary>
         /// Wrapping depends on the parent width, so a result is laid out again when the size
