@@ -463,12 +463,12 @@ namespace WelbeRel
                     if (x < GetTextWidth(
                         GetTextBlockLine((int)need_line).Replace("𝒙", "a").Replace("𝒚", "b").Substring(0, c), FontSize, FontFamily))
                     {
-                        int textsize = 0;
+                        int earlierLinesLength = 0;
                         for (int i = 1; i < need_line; i++)
-                            textsize += GetTextBlockLine(i).Replace("𝒙", "a").Replace("𝒚", "b").Length;
+                            earlierLinesLength += GetTextBlockLine(i).Replace("𝒙", "a").Replace("𝒚", "b").Length;
 
                         if (c > 0)
-                            CursorPos = (c - 1 + textsize);
+                            CursorPos = (c - 1 + earlierLinesLength);
                         else
                             CursorPos = 0;
 
