@@ -647,7 +647,7 @@ namespace WelbeRel
             }
             for (int i = 0; i < text.Length; i++)
             {
-                AdvancedTextBox.Run r1 = new AdvancedTextBox.Run();
+                AdvancedTextBox.Run run = new AdvancedTextBox.Run();
                 // When the whole string is "Done", "matrix" or "list", every character takes this
                 // branch and is drawn in the plain theme colour.
                 if (char.IsDigit(text[i]) || text[i] == '.' || text == "Done" || text == "matrix" || text == "list")
@@ -665,9 +665,9 @@ namespace WelbeRel
                         if (App.Store.Settings.color)
                         {
                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                r1.Foreground = Color.DodgerBlue;
+                                run.Foreground = Color.DodgerBlue;
                             else
-                                r1.Foreground = Color.Blue;
+                                run.Foreground = Color.Blue;
 
                             if (i == CursorPos)
                             {
@@ -703,19 +703,19 @@ namespace WelbeRel
                         else
                         {
                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                r1.Foreground = Color.White;
+                                run.Foreground = Color.White;
                             else
-                                r1.Foreground = Color.Black;
+                                run.Foreground = Color.Black;
                         }
                     }
                     else
                     {
                         if (App.Store.Settings.Theme == ThemeMode.Dark)
-                            r1.Foreground = Color.White;
+                            run.Foreground = Color.White;
                         else
-                            r1.Foreground = Color.Black;
+                            run.Foreground = Color.Black;
                     }
-                    r1.Text = text[i].ToString();
+                    run.Text = text[i].ToString();
                 }
                 else if (char.IsLetter(text[i]) || text[i] == '▋' || text[i] == '√' || text[i] == 'Ф')
                 {
@@ -738,19 +738,19 @@ namespace WelbeRel
                                         iterator].Length > 1))
                                 {
                                     // The cursor covers the first character of the name. The
-                                    // cursor run is emitted first and r1 then gets the rest of the
+                                    // cursor run is emitted first and run then gets the rest of the
                                     // name, Substring(1), so the name keeps its width.
                                     if (text[i] == '▋')
                                     {
-                                        AdvancedTextBox.Run r2 = new AdvancedTextBox.Run();
+                                        AdvancedTextBox.Run cursorRun = new AdvancedTextBox.Run();
                                         if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                            r2.Foreground = Color.White;
+                                            cursorRun.Foreground = Color.White;
                                         else
                                         {
                                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                                r2.Foreground = Color.White;
+                                                cursorRun.Foreground = Color.White;
                                             else
-                                                r2.Foreground = Color.Black;
+                                                cursorRun.Foreground = Color.Black;
                                         }
                                         // A '↲' just before this position forces a new line. Width
                                         // up to here becomes the new origin for the wrap measure.
@@ -762,15 +762,15 @@ namespace WelbeRel
                                                 control_inlines.Add(new LineBreak());
                                             }
                                         }
-                                        r2.Text = "▋";
-                                        control_inlines.Add(r2);
+                                        cursorRun.Text = "▋";
+                                        control_inlines.Add(cursorRun);
 
                                         if (App.Store.Settings.color == true && Mode == HistType.NORM)
                                         {
                                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                                r1.Foreground = Color.DodgerBlue;
+                                                run.Foreground = Color.DodgerBlue;
                                             else
-                                                r1.Foreground = Color.Blue;
+                                                run.Foreground = Color.Blue;
 
                                             int skip = -1;
                                             for (int j = i + 1; j < text.Length; j++)
@@ -798,11 +798,11 @@ namespace WelbeRel
                                         else
                                         {
                                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                                r1.Foreground = Color.White;
+                                                run.Foreground = Color.White;
                                             else
-                                                r1.Foreground = Color.Black;
+                                                run.Foreground = Color.Black;
                                         }
-                                        r1.Text = ElriRix.MyMath.Calculate.funk_sort[
+                                        run.Text = ElriRix.MyMath.Calculate.funk_sort[
                                                     iterator].Substring(1);
 
                                         // Advances past the whole name. The loop's own i++ then
@@ -816,9 +816,9 @@ namespace WelbeRel
                                         if (App.Store.Settings.color == true && Mode == HistType.NORM)
                                         {
                                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                                r1.Foreground = Color.DodgerBlue;
+                                                run.Foreground = Color.DodgerBlue;
                                             else
-                                                r1.Foreground = Color.Blue;
+                                                run.Foreground = Color.Blue;
 
                                             if (i == CursorPos)
                                             {
@@ -849,9 +849,9 @@ namespace WelbeRel
                                         else
                                         {
                                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                                r1.Foreground = Color.White;
+                                                run.Foreground = Color.White;
                                             else
-                                                r1.Foreground = Color.Black;
+                                                run.Foreground = Color.Black;
                                         }
                                         if (i > 0)
                                         {
@@ -862,7 +862,7 @@ namespace WelbeRel
                                             }
                                         }
                                     }
-                                    r1.Text = ElriRix.MyMath.Calculate.funk_sort[
+                                    run.Text = ElriRix.MyMath.Calculate.funk_sort[
                                                 iterator];
 
                                     i += ElriRix.MyMath.Calculate.funk_sort[
@@ -879,9 +879,9 @@ namespace WelbeRel
                                 if (App.Store.Settings.color)
                                 {
                                     if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                        r1.Foreground = Color.DodgerBlue;
+                                        run.Foreground = Color.DodgerBlue;
                                     else
-                                        r1.Foreground = Color.Blue;
+                                        run.Foreground = Color.Blue;
 
                                     if (CursorPos == i)
                                     {
@@ -913,28 +913,28 @@ namespace WelbeRel
                                 else
                                 {
                                     if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                        r1.Foreground = Color.White;
+                                        run.Foreground = Color.White;
                                     else
-                                        r1.Foreground = Color.Black;
+                                        run.Foreground = Color.Black;
                                 }
                             }
                             else if (text[i] == 'ĩ')
                             {
                                 if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                    r1.Foreground = Color.White;
+                                    run.Foreground = Color.White;
                                 else
-                                    r1.Foreground = Color.Black;
+                                    run.Foreground = Color.Black;
                             }
                             else if (text[i] == 'Ч' || text[i] == '\u03C6' || text[i] == 'Ж' || text[i] == 'Щ')
                             {
                                 if (App.Store.Settings.color == true)
-                                    r1.Foreground = Color.Green;
+                                    run.Foreground = Color.Green;
                                 else
                                 {
                                     if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                        r1.Foreground = Color.White;
+                                        run.Foreground = Color.White;
                                     else
-                                        r1.Foreground = Color.Black;
+                                        run.Foreground = Color.Black;
                                 }
                             }
                             else if (text[i] == 'ᴘ' || text[i] == 'ᴛ' || text[i] == 'ɢ' || text[i] == 'ᴍ' ||
@@ -946,26 +946,26 @@ namespace WelbeRel
                                 if (rawText[i] == 'n' && i > 0 && rawText[i - 1] == 'a')
                                 {
                                     if (App.Store.Settings.color == true && Mode == HistType.NORM)
-                                        r1.Foreground = Color.Argb(255, 0, 150, 0);
+                                        run.Foreground = Color.Argb(255, 0, 150, 0);
                                     else
                                     {
                                         if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                            r1.Foreground = Color.White;
+                                            run.Foreground = Color.White;
                                         else
-                                            r1.Foreground = Color.Black;
+                                            run.Foreground = Color.Black;
                                     }
                                 }
                                 else
-                                    r1.Foreground = Color.Argb(255, 255, 0, 255);
+                                    run.Foreground = Color.Argb(255, 255, 0, 255);
 
-                                r1.Text = text[i].ToString();
+                                run.Text = text[i].ToString();
                             }
                             else if (text[i] == '▋')
                             {
                                 if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                    r1.Foreground = Color.White;
+                                    run.Foreground = Color.White;
                                 else
-                                    r1.Foreground = Color.Black;
+                                    run.Foreground = Color.Black;
                                 if (CursorPos == i && rawText[i] == 'Ф')
                                 {
                                     int skip = -1;
@@ -1031,20 +1031,20 @@ namespace WelbeRel
                             else
                             {
                                 if (App.Store.Settings.color == true && Mode == HistType.NORM)
-                                    r1.Foreground = Color.Argb(255, 0, 150, 0);
+                                    run.Foreground = Color.Argb(255, 0, 150, 0);
                                 else
                                 {
                                     if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                        r1.Foreground = Color.White;
+                                        run.Foreground = Color.White;
                                     else
-                                        r1.Foreground = Color.Black;
+                                        run.Foreground = Color.Black;
                                 }
                             }
                             // Internal letters are mapped to display glyphs. 'Ф' shows as 'f', and
                             // 'Ч', 'Щ', 'Ж' show as mathematical italic x, y, t. Some of these
                             // take two UTF-16 units, which is why tap handling maps them back to
                             // one letter.
-                            r1.Text = text[i].ToString().Replace('Ф', 'f').Replace("Ч", "𝒙").Replace("Щ", "𝒚").Replace("Ж", "𝑡");
+                            run.Text = text[i].ToString().Replace('Ф', 'f').Replace("Ч", "𝒙").Replace("Щ", "𝒚").Replace("Ж", "𝑡");
 
                         }
                     }
@@ -1053,61 +1053,61 @@ namespace WelbeRel
                         if (text[i] == '▋')
                         {
                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                r1.Foreground = Color.White;
+                                run.Foreground = Color.White;
                             else
-                                r1.Foreground = Color.Black;
+                                run.Foreground = Color.Black;
                         }
                         else
                         {
                             if (App.Store.Settings.color == true && Mode == HistType.NORM)
-                                r1.Foreground = Color.Argb(255, 0, 150, 0);
+                                run.Foreground = Color.Argb(255, 0, 150, 0);
                             else
                             {
                                 if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                    r1.Foreground = Color.White;
+                                    run.Foreground = Color.White;
                                 else
-                                    r1.Foreground = Color.Black;
+                                    run.Foreground = Color.Black;
                             }
                         }
-                        r1.Text = text[i].ToString();
+                        run.Text = text[i].ToString();
                     }
                 }
                 else if (text[i] == '➜' || text[i] == '~')
                 {
                     if (App.Store.Settings.color == true && Mode == HistType.NORM)
-                        r1.Foreground = Color.Argb(255, 0, 150, 0);
+                        run.Foreground = Color.Argb(255, 0, 150, 0);
                     else
                     {
                         if (App.Store.Settings.Theme == ThemeMode.Dark)
-                            r1.Foreground = Color.White;
+                            run.Foreground = Color.White;
                         else
-                            r1.Foreground = Color.Black;
+                            run.Foreground = Color.Black;
                     }
-                    r1.Text = text[i].ToString();
+                    run.Text = text[i].ToString();
                 }
                 else
                 {
                     if (App.Store.Settings.color == true && Mode == HistType.NORM)
                     {
-                        r1.Foreground = Color.Argb(255, 222, 0, 0);
+                        run.Foreground = Color.Argb(255, 222, 0, 0);
                         // Only the characters at the matched bracket indices l and r get the
                         // highlight colour. All other operators stay red.
                         if (i == l || i == r)
                         {
                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                r1.Foreground = Color.Argb(255, 0, 255, 0);
+                                run.Foreground = Color.Argb(255, 0, 255, 0);
                             else
-                                r1.Foreground = Color.ForestGreen;
+                                run.Foreground = Color.ForestGreen;
                         }
                     }
                     else
                     {
                         if (App.Store.Settings.Theme == ThemeMode.Dark)
-                            r1.Foreground = Color.White;
+                            run.Foreground = Color.White;
                         else
-                            r1.Foreground = Color.Black;
+                            run.Foreground = Color.Black;
                     }
-                    r1.Text = text[i].ToString();
+                    run.Text = text[i].ToString();
                 }
 
                 if (i > 0)
@@ -1127,7 +1127,7 @@ namespace WelbeRel
                     control_inlines.Add(new LineBreak());
                 }
 
-                control_inlines.Add(r1);
+                control_inlines.Add(run);
             }
             // Two breaks in a row would draw an empty line, for example after a '↲' that also hit
             // the width limit. Removing shifts the list, so a third break in a row moves into slot
@@ -1488,7 +1488,7 @@ namespace WelbeRel
             double end = 0;
             for (int i = 0; i < text.Length; i++)
             {
-                AdvancedTextBox.Run r1 = new AdvancedTextBox.Run();
+                AdvancedTextBox.Run run = new AdvancedTextBox.Run();
                 // Same classification as UpdateTextBlock2. Here there is no separate raw string,
                 // so all lookups use text.
                 if (char.IsDigit(text[i]) || text[i] == '.' || text == "Done" || text == "matrix" || text == "list")
@@ -1503,26 +1503,26 @@ namespace WelbeRel
                         if (App.Store.Settings.color)
                         {
                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                r1.Foreground = Color.DodgerBlue;
+                                run.Foreground = Color.DodgerBlue;
                             else
-                                r1.Foreground = Color.Blue;
+                                run.Foreground = Color.Blue;
                         }
                         else
                         {
                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                r1.Foreground = Color.White;
+                                run.Foreground = Color.White;
                             else
-                                r1.Foreground = Color.Black;
+                                run.Foreground = Color.Black;
                         }
                     }
                     else
                     {
                         if (App.Store.Settings.Theme == ThemeMode.Dark)
-                            r1.Foreground = Color.White;
+                            run.Foreground = Color.White;
                         else
-                            r1.Foreground = Color.Black;
+                            run.Foreground = Color.Black;
                     }
-                    r1.Text = text[i].ToString();
+                    run.Text = text[i].ToString();
                 }
                 else if (char.IsLetter(text[i]) || text[i] == '▋' || text[i] == '√' || text[i] == 'Ф')
                 {
@@ -1541,34 +1541,34 @@ namespace WelbeRel
                                 {
                                     if (text[i] == '▋')
                                     {
-                                        AdvancedTextBox.Run r2 = new AdvancedTextBox.Run();
+                                        AdvancedTextBox.Run cursorRun = new AdvancedTextBox.Run();
                                         if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                            r2.Foreground = Color.White;
+                                            cursorRun.Foreground = Color.White;
                                         else
                                         {
                                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                                r2.Foreground = Color.White;
+                                                cursorRun.Foreground = Color.White;
                                             else
-                                                r2.Foreground = Color.Black;
+                                                cursorRun.Foreground = Color.Black;
                                         }
-                                        r2.Text = "▋";
-                                        control_inlines.Add(r2);
+                                        cursorRun.Text = "▋";
+                                        control_inlines.Add(cursorRun);
 
                                         if (App.Store.Settings.color == true && Mode == HistType.NORM)
                                         {
                                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                                r1.Foreground = Color.DodgerBlue;
+                                                run.Foreground = Color.DodgerBlue;
                                             else
-                                                r1.Foreground = Color.Blue;
+                                                run.Foreground = Color.Blue;
                                         }
                                         else
                                         {
                                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                                r1.Foreground = Color.White;
+                                                run.Foreground = Color.White;
                                             else
-                                                r1.Foreground = Color.Black;
+                                                run.Foreground = Color.Black;
                                         }
-                                        r1.Text = ElriRix.MyMath.Calculate.funk_sort[
+                                        run.Text = ElriRix.MyMath.Calculate.funk_sort[
                                                     iterator].Substring(1);
 
                                         i += ElriRix.MyMath.Calculate.funk_sort[
@@ -1580,16 +1580,16 @@ namespace WelbeRel
                                         if (App.Store.Settings.color == true && Mode == HistType.NORM)
                                         {
                                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                                r1.Foreground = Color.DodgerBlue;
+                                                run.Foreground = Color.DodgerBlue;
                                             else
-                                                r1.Foreground = Color.Blue;
+                                                run.Foreground = Color.Blue;
                                         }
                                         else
                                         {
                                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                                r1.Foreground = Color.White;
+                                                run.Foreground = Color.White;
                                             else
-                                                r1.Foreground = Color.Black;
+                                                run.Foreground = Color.Black;
                                         }
                                         if (i > 0)
                                         {
@@ -1600,7 +1600,7 @@ namespace WelbeRel
                                             }
                                         }
                                     }
-                                    r1.Text = ElriRix.MyMath.Calculate.funk_sort[
+                                    run.Text = ElriRix.MyMath.Calculate.funk_sort[
                                                 iterator];
 
                                     i += ElriRix.MyMath.Calculate.funk_sort[
@@ -1615,36 +1615,36 @@ namespace WelbeRel
                                 if (App.Store.Settings.color)
                                 {
                                     if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                        r1.Foreground = Color.DodgerBlue;
+                                        run.Foreground = Color.DodgerBlue;
                                     else
-                                        r1.Foreground = Color.Blue;
+                                        run.Foreground = Color.Blue;
                                 }
                                 else
                                 {
                                     if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                        r1.Foreground = Color.White;
+                                        run.Foreground = Color.White;
                                     else
-                                        r1.Foreground = Color.Black;
+                                        run.Foreground = Color.Black;
                                 }
                             }
                             else if (text[i] == 'Ч' || text[i] == '\u03C6' || text[i] == 'Ж' || text[i] == 'Щ')
                             {
                                 if (App.Store.Settings.color == true)
-                                    r1.Foreground = Color.Green;
+                                    run.Foreground = Color.Green;
                                 else
                                 {
                                     if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                        r1.Foreground = Color.White;
+                                        run.Foreground = Color.White;
                                     else
-                                        r1.Foreground = Color.Black;
+                                        run.Foreground = Color.Black;
                                 }
                             }
                             else if (text[i] == 'ĩ')
                             {
                                 if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                    r1.Foreground = Color.White;
+                                    run.Foreground = Color.White;
                                 else
-                                    r1.Foreground = Color.Black;
+                                    run.Foreground = Color.Black;
                             }
                             else if (text[i] == 'ᴘ' || text[i] == 'ᴛ' || text[i] == 'ɢ' || text[i] == 'ᴍ' ||
                                  text[i] == 'ᴋ' || text[i] == '\u03BC' || text[i] == 'n' || text[i] == 'm' ||
@@ -1655,41 +1655,41 @@ namespace WelbeRel
                                     if (i > 0 && text[i - 1] == 'a')
                                     {
                                         if (App.Store.Settings.color == true && Mode == HistType.NORM)
-                                            r1.Foreground = Color.Argb(255, 0, 150, 0);
+                                            run.Foreground = Color.Argb(255, 0, 150, 0);
                                         else
                                         {
                                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                                r1.Foreground = Color.White;
+                                                run.Foreground = Color.White;
                                             else
-                                                r1.Foreground = Color.Black;
+                                                run.Foreground = Color.Black;
                                         }
                                     }
                                     else
-                                        r1.Foreground = Color.Argb(255, 255, 0, 255);
+                                        run.Foreground = Color.Argb(255, 255, 0, 255);
                                 }
                                 else
-                                    r1.Foreground = Color.Argb(255, 255, 0, 255);
+                                    run.Foreground = Color.Argb(255, 255, 0, 255);
                             }
                             else if (text[i] == '▋')
                             {
                                 if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                    r1.Foreground = Color.White;
+                                    run.Foreground = Color.White;
                                 else
-                                    r1.Foreground = Color.Black;
+                                    run.Foreground = Color.Black;
                             }
                             else
                             {
                                 if (App.Store.Settings.color == true && Mode == HistType.NORM)
-                                    r1.Foreground = Color.Argb(255, 0, 150, 0);
+                                    run.Foreground = Color.Argb(255, 0, 150, 0);
                                 else
                                 {
                                     if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                        r1.Foreground = Color.White;
+                                        run.Foreground = Color.White;
                                     else
-                                        r1.Foreground = Color.Black;
+                                        run.Foreground = Color.Black;
                                 }
                             }
-                            r1.Text = text[i].ToString().Replace('Ф', 'f').Replace("Ч", "𝒙").Replace("Щ", "𝒚").Replace("Ж", "𝑡");
+                            run.Text = text[i].ToString().Replace('Ф', 'f').Replace("Ч", "𝒙").Replace("Щ", "𝒚").Replace("Ж", "𝑡");
                         }
                     }
                     else
@@ -1697,50 +1697,50 @@ namespace WelbeRel
                         if (text[i] == '▋')
                         {
                             if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                r1.Foreground = Color.White;
+                                run.Foreground = Color.White;
                             else
-                                r1.Foreground = Color.Black;
+                                run.Foreground = Color.Black;
                         }
                         else
                         {
                             if (App.Store.Settings.color == true && Mode == HistType.NORM)
-                                r1.Foreground = Color.Argb(255, 0, 150, 0);
+                                run.Foreground = Color.Argb(255, 0, 150, 0);
                             else
                             {
                                 if (App.Store.Settings.Theme == ThemeMode.Dark)
-                                    r1.Foreground = Color.White;
+                                    run.Foreground = Color.White;
                                 else
-                                    r1.Foreground = Color.Black;
+                                    run.Foreground = Color.Black;
                             }
                         }
-                        r1.Text = text[i].ToString();
+                        run.Text = text[i].ToString();
                     }
                 }
                 else if (text[i] == '➜' || text[i] == '~')
                 {
                     if (App.Store.Settings.color == true && Mode == HistType.NORM)
-                        r1.Foreground = Color.Argb(255, 0, 150, 0);
+                        run.Foreground = Color.Argb(255, 0, 150, 0);
                     else
                     {
                         if (App.Store.Settings.Theme == ThemeMode.Dark)
-                            r1.Foreground = Color.White;
+                            run.Foreground = Color.White;
                         else
-                            r1.Foreground = Color.Black;
+                            run.Foreground = Color.Black;
                     }
-                    r1.Text = text[i].ToString();
+                    run.Text = text[i].ToString();
                 }
                 else
                 {
                     if (App.Store.Settings.color == true && Mode == HistType.NORM)
-                        r1.Foreground = Color.Argb(255, 222, 0, 0);
+                        run.Foreground = Color.Argb(255, 222, 0, 0);
                     else
                     {
                         if (App.Store.Settings.Theme == ThemeMode.Dark)
-                            r1.Foreground = Color.White;
+                            run.Foreground = Color.White;
                         else
-                            r1.Foreground = Color.Black;
+                            run.Foreground = Color.Black;
                     }
-                    r1.Text = text[i].ToString();
+                    run.Text = text[i].ToString();
                 }
                 if (i > 0)
                 {
@@ -1760,7 +1760,7 @@ namespace WelbeRel
                 // This character is left out of the runs. Line breaks come only from the LineBreak
                 // objects above.
                 if (text[i] != 8232)
-                    control_inlines.Add(r1);
+                    control_inlines.Add(run);
             }
             MainTextBlock.TextFormatted = Android.Text.Html.FromHtml(InlinesToString(control_inlines));
             stopWatch.Stop();
