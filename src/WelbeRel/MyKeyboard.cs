@@ -294,7 +294,7 @@ namespace WelbeRel
 			return NewButton;
 		}
 
-		public void disableClipOnParents(View v, bool flag)
+		public void disableClipOnParents(View v, bool clip)
 		{
 			if (v.Parent == null)
 			{
@@ -303,13 +303,13 @@ namespace WelbeRel
 
 			if (v is ViewGroup)
 			{
-				((ViewGroup)v).SetClipChildren(flag);
-				((ViewGroup)v).SetClipToPadding(flag);
+				((ViewGroup)v).SetClipChildren(clip);
+				((ViewGroup)v).SetClipToPadding(clip);
 			}
 
 			if (v.Parent is View)
 			{
-				this.disableClipOnParents((View)v.Parent, flag);
+				this.disableClipOnParents((View)v.Parent, clip);
 			}
 		}
 
