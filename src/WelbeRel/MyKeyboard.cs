@@ -279,17 +279,17 @@ namespace WelbeRel
 				NewButton.FuncUpFontFamily = FuncUpFontFamily;
 			}
 
-			GridLayout.LayoutParams LPrbV = new GridLayout.LayoutParams
+			GridLayout.LayoutParams LPButton = new GridLayout.LayoutParams
 			{
 				Height = ViewGroup.LayoutParams.MatchParent,
 				Width = ViewGroup.LayoutParams.WrapContent,
 				RightMargin = 1,
 				TopMargin = 1
 			};
-			LPrbV.SetGravity(GravityFlags.Center);
-			LPrbV.ColumnSpec = GridLayout.InvokeSpec(_col);
-			LPrbV.RowSpec = GridLayout.InvokeSpec(_row);
-			NewButton.LayoutParameters = LPrbV;
+			LPButton.SetGravity(GravityFlags.Center);
+			LPButton.ColumnSpec = GridLayout.InvokeSpec(_col);
+			LPButton.RowSpec = GridLayout.InvokeSpec(_row);
+			NewButton.LayoutParameters = LPButton;
 
 			return NewButton;
 		}
