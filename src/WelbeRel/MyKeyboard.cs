@@ -331,7 +331,7 @@ namespace WelbeRel
 
 			// The colorPrimary theme attribute is only read on API 21 and later. Older versions
 			// use a fixed dark grey.
-			if ((int)Build.VERSION.SdkInt >= 21)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 			{
 				TypedValue typedValue = new TypedValue();
 				Context.Theme.ResolveAttribute(Android.Resource.Attribute.ColorPrimary, typedValue, true);
@@ -1420,7 +1420,7 @@ namespace WelbeRel
 					this.RequestLayout();
 				}
 
-				if ((int)Build.VERSION.SdkInt >= 21)
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 				{
 					// Elevation above every key keeps pop-ups drawn over the grids on API 21 and
 					// later. Rising values stack later pop-ups above earlier ones.
