@@ -1401,14 +1401,14 @@ namespace WelbeRel
 					{
 						// Only one axis is animated per key, and top selects whether the animated
 						// value drives TopMargin or LeftMargin.
-						int varSpeed = (int)animator.AnimatedValue;
+						int animatedMargin = (int)animator.AnimatedValue;
 						if (top)
 						{
-							bparams.TopMargin = varSpeed;
+							bparams.TopMargin = animatedMargin;
 						}
 						else
 						{
-							bparams.LeftMargin = varSpeed;
+							bparams.LeftMargin = animatedMargin;
 						}
 						newTextView.LayoutParameters = bparams;
 						newTextView.RequestLayout();
