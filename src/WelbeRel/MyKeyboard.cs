@@ -926,8 +926,7 @@ namespace WelbeRel
 			{
 				animator.Update += (object c, ValueAnimator.AnimatorUpdateEventArgs d) =>
 				{
-					int varSpeed = (int)animator.AnimatedValue;
-					bparams.LeftMargin = varSpeed;
+					bparams.LeftMargin = (int)animator.AnimatedValue;
 					this.MainLayout.LayoutParameters = bparams;
 					this.MainLayout.RequestLayout();
 					(this.Parent as View).Invalidate();
