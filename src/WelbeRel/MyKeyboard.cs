@@ -1014,12 +1014,12 @@ namespace WelbeRel
 		/// <returns>true - координата в пределах view, false - координата в за пределами view</returns>
 		private bool isViewContains(View view, float rx, float ry)
 		{
-			int[] l = new int[2];
-			int[] l1 = new int[2];
-			view.GetLocationOnScreen(l);
-			view.GetLocationInWindow(l1);
-			int x = l[0];
-			int y = l[1];
+			int[] screenLocation = new int[2];
+			int[] windowLocation = new int[2];
+			view.GetLocationOnScreen(screenLocation);
+			view.GetLocationInWindow(windowLocation);
+			int x = screenLocation[0];
+			int y = screenLocation[1];
 			int w = view.Width;
 			int h = view.Height;
 
