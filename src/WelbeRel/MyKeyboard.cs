@@ -1211,11 +1211,11 @@ namespace WelbeRel
 			{
 				// key stays -1 if sender is not found in the chosen list, and this index would
 				// then throw.
-				SimpleCalcButton newTextView = new SimpleCalcButton(Context, _KeyPartPos[key].color, Buttons[i].Type);
-				newTextView.SetMinimumWidth((int)W);
-				newTextView.SetMinimumHeight((int)H);
-				newTextView.Click += this.SimpleCalcButton_Click;
-				newTextView._Type = Buttons[i].Type;
+				SimpleCalcButton popUpButton = new SimpleCalcButton(Context, _KeyPartPos[key].color, Buttons[i].Type);
+				popUpButton.SetMinimumWidth((int)W);
+				popUpButton.SetMinimumHeight((int)H);
+				popUpButton.Click += this.SimpleCalcButton_Click;
+				popUpButton._Type = Buttons[i].Type;
 				switch (Buttons[i].Type)
 				{
 					case InputType.Letter:
@@ -1223,20 +1223,20 @@ namespace WelbeRel
 						// longer labels such as "ans" or "rand" use the button's separate insert
 						// text.
 						if (Buttons[i].Text.Length > 1)
-							newTextView._Text = Buttons[i]._Text;
+							popUpButton._Text = Buttons[i]._Text;
 						break;
 					case InputType.FuncUp:
-						newTextView._Text = Buttons[i]._Text;
+						popUpButton._Text = Buttons[i]._Text;
 						break;
 					case InputType.FuncDown:
-						newTextView._Text = Buttons[i]._Text;
+						popUpButton._Text = Buttons[i]._Text;
 						break;
 					case InputType.Pico:
 						if (Buttons[i].Text.Length > 1)
-						newTextView._Text = Buttons[i]._Text;
+						popUpButton._Text = Buttons[i]._Text;
 						break;
 				}
-				newTextView.Text = Buttons[i].Text;
+				popUpButton.Text = Buttons[i].Text;
 
 				RelativeLayout.LayoutParams bparams = new RelativeLayout.LayoutParams(30, 40)
 				{
@@ -1409,8 +1409,8 @@ namespace WelbeRel
 						{
 							bparams.LeftMargin = animatedMargin;
 						}
-						newTextView.LayoutParameters = bparams;
-						newTextView.RequestLayout();
+						popUpButton.LayoutParameters = bparams;
+						popUpButton.RequestLayout();
 						(this.Parent as View).Invalidate();
 						(this.Parent as View).RequestLayout();
 					};
@@ -1423,10 +1423,10 @@ namespace WelbeRel
 				{
 					// Elevation above every key keeps pop-ups drawn over the grids on API 21 and
 					// later. Rising values stack later pop-ups above earlier ones.
-					newTextView.SetZ(1000 + i);
+					popUpButton.SetZ(1000 + i);
 				}
 
-				buttons.Add(newTextView);
+				buttons.Add(popUpButton);
 				// bparams is the same object the animator changes, so each animation step moves
 				// this view.
 				this.AddView(buttons[i], bparams);
