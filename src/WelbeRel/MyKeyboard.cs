@@ -567,7 +567,7 @@ namespace WelbeRel
 				// four swipes.
 				if (MainKeyPart[i].Name.StartsWith("B") && MainKeyPart[i].Name.Length == 2 && Char.IsDigit(MainKeyPart[i].Name[1]))
 				{
-					MainKeyPart[i].Click += this.LabelTextChanged;
+					MainKeyPart[i].Click += this.CalcButton_Click;
 					MainKeyPart[i].LongClick += ShowPopUpButtons;
 					MainKeyPart[i].DragLeftDown += DragLeftDown;
 					MainKeyPart[i].DragLeftUp += DragLeftUp;
@@ -578,7 +578,7 @@ namespace WelbeRel
 				switch (MainKeyPart[i].Name)
 				{
 					case "BDROB":
-						MainKeyPart[i].Click += this.LabelTextChanged;
+						MainKeyPart[i].Click += this.CalcButton_Click;
 						MainKeyPart[i].DragRightDown += this.DragRightDown;
 						MainKeyPart[i].DragRightUp += this.DragRightUp;
 						MainKeyPart[i].LongClick += ShowPopUpButtons;
@@ -600,7 +600,7 @@ namespace WelbeRel
 						break;
 
 					case "BT":
-						MainKeyPart[i].Click += this.LabelTextChanged;
+						MainKeyPart[i].Click += this.CalcButton_Click;
 						MainKeyPart[i].LongClick += ShowPopUpButtons;
 						MainKeyPart[i]._TextFuncDown = ",";
 						MainKeyPart[i]._TextFuncUp = "ĩ";
@@ -613,7 +613,7 @@ namespace WelbeRel
 					case "BAC":
 						if (this.KeyboardType != MyKeyboardType.Calculator)
 							break;
-						MainKeyPart[i].Click += this.LabelTextChanged;
+						MainKeyPart[i].Click += this.CalcButton_Click;
 						MainKeyPart[i].LongClick += ShowPopUpButtons;
 						MainKeyPart[i]._TextFuncDown = "~";
 						MainKeyPart[i].DragRightDown += this.DragRightDown;
@@ -621,7 +621,7 @@ namespace WelbeRel
 						break;
 
 					case "BSTEP":
-						MainKeyPart[i].Click += this.LabelTextChanged;
+						MainKeyPart[i].Click += this.CalcButton_Click;
 						MainKeyPart[i].LongClick += ShowPopUpButtons;
 						MainKeyPart[i]._TextFuncUp = "ᴇ";
 						MainKeyPart[i]._TextFuncDown = "10^()";
@@ -686,22 +686,22 @@ namespace WelbeRel
 						break;
 
 					case "BPLUS":
-						MainKeyPart[i].Click += LabelTextChanged;
+						MainKeyPart[i].Click += CalcButton_Click;
 						MainKeyPart[i]._TextMain = "+";
 						break;
 
 					case "BMINUS":
-						MainKeyPart[i].Click += LabelTextChanged;
+						MainKeyPart[i].Click += CalcButton_Click;
 						MainKeyPart[i]._TextMain = "-";
 						break;
 
 					case "BMULT":
-						MainKeyPart[i].Click += LabelTextChanged;
+						MainKeyPart[i].Click += CalcButton_Click;
 						MainKeyPart[i]._TextMain = "×";
 						break;
 
 					case "BDEV":
-						MainKeyPart[i].Click += LabelTextChanged;
+						MainKeyPart[i].Click += CalcButton_Click;
 						MainKeyPart[i]._TextMain = "/";
 						break;
 
@@ -743,7 +743,7 @@ namespace WelbeRel
 				this.SpecKeyPart[i].LongClick += ShowPopUpButtons;
 				this.SpecKeyPart[i].DragRightDown += DragRightDown;
 				this.SpecKeyPart[i].DragRightUp += DragRightUp;
-				this.SpecKeyPart[i].Click += this.LabelTextChanged;
+				this.SpecKeyPart[i].Click += this.CalcButton_Click;
 				SpecKeyPart[i].DragLeftUp += DragLeftUp;
 				if (this.SpecKeyPart[i].Name == "B2CONJ" || this.SpecKeyPart[i].Name == "B2VZNAK")
 				{
@@ -759,7 +759,7 @@ namespace WelbeRel
 					this.ListKeyPart[i].DragLeftUp += this.DragLeftUp;
 				}
 
-				this.ListKeyPart[i].Click += this.LabelTextChanged;
+				this.ListKeyPart[i].Click += this.CalcButton_Click;
 
 				if (this.ListKeyPart[i].Name == "LSTBRK" || this.ListKeyPart[i].Name == "LSTSRT")
 				{
@@ -789,7 +789,7 @@ namespace WelbeRel
 					// attached.
 					this.MatrKeyPart[i].DragLeftUp = this.DragLeftUp;
 				}
-				this.MatrKeyPart[i].Click += this.LabelTextChanged;
+				this.MatrKeyPart[i].Click += this.CalcButton_Click;
 				if (this.MatrKeyPart[i].Name == "MATBRK")
 				{
 					this.MatrKeyPart[i].DragRightDown += this.DragRightDown;
@@ -1512,7 +1512,7 @@ namespace WelbeRel
 		/// Обработка клика центральной кнопки - типо обычный клик
 		/// </summary>
 		/// <param name="sender">Объект кнопки</param>
-		private void LabelTextChanged(object sender, EventArgs e)
+		private void CalcButton_Click(object sender, EventArgs e)
 		{
 			if ((sender as CalcButton).Name.StartsWith("B2") || (sender as CalcButton).Name.StartsWith("MAT") || (sender as CalcButton).Name.StartsWith("LST"))
 			{
