@@ -507,21 +507,21 @@ namespace WelbeRel {
             gd.SetCornerRadius(((int)SimpleCalcButton.dipToPixels(Context, App.KeyboardSettings.CornerRadius)));
             gd.SetStroke(Corner, BackGround);
             gd.SetBounds(10, 10, 10, 10);
-            var layerDrawable = new LayerDrawable(new Drawable[] { (Drawable)gd });
+            var layerDrawable = new LayerDrawable(new Drawable[] { gd });
 
             var gd2 = new GradientDrawable();
             gd2.SetColor((int)Color.White);
             gd2.SetCornerRadius(((int)SimpleCalcButton.dipToPixels(Context, App.KeyboardSettings.CornerRadius)));
             gd2.SetStroke(Corner, Color.Black);
-            var layerDrawable2 = new LayerDrawable(new Drawable[] { (Drawable)gd2 });
+            var layerDrawable2 = new LayerDrawable(new Drawable[] { gd2 });
 
             // When pressed, the key turns white with a black border; otherwise it shows the
             // background colour passed in.
             var StateF = new StateListDrawable();
-            StateF.AddState(new int[] { Android.Resource.Attribute.StatePressed }, (Drawable)layerDrawable2);
+            StateF.AddState(new int[] { Android.Resource.Attribute.StatePressed }, layerDrawable2);
             // The wildcard state has to be added last, because a StateListDrawable uses the first
             // entry that matches.
-            StateF.AddState(StateSet.WildCard.ToArray(), (Drawable)layerDrawable);
+            StateF.AddState(StateSet.WildCard.ToArray(), layerDrawable);
             this.SetBackgroundDrawable(StateF);
 
             this.LBN = new View(Context);
@@ -692,7 +692,7 @@ namespace WelbeRel {
             gd.SetColor(Color.Transparent);
             gd.SetCornerRadius(((int)SimpleCalcButton.dipToPixels(Context, App.KeyboardSettings.CornerRadius)));
             gd.SetStroke(LineWidth, matColor);
-            var layerDrawable = new LayerDrawable(new Drawable[] { (Drawable)gd });
+            var layerDrawable = new LayerDrawable(new Drawable[] { gd });
 
             // A negative inset pushes that side's stroke outside the 12 dp view, so only some
             // edges of the rounded outline stay visible. For example, with 1.5 dp lines on a 2x
@@ -738,13 +738,13 @@ namespace WelbeRel {
             gd2.SetColor(Color.Transparent);
             gd2.SetCornerRadius(((int)SimpleCalcButton.dipToPixels(Context, App.KeyboardSettings.CornerRadius)));
             gd2.SetStroke(LineWidth, Color.Transparent);
-            var layerDrawable2 = new LayerDrawable(new Drawable[] { (Drawable)gd2 });
+            var layerDrawable2 = new LayerDrawable(new Drawable[] { gd2 });
 
             var StateF = new StateListDrawable();
             // The pressed state is listed before the wildcard, because the first matching entry is
             // the one used.
-            StateF.AddState(new int[] { Android.Resource.Attribute.StatePressed }, (Drawable)layerDrawable2);
-            StateF.AddState(StateSet.WildCard.ToArray(), (Drawable)layerDrawable);
+            StateF.AddState(new int[] { Android.Resource.Attribute.StatePressed }, layerDrawable2);
+            StateF.AddState(StateSet.WildCard.ToArray(), layerDrawable);
             view.SetBackgroundDrawable(StateF);
         }
 
