@@ -179,7 +179,7 @@ namespace WelbeRel
         /// </summary>
         public static float dipToPixels(Context context, float dipValue)
         {
-            return (float)((dipValue) * context.Resources.DisplayMetrics.Density);
+            return dipValue * context.Resources.DisplayMetrics.Density;
         }
         #endregion
         /// <summary>
