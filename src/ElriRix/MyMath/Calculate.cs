@@ -368,7 +368,7 @@ namespace ElriRix.MyMath
                     // "Mat(ans)".
                     if (equ.Length >= 4)
                     {
-                        var stillNotVarOrMat = false;
+                        var isMat = false;
                         for (int i = 0; i < App.VARS_NAMES.Length; i++) // then vars like "MatA, MatB, MatC, MatAns.."
                         {
 
@@ -377,11 +377,11 @@ namespace ElriRix.MyMath
                                 STEK.Add(LEKS_TYPE.VAR);
                                 count++;
                                 equ = equ.Substring(4);
-                                stillNotVarOrMat = true;
+                                isMat = true;
                                 break;
                             }
                         }
-                        if (stillNotVarOrMat)
+                        if (isMat)
                             continue;
                         if (equ.StartsWith("Mat_Ans"))
                         {
@@ -395,7 +395,7 @@ namespace ElriRix.MyMath
                     // written as [[…]].
                     if (equ.Length >= 5)
                     {
-                        var stillNotVarOrMat = false;
+                        var isMat = false;
                         for (int i = 0; i < App.VARS_NAMES.Length; i++) // then vars like "MatrA, MatrB, MatrC.."
                         {
 
@@ -404,17 +404,17 @@ namespace ElriRix.MyMath
                                 STEK.Add(LEKS_TYPE.VAR);
                                 count++;
                                 equ = equ.Substring(5);
-                                stillNotVarOrMat = true;
+                                isMat = true;
                                 break;
                             }
                         }
-                        if (stillNotVarOrMat)
+                        if (isMat)
                             continue;
                     }
                     // "ListA" and "List_Ans" come from Calc rewriting "List(A)" and "List(ans)".
                     if (equ.Length >= 5)
                     {
-                        bool stillNotVarOrList = false;
+                        bool isList = false;
                         for (int i = 0; i < App.VARS_NAMES.Length; i++) // then vars like "listA, listB, listC, listAns.."
                         {
 
@@ -423,11 +423,11 @@ namespace ElriRix.MyMath
                                 STEK.Add(LEKS_TYPE.VAR);
                                 count++;
                                 equ = equ.Substring(5);
-                                stillNotVarOrList = true;
+                                isList = true;
                                 break;
                             }
                         }
-                        if (stillNotVarOrList)
+                        if (isList)
                             continue;
                         if (equ.StartsWith("List_Ans"))
                         {
@@ -440,7 +440,7 @@ namespace ElriRix.MyMath
                     // "ListrA"-style names are the placeholders for list literals written as {…}.
                     if (equ.Length >= 6)
                     {
-                        bool stillNotVarOrList = false;
+                        bool isList = false;
                         for (int i = 0; i < App.VARS_NAMES.Length; i++) // then vars like "ListrA, ListrB, ListrC.."
                         {
 
@@ -449,11 +449,11 @@ namespace ElriRix.MyMath
                                 STEK.Add(LEKS_TYPE.VAR);
                                 count++;
                                 equ = equ.Substring(6);
-                                stillNotVarOrList = true;
+                                isList = true;
                                 break;
                             }
                         }
-                        if (stillNotVarOrList)
+                        if (isList)
                             continue;
                     }
                     // 'y' is an operand only in flag 1 (explicitly defined) mode.
