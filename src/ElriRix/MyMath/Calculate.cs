@@ -471,12 +471,12 @@ namespace ElriRix.MyMath
             return true;
         }
 
-        private static bool IsZnak2(string res)
+        private static bool IsZnak2(string equ)
         {
             string Znak = "+-/×^";
             for (int i = 0; i < Znak.Length; i++)
             {
-                if (res[0] == Znak[i])
+                if (equ[0] == Znak[i])
                     return true;
             }
             return false;
