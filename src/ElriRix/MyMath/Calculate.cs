@@ -568,9 +568,9 @@ namespace ElriRix.MyMath
             }
             // Each "rand" must be written "rand()". If the counts differ, the result is success
             // with an empty string, which Test then rejects.
-            int rcount1 = (equ.Length - equ.Replace("rand", "").Length) / ("rand").Length;
-            int rcount2 = (equ.Length - equ.Replace("rand()", "").Length) / ("rand()").Length;
-            if (rcount1 != rcount2)
+            int randCount = (equ.Length - equ.Replace("rand", "").Length) / ("rand").Length;
+            int randCallCount = (equ.Length - equ.Replace("rand()", "").Length) / ("rand()").Length;
+            if (randCount != randCallCount)
             {
                 equsys = "";
                 return new boolWithError(true);
