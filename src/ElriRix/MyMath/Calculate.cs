@@ -601,7 +601,7 @@ namespace ElriRix.MyMath
                                                               && result - 1 < App.Store.Data.functions_count
                                                               && App.Store.Data.functions[result - 1] != "")
                             {
-                                int extraSemicolons = 0;
+                                int openBrackets = 0;
                                 int current;
                                 bool inBounds = false;
                                 // Walks forward to the ')' that matches the call's '(' so nested
@@ -610,13 +610,13 @@ namespace ElriRix.MyMath
                                 {
                                     if (equsys[current] == '(')
                                     {
-                                        extraSemicolons++;
+                                        openBrackets++;
                                     }
                                     else if (equsys[current] == ')')
                                     {
-                                        if (extraSemicolons > 0)
+                                        if (openBrackets > 0)
                                         {
-                                            extraSemicolons--;
+                                            openBrackets--;
                                         }
                                         else
                                         {
