@@ -594,12 +594,12 @@ namespace ElriRix.MyMath
                         if ((extra = equsys.Substring(equsys.IndexOf("Ф")).IndexOf("(")) >= 1)
                         {
                             string num = equsys.Substring(equsys.IndexOf("Ф")).Substring(1, equsys.Substring(equsys.IndexOf("Ф")).IndexOf("(") - 1);
-                            int result;
+                            int funcNumber;
                             // Function numbers are 1-based and must refer to a stored, non-empty
                             // body.
-                            if (int.TryParse(num, out result) && result > 0
-                                                              && result - 1 < App.Store.Data.functions_count
-                                                              && App.Store.Data.functions[result - 1] != "")
+                            if (int.TryParse(num, out funcNumber) && funcNumber > 0
+                                                              && funcNumber - 1 < App.Store.Data.functions_count
+                                                              && App.Store.Data.functions[funcNumber - 1] != "")
                             {
                                 int openBrackets = 0;
                                 int current;
@@ -628,7 +628,7 @@ namespace ElriRix.MyMath
                                 if (inBounds)
                                 {
                                     string args = equsys.Substring(index + extra + 1, current - 1 - index - extra);
-                                    string f = "(" + App.Store.Data.functions[result - 1].Replace("Ч", "(" + args + ")") + ")";
+                                    string f = "(" + App.Store.Data.functions[funcNumber - 1].Replace("Ч", "(" + args + ")") + ")";
                                     string p = equsys.Substring(index, current - index + 1);
                                     // Replace also swaps every other identical call text at once.
                                     equsys = equsys.Replace(p, f);
