@@ -628,10 +628,10 @@ namespace ElriRix.MyMath
                                 if (inBounds)
                                 {
                                     string args = equsys.Substring(index + extra + 1, current - 1 - index - extra);
-                                    string f = "(" + App.Store.Data.functions[funcNumber - 1].Replace("Ч", "(" + args + ")") + ")";
-                                    string p = equsys.Substring(index, current - index + 1);
+                                    string expanded = "(" + App.Store.Data.functions[funcNumber - 1].Replace("Ч", "(" + args + ")") + ")";
+                                    string call = equsys.Substring(index, current - index + 1);
                                     // Replace also swaps every other identical call text at once.
-                                    equsys = equsys.Replace(p, f);
+                                    equsys = equsys.Replace(call, expanded);
                                 }
                                 else
                                 {
