@@ -1125,18 +1125,18 @@ namespace ElriRix.MyMath
 
                         string part_matr = main_str_without_end_string.Substring(fstind, lstind - fstind + 2);
 
-                        var omega_str = part_matr.Split(new string[] { "[[", "]]", "],[" }, StringSplitOptions.RemoveEmptyEntries);
+                        var row_strs = part_matr.Split(new string[] { "[[", "]]", "],[" }, StringSplitOptions.RemoveEmptyEntries);
 
                         List<List<string>> start_numbers = new List<List<string>>();
 
-                        for (int i = 0; i < omega_str.Length; i++)
+                        for (int i = 0; i < row_strs.Length; i++)
                         {
                             start_numbers.Add(new List<string>());
-                            var mmm = omega_str[i].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                            for (int col = 0; col < mmm.Length; col++)
+                            var cells = row_strs[i].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                            for (int col = 0; col < cells.Length; col++)
                             {
                                 string fld_str = "";
-                                fld_str = mmm[col];
+                                fld_str = cells[col];
                                 // Splitting on ',' also splits function arguments. Pieces are
                                 // rejoined until the cell holds as many commas as its two-argument
                                 // (1 each) and three-argument (2 each) calls need. For example,
@@ -1169,8 +1169,8 @@ namespace ElriRix.MyMath
                                     else
                                         for (int t = 0; t < (2 * countt3) + countt2 - extra_points; t++)
                                         {
-                                            if (col < mmm.Length - 1)
-                                                fld_str += "," + mmm[col + 1];
+                                            if (col < cells.Length - 1)
+                                                fld_str += "," + cells[col + 1];
                                             else
                                                 return new Tuple<Mth, AtomOper[]>(new Err(App.loader.GetString(Resource.String.error)), null);
                                             col++;
@@ -1231,14 +1231,14 @@ namespace ElriRix.MyMath
 
                         string part_matr = main_str_without_end_string.Substring(fstind, lstind - fstind + 1);
 
-                        var omega_str = part_matr.Split(new string[] { "{", "}", "," }, StringSplitOptions.RemoveEmptyEntries);
+                        var items = part_matr.Split(new string[] { "{", "}", "," }, StringSplitOptions.RemoveEmptyEntries);
 
                         List<string> start_numbers = new List<string>();
 
-                        for (int col = 0; col < omega_str.Length; col++)
+                        for (int col = 0; col < items.Length; col++)
                         {
                             string fld_str = "";
-                            fld_str = omega_str[col];
+                            fld_str = items[col];
                             while (true)
                             {
                                 int countt3 = 0;
@@ -1264,8 +1264,8 @@ namespace ElriRix.MyMath
                                 else
                                     for (int t = 0; t < (2 * countt3) + countt2 - extra_points; t++)
                                     {
-                                        if (col < omega_str.Length - 1)
-                                            fld_str += "," + omega_str[col + 1];
+                                        if (col < items.Length - 1)
+                                            fld_str += "," + items[col + 1];
                                         else
                                             return new Tuple<Mth, AtomOper[]>(new Err(App.loader.GetString(Resource.String.error)), null);
                                         col++;
