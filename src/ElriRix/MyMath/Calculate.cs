@@ -1300,7 +1300,7 @@ namespace ElriRix.MyMath
                     {
                         int fstind = main_str_without_end_string.IndexOf("[");
                         int first_val = 0, second_val = 0;
-                        string tobe_18_1 = "";
+                        string element_ref = "";
                         if (((fstind - 4) >= 0 && main_str_without_end_string.Substring(fstind - 4, 3) == "Mat") || ((fstind - 7) >= 0 && main_str_without_end_string.Substring(fstind - 7, 7) == "Mat_Ans"))
                         {
                             if (Char.IsUpper(main_str_without_end_string[fstind - 1]) || main_str_without_end_string.Substring(fstind - 4, 4) == "_Ans")
@@ -1309,21 +1309,21 @@ namespace ElriRix.MyMath
                                 {
                                     int fstind2 = main_str_without_end_string.Substring(fstind).IndexOf("]");
                                     if (Char.IsUpper(main_str_without_end_string[fstind - 1]))
-                                        tobe_18_1 = main_str_without_end_string.Substring(fstind - 4, fstind2 + 5);
+                                        element_ref = main_str_without_end_string.Substring(fstind - 4, fstind2 + 5);
                                     else
-                                        tobe_18_1 = main_str_without_end_string.Substring(fstind - 7, fstind2 + 8);
-                                    int titi = 0;
+                                        element_ref = main_str_without_end_string.Substring(fstind - 7, fstind2 + 8);
+                                    int store_index = 0;
                                     if (Char.IsUpper(main_str_without_end_string[fstind - 1]))
                                     {
-                                        titi = App.VARS_NAMES.IndexOf(main_str_without_end_string[fstind - 1]);
+                                        store_index = App.VARS_NAMES.IndexOf(main_str_without_end_string[fstind - 1]);
                                     }
                                     else
                                     {
-                                        titi = App.VARS_NAMES.Length;
+                                        store_index = App.VARS_NAMES.Length;
                                     }
-                                    if (App.Store.Data.matrixs[titi].columns >= second_val && App.Store.Data.matrixs[titi].rows >= first_val && first_val >= 1 && second_val >= 1)
+                                    if (App.Store.Data.matrixs[store_index].columns >= second_val && App.Store.Data.matrixs[store_index].rows >= first_val && first_val >= 1 && second_val >= 1)
                                     {
-                                        main_str_without_end_string = main_str_without_end_string.Replace(tobe_18_1, "(" + App.Store.Data.matrixs[titi].matr(first_val - 1, second_val - 1).ToString(App.Store.Settings.NumLenght).Replace(',', '.') + ")");
+                                        main_str_without_end_string = main_str_without_end_string.Replace(element_ref, "(" + App.Store.Data.matrixs[store_index].matr(first_val - 1, second_val - 1).ToString(App.Store.Settings.NumLenght).Replace(',', '.') + ")");
                                         continue;
                                     }
                                 }
@@ -1337,17 +1337,17 @@ namespace ElriRix.MyMath
                                 {
                                     int fstind2 = main_str_without_end_string.Substring(fstind).IndexOf("]");
                                     if (Char.IsUpper(main_str_without_end_string[fstind - 1]))
-                                        tobe_18_1 = main_str_without_end_string.Substring(fstind - 5, fstind2 + 6);
+                                        element_ref = main_str_without_end_string.Substring(fstind - 5, fstind2 + 6);
                                     else
-                                        tobe_18_1 = main_str_without_end_string.Substring(fstind - 8, fstind2 + 9);
-                                    int titi = 0;
+                                        element_ref = main_str_without_end_string.Substring(fstind - 8, fstind2 + 9);
+                                    int store_index = 0;
                                     if (Char.IsUpper(main_str_without_end_string[fstind - 1]))
-                                        titi = App.VARS_NAMES.IndexOf(main_str_without_end_string[fstind - 1]);
+                                        store_index = App.VARS_NAMES.IndexOf(main_str_without_end_string[fstind - 1]);
                                     else
-                                        titi = App.VARS_NAMES.Length;
-                                    if (App.Store.Data.lists[titi].length >= first_val && first_val >= 1)
+                                        store_index = App.VARS_NAMES.Length;
+                                    if (App.Store.Data.lists[store_index].length >= first_val && first_val >= 1)
                                     {
-                                        main_str_without_end_string = main_str_without_end_string.Replace(tobe_18_1, "(" + App.Store.Data.lists[titi].list[first_val - 1].ToString(App.Store.Settings.NumLenght).Replace(',', '.') + ")");
+                                        main_str_without_end_string = main_str_without_end_string.Replace(element_ref, "(" + App.Store.Data.lists[store_index].list[first_val - 1].ToString(App.Store.Settings.NumLenght).Replace(',', '.') + ")");
                                         continue;
                                     }
                                 }
