@@ -1359,9 +1359,9 @@ namespace ElriRix.MyMath
                 // Validation runs on the rewritten text with flag 2, so 'x' is not an operand. If
                 // the rewrite reported its own error, that message is shown; otherwise a generic
                 // one is used.
-                boolWithError equr = ForMinus(MyKeyboardType.Calculator, main_str_without_end_string, out string money);
+                boolWithError equr = ForMinus(MyKeyboardType.Calculator, main_str_without_end_string, out string equsys);
                 // error proccess
-                if (!Calculate.Test(money, 2, FunctionType.None, App.Store.Settings.ModeType))
+                if (!Calculate.Test(equsys, 2, FunctionType.None, App.Store.Settings.ModeType))
                 {
                     main_str = need_rem;
                     if (equr.res || (!equr.res && equr.err_title == null && equr.err_message == null))
@@ -1448,7 +1448,7 @@ namespace ElriRix.MyMath
                     AtomOper[] result = null;
                     // Literal matrices and lists are passed in the same order as their Matr and
                     // Listr placeholders. The native side returns text that MthFromStr parses.
-                    Mth mathresult = Mth.MthFromStr(MyMathDll.Calculate(CookForC(money), App.Store.Data.variables, App.Store.Data.lists, App.Store.Data.matrixs, lstres, matres));
+                    Mth mathresult = Mth.MthFromStr(MyMathDll.Calculate(CookForC(equsys), App.Store.Data.variables, App.Store.Data.lists, App.Store.Data.matrixs, lstres, matres));
                     kay += " 8";
                     if (mathresult.GetType() == typeof(Err) || !mathresult.IsFinite())
                     {
