@@ -1369,7 +1369,7 @@ namespace ElriRix.MyMath
                     else
                         return new Tuple<Mth, AtomOper[]>(new Err(equr.err_title, equr.err_message), null);
                 }
-                string kay = "";
+                string trace = "";
                 try
                 {
                     Mtrx[] matres;
@@ -1420,9 +1420,9 @@ namespace ElriRix.MyMath
                     {
                         lstres = new Lst[0];
                     }
-                    // kay records the last step reached. It is included in the text of any caught
+                    // trace records the last step reached. It is included in the text of any caught
                     // exception.
-                    kay += " 7";
+                    trace += " 7";
                     switch (App.Store.Settings.angle)
                     {
                         case AngleType.Rad: // rad
@@ -1449,7 +1449,7 @@ namespace ElriRix.MyMath
                     // Literal matrices and lists are passed in the same order as their Matr and
                     // Listr placeholders. The native side returns text that MthFromStr parses.
                     Mth mathresult = Mth.MthFromStr(MyMathDll.Calculate(CookForC(equsys), App.Store.Data.variables, App.Store.Data.lists, App.Store.Data.matrixs, lstres, matres));
-                    kay += " 8";
+                    trace += " 8";
                     if (mathresult.GetType() == typeof(Err) || !mathresult.IsFinite())
                     {
                         if ((mathresult as Err)?.error != null && (mathresult as Err).error != "")
@@ -1475,9 +1475,9 @@ namespace ElriRix.MyMath
                             return new Tuple<Mth, AtomOper[]>(new Err(App.loader.GetString(Resource.String.error), "Memory error!"), null);
                         }
                     }
-                    kay += " 9";
+                    trace += " 9";
                     res = mathresult;
-                    kay += " 10";
+                    trace += " 10";
                     // Stores happen only after a successful evaluation. A failing statement leaves
                     // every variable unchanged.
                     if (mathresult.GetType() == typeof(Cmplx))
@@ -1570,7 +1570,7 @@ namespace ElriRix.MyMath
                            (mathresult as Cmplx).re.ToString().EndsWith("/1"))
                             App.Store.Data.variables[App.Store.Data.variables.Count - 1] = mathresult as Cmplx;
                     }
-                    kay += " 11";
+                    trace += " 11";
                     // A matrix result may go to ➜Mat(X) or become Mat ans. Storing it to a scalar
                     // variable, a range or a list is an error.
                     if (mathresult.GetType() == typeof(Mtrx))
@@ -1598,7 +1598,7 @@ namespace ElriRix.MyMath
                         }
                         App.Store.Data.matrixs[App.VARS_NAMES.Length] = mathresult as Mtrx;
                     }
-                    kay += " 12";
+                    trace += " 12";
                     // A list result may go to ➜List(X) or become List ans. Storing it to a scalar
                     // variable, a range or a matrix is an error.
                     if (mathresult.GetType() == typeof(Lst))
@@ -1625,7 +1625,7 @@ namespace ElriRix.MyMath
                         }
                         App.Store.Data.lists[App.Store.Data.lists.Count - 1] = mathresult as Lst;
                     }
-                    kay += " 13";
+                    trace += " 13";
                     // Only the last statement returns a result. Earlier statements only store. The
                     // result value is always null here.
                     if (j == all_calc_to_make.Length - 1)
@@ -1636,9 +1636,9 @@ namespace ElriRix.MyMath
                 }
                 catch (Exception e)
                 {
-                    // Any exception becomes an Err whose text includes the message, the kay steps,
+                    // Any exception becomes an Err whose text includes the message, the step trace,
                     // and the serialized settings and data.
-                    return new Tuple<Mth, AtomOper[]>(new Err(e.Message + "\n\n" + e.Data.ToString() + "\n----------------------------\n\n" + kay + "\n----------------------------\n\n" + Newtonsoft.Json.JsonConvert.SerializeObject(App.Store.Settings) + "\n------------------------------\n\n" + Newtonsoft.Json.JsonConvert.SerializeObject(App.Store.Data), "Error occured.\nWe will fix it in next release!:)"), null);
+                    return new Tuple<Mth, AtomOper[]>(new Err(e.Message + "\n\n" + e.Data.ToString() + "\n----------------------------\n\n" + trace + "\n----------------------------\n\n" + Newtonsoft.Json.JsonConvert.SerializeObject(App.Store.Settings) + "\n------------------------------\n\n" + Newtonsoft.Json.JsonConvert.SerializeObject(App.Store.Data), "Error occured.\nWe will fix it in next release!:)"), null);
                 }
                 if (j == all_calc_to_make.Length - 1)
                 {
