@@ -1484,18 +1484,18 @@ namespace ElriRix.MyMath
                     {
                         if (main_str.Length > 2 && main_str[main_str.Length - 3 + last_predel] == '➜')
                         {
-                            int how_len_rem = App.VARS_NAMES.IndexOf(main_str[main_str.Length - 2 + last_predel]);
-                            App.Store.Data.variables[how_len_rem] = mathresult as Cmplx;
+                            int target_index = App.VARS_NAMES.IndexOf(main_str[main_str.Length - 2 + last_predel]);
+                            App.Store.Data.variables[target_index] = mathresult as Cmplx;
                         }
 
                         if (main_str.Length > 4 && main_str[main_str.Length - 5 + last_predel] == '➜' && main_str[main_str.Length - 3 + last_predel] == '~')
                         {
-                            int how_len_rem1 = App.VARS_NAMES.IndexOf(main_str[main_str.Length - 4 + last_predel]);
-                            int how_len_rem2 = App.VARS_NAMES.IndexOf(main_str[main_str.Length - 2 + last_predel]);
+                            int first_index = App.VARS_NAMES.IndexOf(main_str[main_str.Length - 4 + last_predel]);
+                            int last_index = App.VARS_NAMES.IndexOf(main_str[main_str.Length - 2 + last_predel]);
                             // The range is inclusive, by VARS_NAMES order. A range given in
                             // reverse (such as C~A) stores nothing.
-                            if (how_len_rem1 != -1 && how_len_rem2 != -1)
-                                for (int vRem = how_len_rem1; vRem <= how_len_rem2; vRem++)
+                            if (first_index != -1 && last_index != -1)
+                                for (int vRem = first_index; vRem <= last_index; vRem++)
                                 {
                                     App.Store.Data.variables[vRem] = mathresult as Cmplx;
                                 }
@@ -1528,14 +1528,14 @@ namespace ElriRix.MyMath
                                 if (int.TryParse(main_str.Substring(fstind, main_str.Substring(fstind).IndexOf(',')), out rows) && int.TryParse(main_str.Substring(fstind).Substring(main_str.Substring(fstind).IndexOf(',') + 1, main_str.Substring(fstind).IndexOf("]") - main_str.Substring(fstind).IndexOf(',') - 1), out cols))
                                 {
                                     // The matrix's place in the store: Mat(ans) comes after the lettered ones.
-                                    int fsttind = main_str.Contains("➜Mat(ans)[") ? App.VARS_NAMES.Length : App.VARS_NAMES.IndexOf(main_str[main_str.IndexOf("➜Mat(") + 5]);
-                                    if (App.Store.Data.matrixs[fsttind].rows < rows || App.Store.Data.matrixs[fsttind].columns < cols || rows <= 0 || cols <= 0)
+                                    int store_index = main_str.Contains("➜Mat(ans)[") ? App.VARS_NAMES.Length : App.VARS_NAMES.IndexOf(main_str[main_str.IndexOf("➜Mat(") + 5]);
+                                    if (App.Store.Data.matrixs[store_index].rows < rows || App.Store.Data.matrixs[store_index].columns < cols || rows <= 0 || cols <= 0)
                                     {
                                         main_str = need_rem;
                                         return new Tuple<Mth, AtomOper[]>(new Err(App.loader.GetString(Resource.String.error), App.loader.GetString(Resource.String.curr_empty_matr)), null);
                                     }
                                     // Element stores are 1-based, like element reads.
-                                    App.Store.Data.matrixs[fsttind].SetItemValue(rows - 1, cols - 1, mathresult as Cmplx);
+                                    App.Store.Data.matrixs[store_index].SetItemValue(rows - 1, cols - 1, mathresult as Cmplx);
                                 }
                             }
                         }
@@ -1552,13 +1552,13 @@ namespace ElriRix.MyMath
                                 if (int.TryParse(main_str.Substring(fstind, main_str.Substring(fstind).IndexOf(']')), out len))
                                 {
                                     // The list's place in the store: List(ans) comes after the lettered ones.
-                                    int fstt = main_str.Contains("➜List(ans)[") ? App.VARS_NAMES.Length : App.VARS_NAMES.IndexOf(main_str[main_str.IndexOf("➜List(") + 6]);
-                                    if (App.Store.Data.lists[fstt].length < len || len <= 0)
+                                    int store_index = main_str.Contains("➜List(ans)[") ? App.VARS_NAMES.Length : App.VARS_NAMES.IndexOf(main_str[main_str.IndexOf("➜List(") + 6]);
+                                    if (App.Store.Data.lists[store_index].length < len || len <= 0)
                                     {
                                         main_str = need_rem;
                                         return new Tuple<Mth, AtomOper[]>(new Err(App.loader.GetString(Resource.String.error), App.loader.GetString(Resource.String.curr_empty_matr)), null);
                                     }
-                                    App.Store.Data.lists[fstt].list[len - 1] = mathresult as Cmplx;
+                                    App.Store.Data.lists[store_index].list[len - 1] = mathresult as Cmplx;
                                 }
                             }
                         }
@@ -1578,8 +1578,8 @@ namespace ElriRix.MyMath
                         if (main_str.Length > 7 && main_str[main_str.Length - 8 + last_predel] == '➜' && main_str.Substring(main_str.Length - 7 + last_predel, 4) == "Mat(" &&
                             main_str[main_str.Length - 2 + last_predel] == ')')
                         {
-                            int how_len_rem = App.VARS_NAMES.IndexOf(main_str[main_str.Length - 3 + last_predel]);
-                            App.Store.Data.matrixs[how_len_rem] = mathresult as Mtrx;
+                            int target_index = App.VARS_NAMES.IndexOf(main_str[main_str.Length - 3 + last_predel]);
+                            App.Store.Data.matrixs[target_index] = mathresult as Mtrx;
                         }
                         if (main_str.Length > 2 && main_str[main_str.Length - 3 + last_predel] == '➜')
                         {
@@ -1605,8 +1605,8 @@ namespace ElriRix.MyMath
                     {
                         if (main_str.Length > 8 && main_str[main_str.Length - 9 + last_predel] == '➜' && main_str.Substring(main_str.Length - 8 + last_predel, 5) == "List(" && main_str[main_str.Length - 2 + last_predel] == ')')
                         {
-                            int how_len_rem = App.VARS_NAMES.IndexOf(main_str[main_str.Length - 3 + last_predel]);
-                            App.Store.Data.lists[how_len_rem] = mathresult as Lst;
+                            int target_index = App.VARS_NAMES.IndexOf(main_str[main_str.Length - 3 + last_predel]);
+                            App.Store.Data.lists[target_index] = mathresult as Lst;
                         }
                         if (main_str.Length > 2 && main_str[main_str.Length - 3 + last_predel] == '➜')
                         {
