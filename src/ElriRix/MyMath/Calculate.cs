@@ -156,11 +156,11 @@ namespace ElriRix.MyMath
                     return false;
                 }
                 //проверка на число
-                double l;
+                double number;
                 // NumberStyles.Any with invariant culture accepts '.' as the decimal point.
                 // ForMinus has already turned ᴇ notation into "×10^(…)", so only plain numbers
                 // arrive here.
-                if (double.TryParse(clear[0], NumberStyles.Any, CultureInfo.InvariantCulture, out l))
+                if (double.TryParse(clear[0], NumberStyles.Any, CultureInfo.InvariantCulture, out number))
                 {
                     STEK.Add(LEKS_TYPE.VAR);
                     count++;
