@@ -48,30 +48,30 @@ namespace ElriRix
     /// </summary>
     class MainMenuItemOnMenuItemClickListener : Java.Lang.Object, IMenuItemOnMenuItemClickListener
     {
-      Activity m;
-      MenuItemOnMenuItemClickListenerType w;
+      Activity activity;
+      MenuItemOnMenuItemClickListenerType type;
 
-      public MainMenuItemOnMenuItemClickListener(Activity t, MenuItemOnMenuItemClickListenerType q)
-      { m = t; w = q; }
+      public MainMenuItemOnMenuItemClickListener(Activity activity, MenuItemOnMenuItemClickListenerType type)
+      { this.activity = activity; this.type = type; }
 
       public bool OnMenuItemClick(IMenuItem item)
       {
-        switch (w)
+        switch (type)
         {
           case MenuItemOnMenuItemClickListenerType.Paste:
             string str = ((App.getApp() as App).CopyPasteBuffer);
             // A single trailing space is removed from the buffer before pasting. An empty buffer
             // would throw here, so the Paste item must stay disabled while the buffer is empty
             // (see OnResume and OnContextMenuClicked).
-            if (str[str.Length - 1] == ' ') (m as Matrix_set_up).PasteSymbol(str.Substring(0, str.Length - 1));
-            else (m as Matrix_set_up).PasteSymbol(str);
+            if (str[str.Length - 1] == ' ') (activity as Matrix_set_up).PasteSymbol(str.Substring(0, str.Length - 1));
+            else (activity as Matrix_set_up).PasteSymbol(str);
             break;
           case MenuItemOnMenuItemClickListenerType.Settings:
-            m.StartActivity(typeof(GeneralOptions));
+            activity.StartActivity(typeof(GeneralOptions));
             return true;
           case MenuItemOnMenuItemClickListenerType.About:
-            var builder = new AlertDialog.Builder(m);
-            var view = (m.LayoutInflater.Inflate(Resource.Layout.about, null, false));
+            var builder = new AlertDialog.Builder(activity);
+            var view = (activity.LayoutInflater.Inflate(Resource.Layout.about, null, false));
             var TV1 = (view.FindViewById(Resource.Id.differ) as TextView);
             // Keeps the localized text up to and including "YYY)", then fills in the app version
             // for "X.X" and the package version code for "YYY". IndexOf returns -1 if "YYY)" is
@@ -79,7 +79,7 @@ namespace ElriRix
             TV1.Text = (App.loader.GetString(App.GetResourceId("textBlockCopyright"))).Substring(0,
               (App.loader.GetString(App.GetResourceId("textBlockCopyright"))).IndexOf("YYY)") + 4).
               Replace("X.X", App.Version).Replace("YYY",
-              m.PackageManager.GetPackageInfo(m.PackageName, 0).VersionCode.ToString());
+              activity.PackageManager.GetPackageInfo(activity.PackageName, 0).VersionCode.ToString());
 
             var TV2 = (view.FindViewById(Resource.Id.Copyright) as TextView);
             TV2.Text = ("Copyright PELSARA © 2008-2017");
@@ -99,11 +99,11 @@ namespace ElriRix
               ft.SetType("message/rfc822");
               try
               {
-                m.StartActivity(Intent.CreateChooser(ft, "Send email using..."));
+                activity.StartActivity(Intent.CreateChooser(ft, "Send email using..."));
               }
               catch (Android.Content.ActivityNotFoundException e)
               {
-                Toast.MakeText(m, "No email clients installed.", ToastLength.Short).Show();
+                Toast.MakeText(activity, "No email clients installed.", ToastLength.Short).Show();
               }
             };
 
@@ -116,17 +116,17 @@ namespace ElriRix
           case MenuItemOnMenuItemClickListenerType.Clean:
             // Clean zeroes every cell, returns to Navigate mode and shows the selected cell's new
             // value as a result.
-            if (m is Matrix_set_up)
+            if (activity is Matrix_set_up)
             {
-              (m as Matrix_set_up).editing = Mode.Navigate;
-              (m as Matrix_set_up).MainMatr.MainMatrix.SetZero();
-              (m as Matrix_set_up).MainMatr.DrawMatrix();
-              (m as Matrix_set_up).MainTextBlock.IsResult = true;
-              (m as Matrix_set_up).MainTextBlock.IsTimerWork = false;
-              (m as Matrix_set_up).MainTextBlock.CursorPos = 0;
-              (m as Matrix_set_up).MainTextBlock.result = (m as Matrix_set_up).MainMatr.GetCurrValue();
-              (m as Matrix_set_up).main_str = (m as Matrix_set_up).MainMatr.GetCurrValue().ToString(App.Store.Settings.NumLenght);
-              (m as Matrix_set_up).MainTextBlock.Content = (m as Matrix_set_up).MainMatr.GetCurrValue().ToString(App.Store.Settings.NumLenght);
+              (activity as Matrix_set_up).editing = Mode.Navigate;
+              (activity as Matrix_set_up).MainMatr.MainMatrix.SetZero();
+              (activity as Matrix_set_up).MainMatr.DrawMatrix();
+              (activity as Matrix_set_up).MainTextBlock.IsResult = true;
+              (activity as Matrix_set_up).MainTextBlock.IsTimerWork = false;
+              (activity as Matrix_set_up).MainTextBlock.CursorPos = 0;
+              (activity as Matrix_set_up).MainTextBlock.result = (activity as Matrix_set_up).MainMatr.GetCurrValue();
+              (activity as Matrix_set_up).main_str = (activity as Matrix_set_up).MainMatr.GetCurrValue().ToString(App.Store.Settings.NumLenght);
+              (activity as Matrix_set_up).MainTextBlock.Content = (activity as Matrix_set_up).MainMatr.GetCurrValue().ToString(App.Store.Settings.NumLenght);
             }
             break;
         }
