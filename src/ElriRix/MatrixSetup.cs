@@ -274,7 +274,7 @@ namespace ElriRix
       {
         Display display = (WindowManager.DefaultDisplay);
         var w = display.Width;
-        KeyBoard.LayoutParameters.Width = (int)(w * 2);
+        KeyBoard.LayoutParameters.Width = w * 2;
         KeyBoard.LayoutParameters.Height = (int)(display.Width * 0.65f);
       };
       KeyBoard.Right += new EventHandler(KeyBoard_Right);
