@@ -273,8 +273,7 @@ namespace ElriRix
       MainLayout.LayoutChange += delegate
       {
         Display display = (WindowManager.DefaultDisplay);
-        var w = display.Width;
-        KeyBoard.LayoutParameters.Width = w * 2;
+        KeyBoard.LayoutParameters.Width = display.Width * 2;
         KeyBoard.LayoutParameters.Height = (int)(display.Width * 0.65f);
       };
       KeyBoard.Right += new EventHandler(KeyBoard_Right);
