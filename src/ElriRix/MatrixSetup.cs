@@ -373,7 +373,7 @@ namespace ElriRix
           Toast.MakeText(this, (t as Err).error, ToastLength.Short).Show();
           return;
         }
-        else if ((t as Mth) is Mtrx)
+        else if (t is Mtrx)
         {
           var tost = Toast.MakeText(this, "Don't use matrix as matrix element!", ToastLength.Short);
           tost.SetGravity(GravityFlags.Top | GravityFlags.CenterHorizontal, 0, 0);
