@@ -366,14 +366,14 @@ namespace ElriRix
         MainTextBlock.IsEditable = false;
 
         main_str = MainTextBlock.Content;
-        var t = await Calculate();
+        var value = await Calculate();
         MainTextBlock.IsEditable = true;
-        if (t is Err)
+        if (value is Err)
         {
-          Toast.MakeText(this, (t as Err).error, ToastLength.Short).Show();
+          Toast.MakeText(this, (value as Err).error, ToastLength.Short).Show();
           return;
         }
-        else if (t is Mtrx)
+        else if (value is Mtrx)
         {
           var tost = Toast.MakeText(this, "Don't use matrix as matrix element!", ToastLength.Short);
           tost.SetGravity(GravityFlags.Top | GravityFlags.CenterHorizontal, 0, 0);
@@ -382,9 +382,9 @@ namespace ElriRix
         }
 
         MainTextBlock.Content = main_str;
-        MainMatr.SetCurrValue(t as Cmplx);
-        main_str = (t as Cmplx).ToString(App.Store.Settings.NumLenght);
-        MainTextBlock.Content = (t as Cmplx).ToString(App.Store.Settings.NumLenght);
+        MainMatr.SetCurrValue(value as Cmplx);
+        main_str = (value as Cmplx).ToString(App.Store.Settings.NumLenght);
+        MainTextBlock.Content = (value as Cmplx).ToString(App.Store.Settings.NumLenght);
 
         editing = Mode.Navigate;
         MainTextBlock.IsResult = true;
