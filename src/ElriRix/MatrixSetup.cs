@@ -538,8 +538,7 @@ namespace ElriRix
       var r = props.FirstOrDefault(t => t.Name == "r").Value.ToObject<string>();
       var i = props.FirstOrDefault(t => t.Name == "i").Value.ToObject<string>();
       var type = props.FirstOrDefault(t => t.Name == "t").Value.ToObject<NUM_TYPE>();
-      var c = new Cmplx { re = r, im = i, type = type };
-      return c;
+      return new Cmplx { re = r, im = i, type = type };
     }
 
     public override bool CanConvert(System.Type objectType) { return true; }
