@@ -243,17 +243,17 @@ namespace ElriRix
 
       _Toolbar = new Android.Support.V7.Widget.Toolbar(this);
       _Toolbar.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-      Android.Graphics.Color p;
+      Android.Graphics.Color color;
       // colorPrimary is read from the theme only on API 21 and later; older versions get a fixed
       // dark grey.
       if ((int)Build.VERSION.SdkInt >= 21)
       {
         var outValue = new TypedValue();
         Theme.ResolveAttribute(Android.Resource.Attribute.ColorPrimary, outValue, true);
-        p = new Android.Graphics.Color(outValue.Data);
+        color = new Android.Graphics.Color(outValue.Data);
       }
-      else p = Android.Graphics.Color.ParseColor("#212121");
-      _Toolbar.SetBackgroundColor(p);
+      else color = Android.Graphics.Color.ParseColor("#212121");
+      _Toolbar.SetBackgroundColor(color);
       _Toolbar.InflateMenu(Resource.Menu.matrix_menu);
       // These two items are appended after the inflated ones, so Clean and Paste keep positions 0
       // and 1.
