@@ -74,14 +74,14 @@ namespace ElriRix
 			protected override void OnCreate(Android.OS.Bundle savedInstanceState)
 			{   
 				Window.AddFlags(Android.Views.WindowManagerFlags.DrawsSystemBarBackgrounds);
-				Window.AddFlags((Android.Views.WindowManagerFlags) WindowManagerFlags.Fullscreen);
+				Window.AddFlags(WindowManagerFlags.Fullscreen);
 
 				base.OnCreate(savedInstanceState);
 
 				// Create your application here
 				SetContentView(Resource.Layout.ListControl);
-				RequestedOrientation = (Android.Content.PM.ScreenOrientation)ScreenOrientation.Portrait;
-				Title = (App.loader.GetString(Resource.String.ListPage) as string).ToLower();
+				RequestedOrientation = ScreenOrientation.Portrait;
+				Title = App.loader.GetString(Resource.String.ListPage).ToLower();
 
 				var layout = (this.FindViewById(Resource.Id.RelLayout) as LinearLayout);
 
@@ -846,7 +846,7 @@ namespace ElriRix
 								Android.Widget.TextView textView1 = view.FindViewById<Android.Widget.TextView>(Resource.Id.textView2);
 								textView1.Text = "Copyright PELSARA © 2008-2017";
 								var buttonSend = (view.FindViewById(Resource.Id.buttonSend) as Button);
-								(buttonSend as TextView).Text = App.loader.GetString (Resource.String.Feedback);
+								buttonSend.Text = App.loader.GetString (Resource.String.Feedback);
 								buttonSend.Click += es;
 								builder.SetIcon(Resource.Drawable.icon);
 								builder.SetTitle(Resource.String.app_name);
@@ -857,7 +857,7 @@ namespace ElriRix
 							}
 						case MenuItemOnMenuItemClickListenerType.Sort:
 							{
-								View v = (act as Android.App.Activity).FindViewById(Resource.Id.buttonOperation);
+								View v = act.FindViewById(Resource.Id.buttonOperation);
 								PopupMenu menu = new PopupMenu(act, v);
 								menu.Inflate(Resource.Menu.popup_menu);
 								menu.MenuItemClick += (s, arg) =>
