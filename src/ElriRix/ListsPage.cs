@@ -86,7 +86,7 @@ namespace ElriRix
 				var layout = (this.FindViewById(Resource.Id.RelLayout) as LinearLayout);
 
 				MainGrid = new ListGridLayout (this);
-				MainGrid.LayoutParameters = new LinearLayout.LayoutParams(-1,0)
+				MainGrid.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent,0)
 				{
 					LeftMargin= 10,
 					Weight = 1,
@@ -98,7 +98,7 @@ namespace ElriRix
 				HeaderScrollView.LayoutParameters = new GridLayout.LayoutParams()
 				{
 					Height = LinearLayout.LayoutParams.WrapContent,
-					Width = -1,
+					Width = LinearLayout.LayoutParams.MatchParent,
 					RowSpec = GridLayout.InvokeSpec(0),
 					ColumnSpec = GridLayout.InvokeSpec(2),
 				};
@@ -134,7 +134,7 @@ namespace ElriRix
 				FirstVerticalLine.LayoutParameters = new GridLayout.LayoutParams()
 				{
 					Width = (int)pxFromDp(2), 
-					Height = -1,
+					Height = LinearLayout.LayoutParams.MatchParent,
 					RowSpec = GridLayout.InvokeSpec(0,3), 
 					ColumnSpec = GridLayout.InvokeSpec(1) 
 				};
@@ -143,7 +143,7 @@ namespace ElriRix
 				var SecondHorizontalLine = new View (this);
 				SecondHorizontalLine.LayoutParameters = new GridLayout.LayoutParams ()
 				{
-					Width = -1, 
+					Width = LinearLayout.LayoutParams.MatchParent, 
 					Height = (int)pxFromDp(2),
 					RowSpec = GridLayout.InvokeSpec(1), 
 					ColumnSpec = GridLayout.InvokeSpec(2) 
@@ -155,7 +155,7 @@ namespace ElriRix
 				RowScrollView = new ScrollView (this);
 				RowScrollView.LayoutParameters = new GridLayout.LayoutParams()
 				{
-					Height = -1,
+					Height = LinearLayout.LayoutParams.MatchParent,
 					Width = LinearLayout.LayoutParams.WrapContent,
 					RowSpec = GridLayout.InvokeSpec(2),
 					ColumnSpec = GridLayout.InvokeSpec(0),
@@ -171,7 +171,7 @@ namespace ElriRix
 						TextSize = 12,
 						Text = (i+1).ToString()+" ",
 					};
-					rowText.LayoutParameters = new LinearLayout.LayoutParams(-1,(int)pxFromDp(30))
+					rowText.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent,(int)pxFromDp(30))
 					{
 						Gravity = GravityFlags.Right,
 					};
@@ -187,8 +187,8 @@ namespace ElriRix
 				{
 					LayoutParameters = new GridLayout.LayoutParams()
 					{
-						Height = -1,
-						Width = -1,
+						Height = LinearLayout.LayoutParams.MatchParent,
+						Width = LinearLayout.LayoutParams.MatchParent,
 						RowSpec = GridLayout.InvokeSpec(2),
 						ColumnSpec = GridLayout.InvokeSpec(2),
 					}
@@ -238,7 +238,7 @@ namespace ElriRix
 					IsResult = true,
 					Content = "0", 
 				};
-				var lparams = new LinearLayout.LayoutParams(-1, -2);
+				var lparams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
 				lparams.SetMargins(10,5,10,5);
 				MainTextBlock.LayoutParameters = lparams;
 
@@ -396,7 +396,7 @@ namespace ElriRix
 									}
 									var rowLinear = new LinearLayout (this);
 									var rowText = new TextView (this){TextSize = 12, Text = ListsGrid.RowCount.ToString()+" "};
-									rowText.LayoutParameters = new LinearLayout.LayoutParams(-1,(int)pxFromDp(30))
+									rowText.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent,(int)pxFromDp(30))
 									{
 										Gravity = GravityFlags.Right,
 									};
@@ -733,7 +733,7 @@ namespace ElriRix
 					}
 					var rowLinear = new LinearLayout (this);
 					var rowText = new TextView (this){TextSize = 12, Text = ListsGrid.RowCount.ToString()+" "};
-					rowText.LayoutParameters = new LinearLayout.LayoutParams(-1,(int)pxFromDp(30))
+					rowText.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent,(int)pxFromDp(30))
 					{
 						Gravity = GravityFlags.Right,
 					};
