@@ -245,7 +245,7 @@ namespace ElriRix
 				_Toolbar = new Android.Support.V7.Widget.Toolbar(this);
 				_Toolbar.LayoutParameters = new ViewGroup.LayoutParams( ViewGroup.LayoutParams.MatchParent,ViewGroup.LayoutParams.WrapContent);
 				Color color;
-				if((int)Build.VERSION.SdkInt >= 21)
+				if(Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 				{
 					TypedValue typedValue = new TypedValue();
 					Theme.ResolveAttribute(Android.Resource.Attribute.ColorPrimary, typedValue, true);

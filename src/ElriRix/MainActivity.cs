@@ -158,7 +158,7 @@ namespace ElriRix
 			this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
 			// From API 21 the bar colours come from the theme's colorPrimary and colorAccent.
 			// Older versions use the fixed colours in the else branch.
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 			{
 				var defValue = new TypedValue();
 				Theme.ResolveAttribute(Android.Resource.Attribute.ColorPrimary, defValue, true);
