@@ -351,8 +351,7 @@ namespace ElriRix
 
 			void KeyBoard_Input(object source, MyEventArgs e)
 			{
-				String temp = e.GetText ();
-				InsertSymbol (temp);
+				InsertSymbol (e.GetText ());
 			}
 
 			async void KeyBoard_Exe(object sender, EventArgs e)
@@ -508,8 +507,7 @@ namespace ElriRix
 			{
 				return Task<Mth>.Run (()=> 
 				{
-					var res = MyMath.Calculate.Calc(main_str,false);
-					return res.Item1;
+					return MyMath.Calculate.Calc(main_str,false).Item1;
 				}
 				);
 			}
