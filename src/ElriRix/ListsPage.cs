@@ -512,7 +512,7 @@ namespace ElriRix
 				);
 			}
 
-			void InsertSymbol(string temp)
+			void InsertSymbol(string symbol)
 			{
 				// The ans list is read-only here; typing into it only shows a notice.
 				if(CurrListIsAns())
@@ -532,7 +532,7 @@ namespace ElriRix
 						MainTextBlock.CursorPos = 0;
 					}
 					MainTextBlock.IsResult = false;
-					MainTextBlock.InsertText (temp,App.Store.Settings.ModeType);
+					MainTextBlock.InsertText (symbol,App.Store.Settings.ModeType);
 					MainTextBlock.IsTimerWork = true;
 				}
 			}
