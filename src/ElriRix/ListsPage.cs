@@ -807,10 +807,10 @@ namespace ElriRix
 				Android.App.Activity act;
 				MenuItemOnMenuItemClickListenerType type;
 
-				public MainMenuItemOnMenuItemClickListener(Android.App.Activity w, MenuItemOnMenuItemClickListenerType m)
+				public MainMenuItemOnMenuItemClickListener(Android.App.Activity activity, MenuItemOnMenuItemClickListenerType itemType)
 				{
-					act = w;
-					type = m;
+					act = activity;
+					type = itemType;
 				}
 				public bool OnMenuItemClick (IMenuItem item)
 				{
@@ -841,11 +841,11 @@ namespace ElriRix
 								// version code.
 								textView.Text = App.loader.GetString (Resource.String.AboutDialogText).Substring (0, (App.loader.GetString (Resource.String.AboutDialogText).IndexOf("YYY)") + 4)).Replace("X.X",App.Version).Replace("YYY",act.PackageManager.GetPackageInfo(act.PackageName, 0).VersionCode.ToString());
 								var ss = textView.TextColors;
-								Android.Widget.TextView textView1 = view.FindViewById<Android.Widget.TextView>(Resource.Id.textView2);
-								textView1.Text = "Copyright PELSARA © 2008-2017";
+								Android.Widget.TextView copyrightText = view.FindViewById<Android.Widget.TextView>(Resource.Id.textView2);
+								copyrightText.Text = "Copyright PELSARA © 2008-2017";
 								var buttonSend = (view.FindViewById(Resource.Id.buttonSend) as Button);
 								buttonSend.Text = App.loader.GetString (Resource.String.Feedback);
-								buttonSend.Click += es;
+								buttonSend.Click += ButtonSend_Click;
 								builder.SetIcon(Resource.Drawable.icon);
 								builder.SetTitle(Resource.String.app_name);
 								builder.SetView(view);
@@ -884,7 +884,7 @@ namespace ElriRix
 					}
 					return true;
 				}
-				void es(object a, EventArgs b)
+				void ButtonSend_Click(object a, EventArgs b)
 				{
 					Intent intent = new Intent(Intent.ActionSend);
 					intent.SetType("text/plain");
@@ -899,7 +899,7 @@ namespace ElriRix
 						Toast.MakeText(act, "No email clients installed.", ToastLength.Short).Show();
 					}
 				}
-				void et(Object a, PopupMenu.MenuItemClickEventArgs b)
+				void SortMenu_MenuItemClick(Object a, PopupMenu.MenuItemClickEventArgs b)
 				{
 					if(b.Item.ItemId == Resource.Id.action_First)
 					{
