@@ -177,8 +177,7 @@ namespace ElriRix
 			}
 			else
 			{
-				var defValue = Color.ParseColor("#212121");
-				var customBackgroundColor = defValue;
+				var customBackgroundColor = Color.ParseColor("#212121");
 				var defCol = Color.White;
 				var customForeColor = Color.ParseColor("#009688");
 				FindViewById<LinearLayout>(Resource.Id.top_layout).SetBackgroundColor(customBackgroundColor);
