@@ -260,14 +260,14 @@ namespace ElriRix
 			textView3.Text = App.loader.GetString(Resource.String.FORMAT_Text).ToUpper() + ": ";
 			// Unit 0 is pixels, so each label is 70% of the title's pixel size, e.g. a 60 px title
 			// gives 42 px labels.
-			textView3.SetTextSize(0, textView.TextSize * 0.7f);
+			textView3.SetTextSize(ComplexUnitType.Px, textView.TextSize * 0.7f);
 			TextView textView5 = this.FindViewById<TextView>(Resource.Id.textView3);
 			textView5.Text = "  " + App.loader.GetString(Resource.String.MODE_Text).ToUpper() + ": ";
-			textView5.SetTextSize(0, textView.TextSize * 0.7f);
+			textView5.SetTextSize(ComplexUnitType.Px, textView.TextSize * 0.7f);
 			textView5.SetTypeface(null, TypefaceStyle.Bold);
 
 			TextView textView2 = this.FindViewById<TextView>(Resource.Id.textView2);
-			textView2.SetTextSize(0, textView.TextSize * 0.7f);
+			textView2.SetTextSize(ComplexUnitType.Px, textView.TextSize * 0.7f);
 			textView2.SetTypeface(null, TypefaceStyle.Bold);
 
 			switch (App.Store.Settings.ModeType)
@@ -292,7 +292,7 @@ namespace ElriRix
 
 			TextView textView4 = this.FindViewById<TextView>(Resource.Id.textView4);
 			textView4.Text = "  " + App.loader.GetString(Resource.String.MODE_Text).ToUpper();
-			textView4.SetTextSize(0, textView.TextSize * 0.7f);
+			textView4.SetTextSize(ComplexUnitType.Px, textView.TextSize * 0.7f);
 			textView4.SetTypeface(null, TypefaceStyle.Bold);
 			switch (App.Store.Settings.angle)
 			{
