@@ -35,18 +35,18 @@ namespace ElriRix
 		{}
 		class MainMenuItemOnMenuItemClickListener : Java.Lang.Object, IMenuItemOnMenuItemClickListener
 		{
-			MainActivity m;
-			MenuItemOnMenuItemClickListenerType w;
+			MainActivity activity;
+			MenuItemOnMenuItemClickListenerType type;
 
-			public MainMenuItemOnMenuItemClickListener(MainActivity t, MenuItemOnMenuItemClickListenerType q)
+			public MainMenuItemOnMenuItemClickListener(MainActivity mainActivity, MenuItemOnMenuItemClickListenerType itemType)
 			{
-				m = t;
-				w = q;
+				activity = mainActivity;
+				type = itemType;
 			}
 
 			public bool OnMenuItemClick(IMenuItem item)
 			{
-				switch (w)
+				switch (type)
 				{
 					case MenuItemOnMenuItemClickListenerType.Paste:
 						{
@@ -56,43 +56,43 @@ namespace ElriRix
 							// e.g. "2+3" pasted after "×" gives "×(2+3)" and not "×2+3". Spaces
 							// are stripped in both cases.
 							if (text.Contains("➜"))
-								m.InsertSymbol(text.Replace(" ", ""));
+								activity.InsertSymbol(text.Replace(" ", ""));
 							else
-								m.InsertSymbol("(" + text.Replace(" ", "") + ")");
-							m.ScrollViewerofTextBlock.FullScroll(FocusSearchDirection.Down);
+								activity.InsertSymbol("(" + text.Replace(" ", "") + ")");
+							activity.ScrollViewerofTextBlock.FullScroll(FocusSearchDirection.Down);
 							return true;
 						}
 					case MenuItemOnMenuItemClickListenerType.Settings:
 						{
-							m.StartActivity(typeof(GeneralOptions));
+							activity.StartActivity(typeof(GeneralOptions));
 							return true;
 						}
 					case MenuItemOnMenuItemClickListenerType.Variables:
 						{
-							m.StartActivity(typeof(Variables));
+							activity.StartActivity(typeof(Variables));
 							return true;
 						}
 					case MenuItemOnMenuItemClickListenerType.Matrix:
 						{
-							m.StartActivity(typeof(MatrixList));
+							activity.StartActivity(typeof(MatrixList));
 							return true;
 						}
                     case MenuItemOnMenuItemClickListenerType.List:
                         {
-                            m.StartActivity(typeof(ListsPage));
+                            activity.StartActivity(typeof(ListsPage));
                             return true;
                         }
 					case MenuItemOnMenuItemClickListenerType.About:
 						{
-							AlertDialog.Builder dialog = new AlertDialog.Builder(m);
-                            var view = m.LayoutInflater.Inflate(Resource.Layout.About, null,false);
+							AlertDialog.Builder dialog = new AlertDialog.Builder(activity);
+                            var view = activity.LayoutInflater.Inflate(Resource.Layout.About, null,false);
 							TextView hello = view.FindViewById<TextView>(Resource.Id.textView1);
 							// Keeps the about text up to and including "YYY)". IndexOf + 4 covers
 							// the three Y's and the closing parenthesis. "X.X" then becomes
 							// App.Version and "YYY" becomes the package version code. If the
 							// resource lacks "YYY)", IndexOf returns -1 and only the first 3
 							// characters are kept.
-							hello.Text = App.loader.GetString(Resource.String.SGSabout).Substring(0,App.loader.GetString(Resource.String.SGSabout).IndexOf("YYY)")+4).Replace("X.X",App.Version).Replace("YYY", m.PackageManager.GetPackageInfo(m.PackageName, 0).VersionCode.ToString());
+							hello.Text = App.loader.GetString(Resource.String.SGSabout).Substring(0,App.loader.GetString(Resource.String.SGSabout).IndexOf("YYY)")+4).Replace("X.X",App.Version).Replace("YYY", activity.PackageManager.GetPackageInfo(activity.PackageName, 0).VersionCode.ToString());
 							Android.Content.Res.ColorStateList colors= hello.TextColors;
 							view.FindViewById<TextView>(Resource.Id.textView2).Text = "Copyright PELSARA © 2008-2017";
 							var btn = view.FindViewById<Button>(Resource.Id.button1);
@@ -108,11 +108,11 @@ namespace ElriRix
 								email.SetType("message/rfc822");
 								try
 								{
-									m.StartActivity(Intent.CreateChooser(email, "Send email using..."));
+									activity.StartActivity(Intent.CreateChooser(email, "Send email using..."));
 								} 
 								catch (Android.Content.ActivityNotFoundException)
 								{
-									Toast.MakeText(m, "No email clients installed.", ToastLength.Short).Show();
+									Toast.MakeText(activity, "No email clients installed.", ToastLength.Short).Show();
 								}
 							};
 							dialog.SetIcon(Resource.Drawable.Logo);
@@ -124,7 +124,7 @@ namespace ElriRix
 						}
 					case MenuItemOnMenuItemClickListenerType.History:
 						{
-							m.StartActivity(typeof(History));
+							activity.StartActivity(typeof(History));
 							return true;
 						}
 					default:
