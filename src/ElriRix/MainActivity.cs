@@ -255,16 +255,16 @@ namespace ElriRix
 		{
 			TextView textView = this.FindViewById<TextView>(Resource.Id.textView0);
 			textView.Text = App.loader.GetString(Resource.String.app_name);
-			TextView textView3 = this.FindViewById<TextView>(Resource.Id.textView1);
-			textView3.SetTypeface(null, TypefaceStyle.Bold);
-			textView3.Text = App.loader.GetString(Resource.String.FORMAT_Text).ToUpper() + ": ";
+			TextView formatLabel = this.FindViewById<TextView>(Resource.Id.textView1);
+			formatLabel.SetTypeface(null, TypefaceStyle.Bold);
+			formatLabel.Text = App.loader.GetString(Resource.String.FORMAT_Text).ToUpper() + ": ";
 			// Unit 0 is pixels, so each label is 70% of the title's pixel size, e.g. a 60 px title
 			// gives 42 px labels.
-			textView3.SetTextSize(ComplexUnitType.Px, textView.TextSize * 0.7f);
-			TextView textView5 = this.FindViewById<TextView>(Resource.Id.textView3);
-			textView5.Text = "  " + App.loader.GetString(Resource.String.MODE_Text).ToUpper() + ": ";
-			textView5.SetTextSize(ComplexUnitType.Px, textView.TextSize * 0.7f);
-			textView5.SetTypeface(null, TypefaceStyle.Bold);
+			formatLabel.SetTextSize(ComplexUnitType.Px, textView.TextSize * 0.7f);
+			TextView modeLabel = this.FindViewById<TextView>(Resource.Id.textView3);
+			modeLabel.Text = "  " + App.loader.GetString(Resource.String.MODE_Text).ToUpper() + ": ";
+			modeLabel.SetTextSize(ComplexUnitType.Px, textView.TextSize * 0.7f);
+			modeLabel.SetTypeface(null, TypefaceStyle.Bold);
 
 			TextView textView2 = this.FindViewById<TextView>(Resource.Id.textView2);
 			textView2.SetTextSize(ComplexUnitType.Px, textView.TextSize * 0.7f);
