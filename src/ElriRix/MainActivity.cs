@@ -86,14 +86,14 @@ namespace ElriRix
 						{
 							AlertDialog.Builder dialog = new AlertDialog.Builder(activity);
                             var view = activity.LayoutInflater.Inflate(Resource.Layout.About, null,false);
-							TextView hello = view.FindViewById<TextView>(Resource.Id.textView1);
+							TextView aboutText = view.FindViewById<TextView>(Resource.Id.textView1);
 							// Keeps the about text up to and including "YYY)". IndexOf + 4 covers
 							// the three Y's and the closing parenthesis. "X.X" then becomes
 							// App.Version and "YYY" becomes the package version code. If the
 							// resource lacks "YYY)", IndexOf returns -1 and only the first 3
 							// characters are kept.
-							hello.Text = App.loader.GetString(Resource.String.SGSabout).Substring(0,App.loader.GetString(Resource.String.SGSabout).IndexOf("YYY)")+4).Replace("X.X",App.Version).Replace("YYY", activity.PackageManager.GetPackageInfo(activity.PackageName, 0).VersionCode.ToString());
-							Android.Content.Res.ColorStateList colors= hello.TextColors;
+							aboutText.Text = App.loader.GetString(Resource.String.SGSabout).Substring(0,App.loader.GetString(Resource.String.SGSabout).IndexOf("YYY)")+4).Replace("X.X",App.Version).Replace("YYY", activity.PackageManager.GetPackageInfo(activity.PackageName, 0).VersionCode.ToString());
+							Android.Content.Res.ColorStateList colors= aboutText.TextColors;
 							view.FindViewById<TextView>(Resource.Id.textView2).Text = "Copyright PELSARA © 2008-2017";
 							var btn = view.FindViewById<Button>(Resource.Id.button1);
 							btn.Text = App.loader.GetString(Resource.String.feedback);
