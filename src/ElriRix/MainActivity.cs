@@ -446,17 +446,17 @@ namespace ElriRix
 					return;
 				Char[] charSeparators = new Char[] { ':', '↲' };
 
-				var i = new System.Collections.Generic.List<char>();
+				var separatorsFound = new System.Collections.Generic.List<char>();
 				string[] line = main_str.Split(charSeparators);
 
 				for (var o = 0; o < main_str.Length; o++)
 				{
 					if (main_str[o] == ':' || main_str[o] == '↲')
-						i.Add(main_str[o]);
+						separatorsFound.Add(main_str[o]);
 				}
-				Dictionary<string, string> x = new Dictionary<string, string>();
-				x.Add("equ", main_str);
-				Microsoft.Azure.Mobile.Analytics.Analytics.TrackEvent("EXE_AND", x);
+				Dictionary<string, string> properties = new Dictionary<string, string>();
+				properties.Add("equ", main_str);
+				Microsoft.Azure.Mobile.Analytics.Analytics.TrackEvent("EXE_AND", properties);
                 HockeyApp.MetricsManager.TrackEvent("EXE_AND");
 				// The box is locked before the await. Every return path below unlocks it again.
 				GetLastAdvancedTextBox().IsEditable = false;
@@ -464,7 +464,7 @@ namespace ElriRix
 				// History and variables are saved after each evaluation, even when the result is
 				// an error.
 				await App.Store.SaveData(); 
-				AtomOper[] z = calc_res.Item2;
+				AtomOper[] history = calc_res.Item2;
 				Mth res = calc_res.Item1;
 				// Errors whose text contains " fix " are reported through SendLog and shown with
 				// the generic math-error title.
@@ -490,9 +490,9 @@ namespace ElriRix
 				{
 					try
 					{
-						var hh = Toast.MakeText(this, ((Err)res).error, ToastLength.Short);
-						hh.SetGravity(GravityFlags.Top | GravityFlags.CenterHorizontal, 0, 0);
-						hh.Show();
+						var toast = Toast.MakeText(this, ((Err)res).error, ToastLength.Short);
+						toast.SetGravity(GravityFlags.Top | GravityFlags.CenterHorizontal, 0, 0);
+						toast.Show();
 					}
 					catch { }
 					GetLastAdvancedTextBox().IsEditable = true;
@@ -524,25 +524,25 @@ namespace ElriRix
 				TextBlockSetUp(newblock);
 				newblock.IsResult = true;
 				newblock.result = res;
-				newblock.history = z;
+				newblock.history = history;
 					// The result box shows the short form, cut to the configured number length.
 					newblock.Content = res.ToString(App.Store.Settings.NumLenght, PrintType.Short);
 				if (res is Mtrx)
 				{
 					Intent next = new Intent(this, typeof(Matrix_set_up));
-					Bundle tes = new Bundle();
+					Bundle extras = new Bundle();
 					// "key" tells Matrix_set_up what to open. A matrix result passes
 					// App.VARS_NAMES.Length and a list result passes -100.
-					tes.PutInt("key", App.VARS_NAMES.Length);
-					next.PutExtras(tes);
+					extras.PutInt("key", App.VARS_NAMES.Length);
+					next.PutExtras(extras);
 					StartActivity(next);
 				}
                 if (res is Lst)
                 {
                     Intent next = new Intent(this, typeof(Matrix_set_up));
-                    Bundle tes = new Bundle();
-                    tes.PutInt("key", -100);
-                    next.PutExtras(tes);
+                    Bundle extras = new Bundle();
+                    extras.PutInt("key", -100);
+                    next.PutExtras(extras);
                     this.StartActivity(next);
                 }
                 newblock.IsTimerWork = false;
@@ -565,7 +565,7 @@ namespace ElriRix
 					return;
 				GetLastAdvancedTextBox().IsEditable = false;
 				var calc_res = await Calculate();
-				AtomOper[] z = calc_res.Item2;
+				AtomOper[] history = calc_res.Item2;
 				Mth res = calc_res.Item1;
 				if (res is Err)
 				{
@@ -625,11 +625,11 @@ namespace ElriRix
 							t = t.Substring(0, t.Length - 2);
 							// Convert.ToInt32 throws for values beyond the Int32 range; the catch
 							// then skips the history entry.
-							string test = "BIN: " + System.Convert.ToString(System.Convert.ToInt32(t), 2);
-							test += "\nOCT: " + System.Convert.ToString(System.Convert.ToInt32(t), 8);
-							test += "\nDEC: " + System.Convert.ToString(System.Convert.ToInt32(t), 10);
-							test += "\nHEX: " + System.Convert.ToString(System.Convert.ToInt32(t), 16);
-							App.Store.History.AddItem(new history_item(main_str, test, res, DateTime.Now.ToString("g"), App.Store.Settings.ModeType));
+							string resultText = "BIN: " + System.Convert.ToString(System.Convert.ToInt32(t), 2);
+							resultText += "\nOCT: " + System.Convert.ToString(System.Convert.ToInt32(t), 8);
+							resultText += "\nDEC: " + System.Convert.ToString(System.Convert.ToInt32(t), 10);
+							resultText += "\nHEX: " + System.Convert.ToString(System.Convert.ToInt32(t), 16);
+							App.Store.History.AddItem(new history_item(main_str, resultText, res, DateTime.Now.ToString("g"), App.Store.Settings.ModeType));
 						}
 						catch { }
 					}
