@@ -795,17 +795,17 @@ namespace ElriRix
 			ScrollViewerofTextBlock.FullScroll(FocusSearchDirection.Down);
 
 			{
-				var h = e.GetText();
+				var symbol = e.GetText();
 				// An operator typed into empty input (Content is only the " " placeholder, length
 				// 1) is preceded by "ans", e.g. "+2" becomes "ans+2".
-				if (h == "×" || h == "/" || h == "+" || h == "-" || h == "^" || h == "➜")
+				if (symbol == "×" || symbol == "/" || symbol == "+" || symbol == "-" || symbol == "^" || symbol == "➜")
 				{
 					if (((MainTextBlock.GetChildAt(MainTextBlock.ChildCount - 1) as AdvancedTextBox).Content.Length == 1))
 						InsertSymbol("ans");
 				}
 				
-				InsertSymbol(h);
-				if (h == "↲")
+				InsertSymbol(symbol);
+				if (symbol == "↲")
 					ScrollViewerofTextBlock.FullScroll(FocusSearchDirection.Down);
 			}
 		}
