@@ -23,7 +23,7 @@ namespace ElriRix
 		MatHorizontalScrollView Columns_Labels_ScrollView;
 		MatHorizontalScrollView MainHorizontalScrollView;
 		View Vert_Line;
-		LinearLayout ert;
+		LinearLayout GridWithBracket;
 		LinearLayout Rows_Labels;
 		LinearLayout Rows_Labels2;
 		RelativeLayout SubLines;
@@ -262,12 +262,12 @@ namespace ElriRix
 
 			MainScrollView.AddView(MainHorizontalScrollView);
 
-			ert = new LinearLayout(Context);
-			ert.Orientation = Orientation.Horizontal;
+			GridWithBracket = new LinearLayout(Context);
+			GridWithBracket.Orientation = Orientation.Horizontal;
 
-			ert.AddView(MainGrid);
+			GridWithBracket.AddView(MainGrid);
 
-			MainHorizontalScrollView.AddView(ert);
+			MainHorizontalScrollView.AddView(GridWithBracket);
 
 			Columns_Labels = new LinearLayout(Context);
 
@@ -397,8 +397,8 @@ namespace ElriRix
 
 			AddView(Rows_Labels_ScrollView);
 
-			ert.AddView(RelativeLayout1);
-			ert.AddView(View5);
+			GridWithBracket.AddView(RelativeLayout1);
+			GridWithBracket.AddView(View5);
 
 			for (int i = 0; i < MainMatrix.columns; i++)
 			{
