@@ -36,22 +36,22 @@ namespace ElriRix
 		MatScrollView MainScrollView;
 		GridLayout MainGrid;
 
-		int _rows;
-		int _columns;
+		int _CurrRow;
+		int _CurrColumn;
 
-		int rows
+		int CurrRow
 		{
 			get
 			{
-				return _rows;
+				return _CurrRow;
 			}
 			set
 			{
-				// The old index _rows is unhighlighted before the new one is highlighted, so this
-				// must run before _rows is assigned at the end of the setter.
+				// The old index _CurrRow is unhighlighted before the new one is highlighted, so this
+				// must run before _CurrRow is assigned at the end of the setter.
 				if (Rows_Labels2 != null)
 				{
-					(Rows_Labels2.GetChildAt(_rows) as TextView).SetBackgroundColor(Color.Transparent);
+					(Rows_Labels2.GetChildAt(_CurrRow) as TextView).SetBackgroundColor(Color.Transparent);
 					(Rows_Labels2.GetChildAt(value) as TextView).SetBackgroundColor(Color.Gray);
 				}
 
@@ -66,23 +66,23 @@ namespace ElriRix
 					}	
 				}
 
-				this._rows = value;
+				this._CurrRow = value;
 			}
 		}
 
-		int columns
+		int CurrColumn
 		{
 			get
 			{
-				return _columns;
+				return _CurrColumn;
 			}
 			set
 			{
-				// Same order as rows: clear the old header using _columns, then highlight value,
+				// Same order as CurrRow: clear the old header using _CurrColumn, then highlight value,
 				// then store it.
 				if (Columns_Labels != null)
 				{
-					Columns_Labels.GetChildAt(_columns).SetBackgroundColor(Color.Transparent);
+					Columns_Labels.GetChildAt(_CurrColumn).SetBackgroundColor(Color.Transparent);
 					Columns_Labels.GetChildAt(value).SetBackgroundColor(Color.Gray);
 				}
 
@@ -96,7 +96,7 @@ namespace ElriRix
 					}
 				}
 				
-				this._columns = value;
+				this._CurrColumn = value;
 			}
 		}
 
@@ -201,8 +201,8 @@ namespace ElriRix
 		{
 			// These run before any view exists, so the null checks in the setters skip
 			// highlighting and scrolling and only the backing fields are set.
-			rows = 0;
-			columns = 0;
+			CurrRow = 0;
+			CurrColumn = 0;
 
 			ColumnCount = 4;
 			RowCount = 2;
@@ -536,17 +536,17 @@ namespace ElriRix
 					Block.Click += (a, d) => 
 					{
 						SetCellColor(Color.Transparent);
-						rows = Block.row;
-						columns = Block.column;
+						CurrRow = Block.row;
+						CurrColumn = Block.column;
 						SetCellColor(Color.Gray);
 
 						if (ItemTap != null)
 							ItemTap(a, d);
 					};
 
-					// rows and columns are both 0 here, so only cell (0, 0) starts highlighted,
+					// CurrRow and CurrColumn are both 0 here, so only cell (0, 0) starts highlighted,
 					// matching the first header labels.
-					if (i == rows && j == columns)
+					if (i == CurrRow && j == CurrColumn)
 					{
 						Block.SetBackgroundColor(Color.Gray);
 					}
@@ -573,17 +573,17 @@ namespace ElriRix
 
 		public Cmplx GetCurrValue()
 		{
-			return MainMatrix.matr(rows, columns);
+			return MainMatrix.matr(CurrRow, CurrColumn);
 		}
 
 		public bool IsLastColumn()
 		{
-			return columns == MainMatrix.columns - 1;
+			return CurrColumn == MainMatrix.columns - 1;
 		}
 
 		public bool IsLastRow()
 		{
-			return rows == MainMatrix.rows - 1;
+			return CurrRow == MainMatrix.rows - 1;
 		}
 
 		/// <summary>
@@ -651,22 +651,22 @@ namespace ElriRix
 		}
 
 		/// <summary>
-		/// Uses the same row-major child index as DrawMatrix, so rows and columns must already
+		/// Uses the same row-major child index as DrawMatrix, so CurrRow and CurrColumn must already
 		/// point at a created cell.
 		/// </summary>
 		private void SetCellColor(Color color)
 		{
-			MainGrid.GetChildAt(rows * MainGrid.ColumnCount + columns).SetBackgroundColor(color);
+			MainGrid.GetChildAt(CurrRow * MainGrid.ColumnCount + CurrColumn).SetBackgroundColor(color);
 		}
 
 		public void Right()
 		{
 			// Movement stops at the grid edges; there is no wrap to the next row or column.
-			if (columns != MainGrid.ColumnCount - 1)
+			if (CurrColumn != MainGrid.ColumnCount - 1)
 			{
 
 				SetCellColor(Color.Transparent);
-				columns = columns + 1;
+				CurrColumn = CurrColumn + 1;
 
 				SetCellColor(Color.Gray);
 			}
@@ -674,10 +674,10 @@ namespace ElriRix
 
 		public void Left()
 		{
-			if (columns != 0)
+			if (CurrColumn != 0)
 			{
 				SetCellColor(Color.Transparent);
-				columns = columns - 1;
+				CurrColumn = CurrColumn - 1;
 				SetCellColor(Color.Gray);
 
 				Rect rect = new Rect();
@@ -687,30 +687,30 @@ namespace ElriRix
 
 		public void Top()
 		{
-			if (rows != 0)
+			if (CurrRow != 0)
 			{
 				SetCellColor(Color.Transparent);
-				rows = rows - 1;
+				CurrRow = CurrRow - 1;
 				SetCellColor(Color.Gray);
 			}
 		}
 
 		public void Down()
 		{
-			if (rows != MainGrid.RowCount - 1)
+			if (CurrRow != MainGrid.RowCount - 1)
 			{
 				SetCellColor(Color.Transparent);
-				rows = rows + 1;
+				CurrRow = CurrRow + 1;
 				SetCellColor(Color.Gray);
 			}
 		}
 
 		public void ToFirst()
 		{
-			if(columns != 0)
+			if(CurrColumn != 0)
 			{
 				SetCellColor(Color.Transparent);
-				columns = 0;
+				CurrColumn = 0;
 				SetCellColor(Color.Gray);
 			}
 		}
@@ -720,9 +720,9 @@ namespace ElriRix
 		/// </summary>
 		public void SetCurrValue(Cmplx t)
 		{
-			MainMatrix.SetItemValue(rows, columns, t);
+			MainMatrix.SetItemValue(CurrRow, CurrColumn, t);
 
-			UpdateTextBlockMatrix(MainGrid.GetChildAt(rows * MainGrid.ColumnCount + columns) as TextView, ToStr(t, 7));
+			UpdateTextBlockMatrix(MainGrid.GetChildAt(CurrRow * MainGrid.ColumnCount + CurrColumn) as TextView, ToStr(t, 7));
 		}
 	}
 
