@@ -530,8 +530,8 @@ namespace ElriRix
 					Block.column = j;
 					Block.row = i;
 
-					Typeface type = Typeface.CreateFromAsset(Context.Assets, "Fonts/InconsolataNew.ttf");
-					Block.SetTypeface(type, TypefaceStyle.Normal);
+					Typeface typeface = Typeface.CreateFromAsset(Context.Assets, "Fonts/InconsolataNew.ttf");
+					Block.SetTypeface(typeface, TypefaceStyle.Normal);
 
 					Block.Click += (a, d) => 
 					{
