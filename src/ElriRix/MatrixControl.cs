@@ -613,26 +613,26 @@ namespace ElriRix
 
 			for (int i = 0; i < text.Length; i++)
 			{
-				AdvancedTextBox.Run Pow = new AdvancedTextBox.Run();
+				AdvancedTextBox.Run run = new AdvancedTextBox.Run();
 
 
 				if (App.Store.Settings.Theme == ThemeMode.Light)
 				{
-					Pow.Foreground = Android.Graphics.Color.Black;
+					run.Foreground = Android.Graphics.Color.Black;
 				}
 				else
 				{
-					Pow.Foreground = Android.Graphics.Color.White;
+					run.Foreground = Android.Graphics.Color.White;
 				}
 
-				Pow.Text = text[i].ToString().Replace(',', '.').Replace('E', 'ᴇ');
+				run.Text = text[i].ToString().Replace(',', '.').Replace('E', 'ᴇ');
 				if (text[i] == '+' || text[i] == '-')
-					Pow.Foreground = new Color(222, 0, 0, 255);
+					run.Foreground = new Color(222, 0, 0, 255);
 				if (text[i] == 'E')
-					Pow.Foreground = new Color(0, 150, 0, 255);
-				Pow.Text = text[i].ToString().Replace(',', '.').Replace('E', 'ᴇ');
+					run.Foreground = new Color(0, 150, 0, 255);
+				run.Text = text[i].ToString().Replace(',', '.').Replace('E', 'ᴇ');
 
-				Document.Add(Pow);
+				Document.Add(run);
 			}
 
 			t.TextFormatted = Html.FromHtml(InlinesToString(Document));
