@@ -162,14 +162,14 @@ namespace ElriRix
 			base.OnSizeChanged(w, h, oldw, oldh);
 		}
 
-		private void SizeChangedEvent(object a, int w, int h)
+		private void SizeChangedEvent(object sender, int w, int h)
 		{
-			if (a == MainScrollView)
+			if (sender == MainScrollView)
 			{
 				MainScrollHeight = h;
 			}
 			else
-				if (a == Columns_Labels_ScrollView)
+				if (sender == Columns_Labels_ScrollView)
 			{
 				ColumnHeaderHeight = h;
 			}
