@@ -157,11 +157,11 @@ namespace ElriRix
     /// </summary>
     class _viewPagerPageChangeListener : Java.Lang.Object, ViewPager.IOnPageChangeListener
     {
-        IntroActivity _MainActivity;
+        IntroActivity _introActivity;
 
-        public _viewPagerPageChangeListener(IntroActivity tre)
+        public _viewPagerPageChangeListener(IntroActivity introActivity)
         {
-            _MainActivity = tre;
+            _introActivity = introActivity;
         }
 
         public void OnPageScrolled(int position, float positionOffset, int positionOffsetPixels)
@@ -174,18 +174,18 @@ namespace ElriRix
 
         public void OnPageSelected(int position)
         {
-            _MainActivity.addBottomDots(position);
+            _introActivity.addBottomDots(position);
             // On the last slide Next becomes Start and Skip is hidden, since both would open the
             // main screen; any other slide restores them.
-            if (position == _MainActivity.layouts.Length - 1)
+            if (position == _introActivity.layouts.Length - 1)
             {
-                _MainActivity.btnNext.Text = _MainActivity.GetString(Resource.String.start);
-                _MainActivity.btnSkip.Visibility = ViewStates.Gone;
+                _introActivity.btnNext.Text = _introActivity.GetString(Resource.String.start);
+                _introActivity.btnSkip.Visibility = ViewStates.Gone;
             }
             else
             {
-                _MainActivity.btnNext.Text = _MainActivity.GetString(Resource.String.next);
-                _MainActivity.btnSkip.Visibility = ViewStates.Visible;
+                _introActivity.btnNext.Text = _introActivity.GetString(Resource.String.next);
+                _introActivity.btnSkip.Visibility = ViewStates.Visible;
             }
         }
 
@@ -195,26 +195,26 @@ namespace ElriRix
     public class MyViewPagerAdapter : PagerAdapter
     {
         private LayoutInflater layoutInflater;
-        IntroActivity _MainActivity;
+        IntroActivity _introActivity;
         public override int Count
         {
             get
             {
-                return _MainActivity.layouts.Length;
+                return _introActivity.layouts.Length;
             }
         }
 
-        public MyViewPagerAdapter(IntroActivity ert)
+        public MyViewPagerAdapter(IntroActivity introActivity)
         {
-            _MainActivity = ert;
+            _introActivity = introActivity;
         }
 
         public override Java.Lang.Object InstantiateItem(ViewGroup container, int position)
         {
-            layoutInflater = (LayoutInflater)_MainActivity.GetSystemService("layout_inflater");
+            layoutInflater = (LayoutInflater)_introActivity.GetSystemService("layout_inflater");
             // attachToRoot is false because the view is added to the container on the next line;
             // the same view is returned as the page key.
-            View view = layoutInflater.Inflate(_MainActivity.layouts[position], container, false);
+            View view = layoutInflater.Inflate(_introActivity.layouts[position], container, false);
             container.AddView(view);
             return view;
         }
