@@ -90,10 +90,10 @@ namespace ElriRix
         {
             dots = new TextView[layouts.Length];
             TypedArray colorsActive = Resources.ObtainTypedArray(Resource.Array.array_dot_active);
-            int[] intArray2 = new int[colorsActive.Length()];
+            int[] colorsActiveValues = new int[colorsActive.Length()];
             for (int i = 0; i < colorsActive.Length(); i++)
             {
-                intArray2[i] = colorsActive.GetColor(i, 0);
+                colorsActiveValues[i] = colorsActive.GetColor(i, 0);
             }
             // A TypedArray must be recycled after use, and no colour is read from it after this
             // point.
