@@ -115,11 +115,11 @@ namespace ElriRix
 												{
                                                     int rows = 0;
                                                     int columns = 0;
-                                                    bool b1 = Int32.TryParse(MatrixSetUpRows.Text, out rows);
-                                                    bool b2 = Int32.TryParse(MatrixSetUpColumns.Text, out columns);
+                                                    bool rowsParsed = Int32.TryParse(MatrixSetUpRows.Text, out rows);
+                                                    bool columnsParsed = Int32.TryParse(MatrixSetUpColumns.Text, out columns);
                                                     // Both sizes must parse and lie in 1..30. Otherwise
                                                     // the dialog stays open and only a toast is shown.
-                                                    if (b1 && b2 && rows > 0 && columns > 0 && rows < 31 && columns < 31)
+                                                    if (rowsParsed && columnsParsed && rows > 0 && columns > 0 && rows < 31 && columns < 31)
                                                     {
                                                         // The new matrix is stored before the editor starts,
                                                         // so the editor finds a matrix with the chosen size
