@@ -23,7 +23,7 @@ namespace ElriRix
 		public Prefs(Context context)
 		{
 			this._context = context;
-			pref = _context.GetSharedPreferences(PREF_NAME, 0);
+			pref = _context.GetSharedPreferences(PREF_NAME, FileCreationMode.Private);
 			editor = pref.Edit();
 		}
 
