@@ -220,8 +220,7 @@ namespace WelbeRel
                         { "To", ElriRix.App.Version }
                     };
 
-                    string eventname123 = "AND_Update_" + Settings.Version + "_" + ElriRix.App.Version;
-                    Analytics.TrackEvent(eventname123, params2);
+                    Analytics.TrackEvent("AND_Update_" + Settings.Version + "_" + ElriRix.App.Version, params2);
                     string eventname = "AND_Update_" + Settings.Version + "_" + ElriRix.App.Version;
                     HockeyApp.MetricsManager.TrackEvent(eventname);
                 }
