@@ -11,12 +11,12 @@ namespace WelbeRel
     [JsonConverter(typeof(HistoryItemSerializer))]
     public class history_item
     {
-        public history_item(string a, string r, Mth Res, string t, HistType m)
+        public history_item(string equation, string resultText, Mth Res, string timeText, HistType histType)
         {
-            equ = a;
-            result = r;
-            time = t;
-            mode = m;
+            equ = equation;
+            result = resultText;
+            time = timeText;
+            mode = histType;
             RES = Res;
             // Error results are not kept as a value; only the text is stored.
             if (Res is Err)
