@@ -60,24 +60,24 @@ namespace WelbeRel
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            var user = value as history_item;
+            var item = value as history_item;
             writer.WriteStartObject();
 
             writer.WritePropertyName("equ");
-            serializer.Serialize(writer, user.equ);
+            serializer.Serialize(writer, item.equ);
 
             writer.WritePropertyName("res");
-            serializer.Serialize(writer, user.result);
+            serializer.Serialize(writer, item.result);
 
             writer.WritePropertyName("RES");
             // Any RES that is not a Cmplx is written as null.
-            serializer.Serialize(writer, user.RES as Cmplx);
+            serializer.Serialize(writer, item.RES as Cmplx);
 
             writer.WritePropertyName("time");
-            serializer.Serialize(writer, user.time);
+            serializer.Serialize(writer, item.time);
 
             writer.WritePropertyName("mode");
-            serializer.Serialize(writer, user.mode);
+            serializer.Serialize(writer, item.mode);
             writer.WriteEndObject();
         }
     }
