@@ -8,18 +8,18 @@ namespace WelbeRel
     /// </summary>
     public class ContextMenuItemOnMenuItemClickListener : Java.Lang.Object, IMenuItemOnMenuItemClickListener
     {
-        CopySMS terte;
-        AdvancedTextBox m;
+        CopySMS action;
+        AdvancedTextBox textBox;
 
-        public ContextMenuItemOnMenuItemClickListener(CopySMS tre, AdvancedTextBox _m)
+        public ContextMenuItemOnMenuItemClickListener(CopySMS _action, AdvancedTextBox _textBox)
         {
-            terte = tre;
-            m = _m;
+            action = _action;
+            textBox = _textBox;
         }
 
         public bool OnMenuItemClick(IMenuItem item)
         {
-            m.RiseContextMenuCopy(terte);
+            textBox.RiseContextMenuCopy(action);
             // Returning true marks the click as consumed.
             return true;
         }
