@@ -8,10 +8,10 @@ namespace WelbeRel
     /// </summary>
     public class MyEventArgs : EventArgs
     {
-        InputType t;
+        InputType inputType;
         string Text;
         ButtonColorType ButtonType;
-        public MyEventArgs(string m, InputType x, object sender = null)
+        public MyEventArgs(string text, InputType inputType, object sender = null)
         {
             // Functions is the fallback group, kept when sender is null, is not a CalcButton, or
             // has a Name matched by none of the checks below.
@@ -32,8 +32,8 @@ namespace WelbeRel
                 else if (a.Name == "B2CONJ" || a.Name == "B2RE" || a.Name == "B2IM" || a.Name == "B2ARG")
                     this.ButtonType = ButtonColorType.Complex;
             }
-            this.Text = m;
-            this.t = x;
+            this.Text = text;
+            this.inputType = inputType;
         }
         public ButtonColorType GetButtonType() { return this.ButtonType; }
 
@@ -46,7 +46,7 @@ namespace WelbeRel
         /// </summary>
         public InputType GetType()
         {
-            return this.t;
+            return this.inputType;
         }
     }
 }
