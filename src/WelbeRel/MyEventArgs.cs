@@ -18,18 +18,18 @@ namespace WelbeRel
             this.ButtonType = ButtonColorType.Functions;
             if (sender != null && sender is CalcButton)
             {
-                CalcButton a = sender as CalcButton;
+                CalcButton button = sender as CalcButton;
                 // Name[1] is read before the length check, so a one-character Name throws
                 // IndexOutOfRangeException; "B7" counts as a digit, "B10" does not.
-                if ((a.Name[0] == 'B' && Char.IsDigit(a.Name[1]) && a.Name.Length == 2) || a.Name == "BT")
+                if ((button.Name[0] == 'B' && Char.IsDigit(button.Name[1]) && button.Name.Length == 2) || button.Name == "BT")
                     this.ButtonType = ButtonColorType.Numbers;
-                else if (a.Name == "BRIGHT" || a.Name == "BLEFT" || a.Name == "BDOWN" || a.Name == "BUP")
+                else if (button.Name == "BRIGHT" || button.Name == "BLEFT" || button.Name == "BDOWN" || button.Name == "BUP")
                     this.ButtonType = ButtonColorType.Navigation;
-                else if (a.Name == "BPLUS" || a.Name == "BMINUS" || a.Name == "BMULT" || a.Name == "BDEV" || a.Name == "BSTEP" || a.Name == "BDROB")
+                else if (button.Name == "BPLUS" || button.Name == "BMINUS" || button.Name == "BMULT" || button.Name == "BDEV" || button.Name == "BSTEP" || button.Name == "BDROB")
                     this.ButtonType = ButtonColorType.MathOperation;
-                else if (a.Name == "BAC" || a.Name == "BDEL")
+                else if (button.Name == "BAC" || button.Name == "BDEL")
                     this.ButtonType = ButtonColorType.Delete;
-                else if (a.Name == "B2CONJ" || a.Name == "B2RE" || a.Name == "B2IM" || a.Name == "B2ARG")
+                else if (button.Name == "B2CONJ" || button.Name == "B2RE" || button.Name == "B2IM" || button.Name == "B2ARG")
                     this.ButtonType = ButtonColorType.Complex;
             }
             this.Text = text;
