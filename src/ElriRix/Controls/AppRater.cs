@@ -351,14 +351,14 @@ namespace ElriRix.Controls
         /// </summary>
         private AlertDialog showDialog (Context context, ISharedPreferencesEditor editor, long firstLaunchTime)
         {
-            AlertDialog.Builder dialog = new AlertDialog.Builder (context);
+            AlertDialog.Builder builder = new AlertDialog.Builder (context);
 
-            dialog.SetTitle (mText_title);
-            dialog.SetMessage (mText_explanation);
-            dialog.SetNeutralButton (mText_buttonLater, new ButtonClickListener (0, editor, context, firstLaunchTime, this));
-            dialog.SetPositiveButton (mText_buttonNow, new ButtonClickListener (1, editor, context, firstLaunchTime, this));
-            dialog.SetNegativeButton (mText_buttonNever, new ButtonClickListener (2, editor, context, firstLaunchTime, this));
-            return dialog.Show ();
+            builder.SetTitle (mText_title);
+            builder.SetMessage (mText_explanation);
+            builder.SetNeutralButton (mText_buttonLater, new ButtonClickListener (0, editor, context, firstLaunchTime, this));
+            builder.SetPositiveButton (mText_buttonNow, new ButtonClickListener (1, editor, context, firstLaunchTime, this));
+            builder.SetNegativeButton (mText_buttonNever, new ButtonClickListener (2, editor, context, firstLaunchTime, this));
+            return builder.Show ();
         }
         
     }
