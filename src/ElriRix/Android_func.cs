@@ -20,16 +20,16 @@ namespace ElriRix
 {
   public class boolWithError
   {
-    public boolWithError(bool r, string title, string message)
+    public boolWithError(bool result, string title, string message)
     {
-      res = r;
+      res = result;
       err_title = title;
       err_message = message;
     }
 
-    public boolWithError(bool r)
+    public boolWithError(bool result)
     {
-      res = r;
+      res = result;
       err_title = null;
       err_message = null;
     }
