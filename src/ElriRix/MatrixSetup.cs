@@ -246,7 +246,7 @@ namespace ElriRix
       Android.Graphics.Color color;
       // colorPrimary is read from the theme only on API 21 and later; older versions get a fixed
       // dark grey.
-      if ((int)Build.VERSION.SdkInt >= 21)
+      if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
       {
         var outValue = new TypedValue();
         Theme.ResolveAttribute(Android.Resource.Attribute.ColorPrimary, outValue, true);

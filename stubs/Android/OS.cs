@@ -40,6 +40,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        Gingerbread = 9,
         Lollipop = 21
     }
 

@@ -246,7 +246,7 @@ namespace ElriRix.Controls
             {
                 // Apply is asynchronous and exists only from API level 9; older releases need the
                 // blocking Commit.
-                if ((int)Build.VERSION.SdkInt < 9)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.Gingerbread)
                 {
                     editor.Commit ();
                 }
